@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace RenvoVelReset
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            try
+            {
+                // Folder lives under the current user's local application data, so only that
+                // user's copy is reset.
+                string pathString = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "jalrira", "System Files");
+                // Recursive delete removes all contents; throws if the folder is missing or a file
+                // is locked, which the empty catch swallows.
+                Directory.Delete(pathString, true);
+            }
+            catch { }
+            
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using DialogService;
+using MvvmFoundation.Wpf;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using RenvoVel.Helpers;
+using RenvoVel.Server;
+
+namespace RenvoVel.Model
+{
+    internal partial class KioskModel : IDisposable
+    {
+        #region Methods
+
+        #region Sync
+
+        private void Sync(JArray data)
+        {
+            var method = "api/Import";
+
+            dynamic resp = null;
+            // A non-null id means an import session is already open, so no new upload is posted
+            // and polling resumes on that session.
+            if (syncDataImportId == null)
+            { 
+                resp = KioskServer.Post(method, JObject.FromObject(new { sync = data }));
+                syncDataImportId = (string)resp["Id"].Value;
+            }
+            Data.Globals.IsSync = true;
+
+            var importMessage = JObject.FromObject(new { sessionId = syncDataImportId, method = "progressimport" });
+            // Loop ends only on server status "imported", or by an early return when an exception
+            // is hit in offline mode. Online errors are swallowed and polling retries every 2
+            // seconds.
+            while (resp == null || resp.Status != "imported")
+                try
+                {
+                    Thread.Sleep(2000);
+                    resp = KioskServer.Post(method, importMessage);
+
+                    // Each result item carries the Id of a sync record and its status; only "ok"
+                    // items have their local file removed.
+                    dynamic results = JArray.Parse(resp.Data.ToString());
+
+                    if (results != null)
+                    {
+                        foreach (dynamic item in results)
+                        {
+                            if (item.Status == "ok")
+                            {
+                                try
+                                {
+                                    // SyncFiles maps a record Id to its file path; a failed delete
+                                    // is logged and does not stop the remaining items.
+                                    File.Delete((string)SyncFiles[(Guid)item.Id]);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.WriteMessage("Sync() Delete File", ex);
+                                }
+                            }
+                        }
+                    }
+                }
+                catch
+                {
+                    if (Data.Globals.IsOfflineMode == true)
+                        return;
+                }
+            // The session is closed and the id cleared so the next Sync posts a fresh upload.
+            resp = KioskServer.Post(method, JObject.FromObject(new { sessionId = syncDataImportId, method = "endimport" }));
+            syncDataImportId = null;
+        }
+
+        internal void SyncParty(Guid partyId, JObject content, string method)
+        {
+            SaveLocalParties();
+
+            var syncDir = Path.Combine(AppFolder, VenueFolder, "sync");
+            if (!Directory.Exists(syncDir))
+                Directory.CreateDirectory(syncDir);
+
+            var actionDate = Now();
+            Guid? syncEmployeeId = Data.LiveLoggedEmployee == null ? (Guid?)null : Data.LiveLoggedEmployee.Id;
+            JToken buffertoken;
+            // This Id is the one the server returns in progress results; the file name uses a
+            // separate Guid.
+            content.Add("Id", Guid.NewGuid());
+            content.Add("Method", method);
+            content.Add("PartyId", partyId);
+            content.Add("DataType", "EventParties");
+            content.Add("ActionDateTime", actionDate);
+            if (syncEmployeeId != null)
+                content.Add("SyncEmployeeId", syncEmployeeId);
+
+            if (method == "POST")
+            {
+                content.Add("InviteTypeId", 1);
+                content.Add("InvitedDateTime", actionDate);
+                if (syncEmployeeId != null)
+                {
+                    // For new bookings the logged-in employee overrides any BookedById already
+                    // present.
+                    if (content.TryGetValue("BookedById", out buffertoken))
+                        content["BookedById"] = syncEmployeeId;
+                    else
+                        content.Add("BookedById", syncEmployeeId);
+                }
+            }
+
+            SaveToFile(Path.Combine(syncDir, Guid.NewGuid() + ".top"), content.ToString());
+        }
+
+        #endregion
+
+        #endregion
+    }
+}

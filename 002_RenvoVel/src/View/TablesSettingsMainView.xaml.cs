@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using RenvoVel.ViewModels;
+
+namespace RenvoVel.View
+{
+    /// <summary>
+    /// Interaction logic for TablesSettingsMainView.xaml
+    /// </summary>
+    public partial class TablesSettingsMainView : UserControl
+    {
+        public TablesSettingsMainView()
+        {
+            // InitializeComponent builds this control from its XAML, which declares no content.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Input;
+using System.Windows.Threading;
+using MvvmFoundation.Wpf;
+using RenvoVel.Model;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace RenvoVel.ViewModel
+{
+    /// <summary>
+    /// Shows an entity's audit log one page at a time, loading each page off the UI thread.
+    /// </summary>
+    class AuditTrailViewModel : ValidatableViewModelBase
+    {
+        private BackgroundWorker _workerGetAudit;
+        private RelayCommand<string> _navigationCommand;
+        private List<AuditLogDTO> _logs;
+        /// <summary>
+        /// Page size; page 3 starts after (3 - 1) * 12 = 24 entries.
+        /// </summary>
+        private int _step = 12;
+        private int? _count = 0, _page = 1, _jumpPage = 1, _maxPage = 1, _fromItem = 1, _untilItem = 1;
+
+        public Guid? EntityId { get; set; }
+        public int? EntityType { get; set; }
+
+        #region Constructor
+        public AuditTrailViewModel(KioskModel model)
+        {
+            _model = model;
+        }
+        #endregion Constructor
+
+        #region Initialize
+        /// <summary>
+        /// Starts again at page 1 with empty totals, then loads the first page.
+        /// </summary>
+        public void Init(Guid? entityId = null, dynamic sliderParams = null)
+        {
+            EntityId = entityId;
+            // Bound at run time: sliderParams must be non-null and carry a From member convertible
+            // to int?, or this throws.
+            EntityType = sliderParams.From;
+            Page = 1;
+            Count = 0;
+            FromItem = 0;
+            UntilItem = 0;
+            MaxPage = 0;
+
+            // RunWorkerAsync throws while the worker is busy, so a request made during a run is
+            // dropped.
+            if (!WorkerGetAudit.IsBusy)
+                WorkerGetAudit.RunWorkerAsync();
+        }
+        #endregion Initialize
+
+        #region Methods
+        public override void OnClosing()
+        {
+            CloseSlider();
+        }
+        #endregion Methods
+
+        #region Worker
+        private BackgroundWorker WorkerGetAudit
+        {
+            get
+            {
+                // Created once so the DoWork handler is attached only once.
+                if (_workerGetAudit == null)
+                {
+                    _workerGetAudit = new BackgroundWorker();
+                    _workerGetAudit.DoWork += (sender, args) =>
+                    {
+                        GetAudit();
+                    };
+                }
+                return _workerGetAudit;
+            }
+        }
+        #endregion Worker
+
+        #region Properties
+        public int? Count
+        {
+            get
+            {
+                return _count;
+            }
+            set
+            {
+                _count = value;
+                RaisePropertyChanged(() => Count);
+            }
+        }
+
+        public int? Page
+        {
+            get
+            {
+                return _page;
+            }
+            // Writes _jumpPage directly so the jump box follows without the JumpPage setter's
+            // range check or reload.
+            set
+            {
+                _page = value;
+                RaisePropertyChanged(() => Page);
+
+                _jumpPage = value;
+                RaisePropertyChanged(() => JumpPage);
+            }
+        }
+
+        public int? MaxPage
+        {
+            get { return _maxPage; }
+            set
+            {
+                _maxPage = value;
+                RaisePropertyChanged(() => MaxPage);
+            }
+        }
+
+        public int? FromItem
+        {
+            get { return _fromItem; }
+            set
+            {
+                _fromItem = value;
+                RaisePropertyChanged(() => FromItem);
+            }
+        }
+
+        public int? UntilItem
+        {
+            get { return _untilItem; }
+            set
+            {
+                _untilItem = value;
+                RaisePropertyChanged(() => UntilItem);
+            }
+        }
+
+        public int? JumpPage
+        {
+            get
+            {
+                return _jumpPage;
+            }
+            set
+            {
+                // Values outside 1..MaxPage, and null, are ignored. MaxPage is 0 until the first
+                // load ends.
+                if (value > 0 && value <= MaxPage)
+                {
+                    Page = value;
+
+                    if (!WorkerGetAudit.IsBusy)
+                        WorkerGetAudit.RunWorkerAsync();
+
+                    _jumpPage = value;
+                    RaisePropertyChanged(() => JumpPage);
+                }
+
+            }
+        }
+
+        public ICommand NavigationCommand
+        {
+            get
+            {
+                // "+" and "-" stay within 1..MaxPage. Any other value only reloads the current
+                // page.
+                return _navigationCommand ?? (_navigationCommand = new RelayCommand<string>(sign =>
+                {
+                    if (sign == "+")
+                    {
+                        if (Page < MaxPage)
+                            Page = Page + 1;
+                    }
+                    else if (sign == "-")
+                    {
+                        if (Page > 1)
+                            Page = Page - 1;
+                    }
+
+                    if (!WorkerGetAudit.IsBusy)
+                        WorkerGetAudit.RunWorkerAsync();
+                }));
+            }
+        }
+        #endregion Properties
+
+        #region Settings
+        public List<AuditLogDTO> Logs
+        {
+            get { return _logs; }
+            set
+            {
+
+                _logs = value;
+                RaisePropertyChanged(() => Logs);
+
+            }
+        }
+        #endregion Settings
+
+        #region Private Methods
+        private void CloseSlider()
+        {
+            _model.CloseSlider();
+        }
+
+        private void GetAudit()
+        {
+
+
+            this.IsBusy = true;
+
+            // DoWork returns once this is queued; the query runs in the task started on the UI
+            // thread.
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
+            {
+                Task.Factory.StartNew(() =>
+                {
+                    // The out argument writes _count without notice, hence the explicit Count
+                    // notification below.
+                    Logs = _model.GetAuditLogs(EntityId, EntityType, out _count, (Page - 1) * _step, _step);
+                    // Ceiling division: 25 entries give 3 pages, 0 give 0.
+                    MaxPage = (_count + _step - 1) / _step;
+
+                    FromItem = (Page - 1) * _step + 1;
+                    // With 0 entries this gives FromItem 1 and UntilItem 0.
+                    UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
+
+                    RaisePropertyChanged(() => Count);
+
+                    IsBusy = false;
+                });
+            });
+
+
+        }
+        #endregion Private Methods
+    }
+}
