@@ -2,19 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Mail;
 using System.Windows;
-using RenvoVel.DTO;
-using RenvoVel.DTO.Enum;
 using RenvoVel.Helpers;
-using RenvoVel.Model.DataBase;
-using RenvoVel.Model.DataBase.Oracle;
-using RenvoVel.Model.Internet;
-using RenvoVel.Model.Internet.Helpers.HubProxy;
-using RenvoVel.Model.Internet.Translation;
-using RenvoVel.Model.Local;
-using RenvoVel.Model.Local.Enum;
-using RenvoVel.Model.Logging;
-using RenvoVel.Properties;
-using ConfigSettings = RenvoVel.Properties.Settings;
 using System.Collections.Generic;
 
 namespace RenvoVel.Model

@@ -5,7 +5,6 @@ using System.Windows;
 using System;
 using RenvoVel.Helpers;
 using System.Windows.Threading;
-using LogHandler = RenvoVel.Helpers.LogHandler;
 using System.Windows.Controls;
 
 namespace RenvoVel.Model

@@ -11,7 +11,6 @@ using RenvoVel.ViewModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http.Headers;
-using RenvoVel.Commands.Json;
 using System.Windows;
 
 using System.Net.NetworkInformation;

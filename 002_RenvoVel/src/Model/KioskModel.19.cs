@@ -7,7 +7,6 @@ namespace RenvoVel.Model {
     using Newtonsoft.Json.Linq;
     using System.Net.Http.Headers;
     using System.ComponentModel;
-    using DialogService;
     using System.Xml.Serialization;
     using System.Collections.Concurrent;
     using System.Windows;

@@ -1,4 +1,3 @@
-using DialogService;
 using MvvmFoundation.Wpf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -6,7 +6,6 @@ namespace RenvoVel.Model {
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System.Net.Http.Headers;
-    using DialogService;
     using System.Xml.Serialization;
     using System.Collections.Concurrent;
     using System.Windows;

@@ -1,4 +1,3 @@
-using DialogService;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -7,8 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using RenvoVel.Helpers;
-using RenvoVel.Helpers.Wrappers;
-using RenvoVel.KioskServices;
 using RenvoVel.ViewModel;
 using System.Xml.Serialization;
 using System.Net;

@@ -5,7 +5,6 @@ using System.IO;
 using Newtonsoft.Json;
 using Microsoft.AspNet.SignalR.Client;
 using System.Management;
-using RenvoVel.Util;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json.Linq;

@@ -1,10 +1,6 @@
 using System;
 using MvvmFoundation.Wpf;
-using RenvoVel.Ical;
-using DialogService;
-using RenvoVel.Controls;
 using RenvoVel.Server;
-using RenvoVel.Data;
 using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Data.OleDb;

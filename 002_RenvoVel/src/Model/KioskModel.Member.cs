@@ -5,7 +5,6 @@ using RenvoVel.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http.Headers;
-using DialogService;
 using System.Xml.Serialization;
 using System.Collections.Concurrent;
 using System.Windows;

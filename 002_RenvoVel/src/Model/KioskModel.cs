@@ -6,10 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MvvmFoundation.Wpf;
 using LocalViewModel = RenvoVel.ViewModel;
-using ControlsUtility = RenvoVel.Controls.Utility;
-using HardwareModuleModel = RenvoVel.Model.HardwareModule;
-using JsPlugin = RenvoVel.Model.Plugin.HtmlPlugin;
-using RenvoVel.Resources;
 
 namespace RenvoVel.Model
 {

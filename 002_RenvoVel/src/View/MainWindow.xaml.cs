@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using RenvoVel.Helpers;
 using System.Windows.Threading;
-using RenvoVel.View.ViewControls;
 using RenvoVel.ViewModel;
 using RenvoVel.Model;
 using System.Threading.Tasks;

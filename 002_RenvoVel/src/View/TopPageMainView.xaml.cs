@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using RenvoVel.View.ViewControls;
 using RenvoVel.Model;
 using RenvoVel.Helpers;
 using RenvoVel.ViewModel;

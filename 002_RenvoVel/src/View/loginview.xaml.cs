@@ -5,13 +5,9 @@ namespace RenvoVel.View
 
     using Model;
     using RenvoVel.Model;
-    using RenvoVel.VM;
-    using TwitterVisualizer;
-    using TwitterVisualizer.Twitter;
     using System.Windows.Media.Animation;
     using MvvmFoundation.Wpf;    
 
-    using DialogService;
    
     public partial class LoginView : UserControl
     {        

@@ -7,12 +7,9 @@ using MvvmFoundation.Wpf;
 using RenvoVel.Model;
 using RenvoVel.ViewModel;
 using RenvoVel.View;
-using RenvoVel.View.ViewControls;
-using RenvoVel.Networking;
 using System.Dynamic;
 using System.Reflection;
 
-using RenvoVel.View.ViewControls.LibComp;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls.Primitives;
 

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using System.Resources;
 using Newtonsoft.Json;
 using RenvoVel.View;
-using DialogService;
 
 namespace RenvoVel.ViewModel
 {

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using RenvoVel.Helpers;
-using RenvoVel.Helpers.EqualityHelper;
+using static RenvoVel.Helpers.EqualityHelper;
 using RenvoVel.Model;
 
 

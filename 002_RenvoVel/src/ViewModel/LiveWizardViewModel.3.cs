@@ -2,7 +2,6 @@
 
 using System;
 using System.Linq;
-using RenvoVel.Infrastructure;
 using RenvoVel.Model;
 
 #endregion

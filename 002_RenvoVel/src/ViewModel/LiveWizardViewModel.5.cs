@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
-using static RenvoVel.Model.SpendingsDTO;
 using System.Windows;
 using RenvoVel.Generics;
 

@@ -6,7 +6,6 @@ using MvvmFoundation.Wpf;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
-using Validations;
 
 namespace RenvoVel.ViewModel
 {

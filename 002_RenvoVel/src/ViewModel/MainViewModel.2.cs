@@ -1,6 +1,4 @@
-using DialogService;
 using RenvoVel.Model;
-using RenvoVel.Service;
 using RenvoVel.View;
 using System.Windows;
 

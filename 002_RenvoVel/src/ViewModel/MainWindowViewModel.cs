@@ -13,7 +13,6 @@ using MVVM_Dialogs.Service;
 using RenvoVel.Helpers;
 using RenvoVel.Helpers.Controls;
 using RenvoVel.Model;
-using RenvoVel.Properties;
 
 namespace RenvoVel.ViewModel {
     internal class MainWindowViewModel : BaseViewModel {

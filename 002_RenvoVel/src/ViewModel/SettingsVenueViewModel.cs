@@ -7,7 +7,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using RenvoVel.Helpers;
-using RenvoVel.Helpers.EqualityHelper;
+using static RenvoVel.Helpers.EqualityHelper;
 using RenvoVel.Model;
 
 #endregion

@@ -1,4 +1,3 @@
-using DialogService;
 using MvvmValidation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using MvvmFoundation.Wpf;
-using RenvoVel.DialogServiceTypes;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
 

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
-using RenvoVel.Services;
 
 namespace RenvoVel.ViewModel
 {

@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Data;
 using System.Windows.Input;
-using Excel = Microsoft.Office.Interop.Excel;
 using System.Runtime.Serialization.Formatters.Binary;
 using MvvmValidation;
 using RenvoVel.Helpers;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using RenvoVel.Annotations;
 using RenvoVel.Model;
 using RenvoVel.ViewModel;
 

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using RenvoVel.ViewModel;
-using RenvoVel.Messages;
 using System.Windows.Automation;
-using RenvoVel.Helpers.Dialogs;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Model;
 

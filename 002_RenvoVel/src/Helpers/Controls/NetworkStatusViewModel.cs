@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using RenvoVel.Messages;
 using RenvoVel.Model;
 using RenvoVel.ViewModel;
 

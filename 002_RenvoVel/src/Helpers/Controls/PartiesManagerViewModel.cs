@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using System.Dynamic;
 using RenvoVel.Model;
 using Newtonsoft.Json.Linq;
-using RenvoVel.Service;
-using RenvoVel.Model.Converters;
 using MvvmFoundation.Wpf;
 using RenvoVel.ViewModel;
 using System.Net.Http;

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RenvoVel.Messages;
 using RenvoVel.Model;
 using RenvoVel.ViewModel;
 using System.Runtime.Serialization.Json;
@@ -16,7 +15,6 @@ using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Windows.Interactivity;
 using Microsoft.AspNet.SignalR.Client;
-using RenvoVel.Helpers.Dialogs;
 
 namespace RenvoVel.Helpers.Controls
 {
