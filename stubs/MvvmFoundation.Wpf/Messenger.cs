@@ -3,6 +3,8 @@
 // registered does nothing.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace MvvmFoundation.Wpf
 {
@@ -30,7 +32,16 @@ namespace MvvmFoundation.Wpf
                 if (action is Action plain)
                     plain();
                 else
-                    action.DynamicInvoke(parameter);
+                {
+                    try
+                    {
+                        action.DynamicInvoke(parameter);
+                    }
+                    catch (TargetInvocationException e) when (e.InnerException != null)
+                    {
+                        ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    }
+                }
             }
         }
 

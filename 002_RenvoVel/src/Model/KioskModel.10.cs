@@ -138,7 +138,7 @@ namespace RenvoVel.Model
 			return result;
 		}
 
-		internal object PostTableArea(dynamic obj)
+		internal TableAreaDTO PostTableArea(dynamic obj)
 		{
 			var content = new JObject(obj);
 
@@ -170,7 +170,7 @@ namespace RenvoVel.Model
 		#endregion
 
 		#region Utilities
-		internal object GetImageFromStorage(string folder, string filename, int? width = null, int? height = null)
+		internal dynamic GetImageFromStorage(string folder, string filename, int? width = null, int? height = null)
 		{
 			string queryUrl = string.Format("{0}?blobname={1}/{2}&image=true&encode=base64", UploadUrl, folder, filename);
 			// Size is added only when both width and height are given; a single dimension is
@@ -223,7 +223,7 @@ namespace RenvoVel.Model
 
 		#region Metadata
 
-		internal object GetPatronImage(string filename, ImageSize? size = null)
+		internal dynamic GetPatronImage(string filename, ImageSize? size = null)
 		{
 			string queryUrl = string.Format("{0}?blobname={1}/{2}&image=true&encode=base64", UploadUrl, "patronsimages", filename);
 			if (size != null)
@@ -257,7 +257,7 @@ namespace RenvoVel.Model
 			return result;
 		}
 
-		internal object PostMetadata(string id, JObject content)
+		internal dynamic PostMetadata(string id, JObject content)
 		{
 			string uri = string.Format("{0}{1}", metadataUrl, id);
 

@@ -15,7 +15,7 @@ namespace RenvoVel.Model
     {
         #region patrons
 
-        internal object GetPatronsForGrid(ref int? count, string filter, string orderBy, int? skip, int? take)
+        internal List<PatronDTO> GetPatronsForGrid(ref int? count, string filter, string orderBy, int? skip, int? take)
         {
             // Only the filter is URL-encoded. The orderBy text goes into the query as given. If
             // skip or take is null, the query still carries an empty "&$skip=" or "&$top=".
@@ -100,7 +100,7 @@ namespace RenvoVel.Model
 
         }
 
-        internal object GetPatron(Guid Id)
+        internal PatronDTO GetPatron(Guid Id)
         {
             // The $expand loads notes, account history and summary in one request. The filter is
             // on the key, so at most one row is expected.
@@ -155,7 +155,7 @@ namespace RenvoVel.Model
             return pat;
         }
 
-        internal object GetPatronsList(ref int? count, string filter, int take = 100)
+        internal List<PatronDTO> GetPatronsList(ref int? count, string filter, int take = 100)
         {
             // The list is always sorted by Name and capped at take rows (100 by default). It has
             // no skip, so only the first page can be read.
@@ -189,7 +189,7 @@ namespace RenvoVel.Model
             return result;
         }
 
-        internal object GetPatronAccountHistory(Guid Id)
+        internal List<PatronAccountHistoryDTO> GetPatronAccountHistory(Guid Id)
         {
             // $top=1 with $select=Id keeps the reply down to the key and the expanded history.
             string query = string.Format("{0}?$filter=Id eq {1}&$top=1&$select=Id&$expand=AccountHistory", PatronsUrl, Id);

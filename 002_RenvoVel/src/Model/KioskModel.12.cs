@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers; 
 
-using RenvoVel.Model.Data;
 using RenvoVel.Server;
 
 namespace RenvoVel.Model
@@ -38,7 +37,7 @@ namespace RenvoVel.Model
             return items.OrderBy(x => x.Name).ToList();
         }
 
-        internal Object GetEvent(Guid Id)
+        internal EventDTO GetEvent(Guid Id)
         {
             var url = string.Format("{0}({1})", EventsUrl, Id);
             var obj = KioskServer.Get(url);
@@ -47,9 +46,9 @@ namespace RenvoVel.Model
             SerializerHelper.Map(model, eventDTO);
             // The server sends UTC values, and these are converted to the venue offset for
             // display.
-            eventDTO.EventDateTime = ToVenueOffset(eventDTO.EventDateTime, fromUTC: false);
-            eventDTO.EventStartDateTime = ToVenueOffset(eventDTO.EventStartDateTime, fromUTC: false);
-            eventDTO.EventEndDateTime = ToVenueOffset(eventDTO.EventEndDateTime, fromUTC: false);
+            eventDTO.EventDateTime = ToVenueOffset(eventDTO.EventDateTime, ignoreOffset: false);
+            eventDTO.EventStartDateTime = ToVenueOffset(eventDTO.EventStartDateTime, ignoreOffset: false);
+            eventDTO.EventEndDateTime = ToVenueOffset(eventDTO.EventEndDateTime, ignoreOffset: false);
             if (model.ModifiedBy != null) 
                 eventDTO.ModifiedBy = Data.Employees.FirstOrDefault(x => x.Id == model.ModifiedBy);
             return eventDTO;
@@ -89,9 +88,9 @@ namespace RenvoVel.Model
 
             foreach (var item in model)
             {
-                item.EventDateTime = ToVenueOffset(item.EventDateTime, fromUTC: false);
-                item.EventStartDateTime = ToVenueOffset(item.EventStartDateTime, fromUTC: false);
-                item.EventEndDateTime = ToVenueOffset(item.EventEndDateTime, fromUTC: false);
+                item.EventDateTime = ToVenueOffset(item.EventDateTime, ignoreOffset: false);
+                item.EventStartDateTime = ToVenueOffset(item.EventStartDateTime, ignoreOffset: false);
+                item.EventEndDateTime = ToVenueOffset(item.EventEndDateTime, ignoreOffset: false);
                 // This is a left join over all party statuses. Every status appears once, with a
                 // count of 0 when the server sent nothing for it, so each group below always gets
                 // all of its members.
@@ -149,9 +148,9 @@ namespace RenvoVel.Model
             var model = array.FirstOrDefault().ToObject<EventModel>(jsonSerializer);
             var eventDTO = new EventDTO();
             SerializerHelper.Map(model, eventDTO);
-            eventDTO.EventDateTime = ToVenueOffset(eventDTO.EventDateTime, fromUTC: false);
-            eventDTO.EventStartDateTime = ToVenueOffset(eventDTO.EventStartDateTime, fromUTC: false);
-            eventDTO.EventEndDateTime = ToVenueOffset(eventDTO.EventEndDateTime, fromUTC: false);
+            eventDTO.EventDateTime = ToVenueOffset(eventDTO.EventDateTime, ignoreOffset: false);
+            eventDTO.EventStartDateTime = ToVenueOffset(eventDTO.EventStartDateTime, ignoreOffset: false);
+            eventDTO.EventEndDateTime = ToVenueOffset(eventDTO.EventEndDateTime, ignoreOffset: false);
             if (model.ModifiedBy != null) eventDTO.ModifiedBy = Data.Employees.FirstOrDefault(x => x.Id == model.ModifiedBy);
             return eventDTO;
         }
@@ -197,9 +196,9 @@ namespace RenvoVel.Model
         internal void SetEventDtoFromModel(EventDTO dto, EventModel model)
         {
             SerializerHelper.Map(model, dto);
-            dto.EventDateTime = ToVenueOffset(dto.EventDateTime, fromUTC: false);
-            dto.EventStartDateTime = ToVenueOffset(dto.EventStartDateTime, fromUTC: false);
-            dto.EventEndDateTime = ToVenueOffset(dto.EventEndDateTime, fromUTC: false);
+            dto.EventDateTime = ToVenueOffset(dto.EventDateTime, ignoreOffset: false);
+            dto.EventStartDateTime = ToVenueOffset(dto.EventStartDateTime, ignoreOffset: false);
+            dto.EventEndDateTime = ToVenueOffset(dto.EventEndDateTime, ignoreOffset: false);
             if (model.ModifiedBy != null) dto.ModifiedBy = Data.Employees.FirstOrDefault(x => x.Id == model.ModifiedBy);
         }
 
@@ -208,7 +207,7 @@ namespace RenvoVel.Model
 
         #region --------------- Party API -------------
 
-        internal Object GetParty(Guid Id)
+        internal PartyDTO GetParty(Guid Id)
         {
             var url = string.Format("{0}({1})", PartiesUrl, Id);
             var obj = KioskServer.Get(url);

@@ -33,7 +33,7 @@ namespace RenvoVel.Model
         /// <returns>
         /// All matched party activities between skip and take.
         /// </returns>
-        internal object GetPartyActivities(Guid? entityId, ref int? count, int? skip, int? take)
+        internal List<PartyActivityDTO> GetPartyActivities(Guid? entityId, out int? count, int? skip, int? take)
         {
             // Count is reset first so that a failed request never leaves the previous value in
             // place.
@@ -43,7 +43,7 @@ namespace RenvoVel.Model
             // or drop rows when times tie.
             relationActivitiesUrl += string.Format("?$orderby=ActivityDateTime,ActivityId&$skip={0}&$top={1}&$count=true", skip, take);
             dynamic partyActivities = KioskServer.Get(relationActivitiesUrl);
-            JArray pasArray = this.ToJArray(partyActivities);
+            JArray pasArray = ToJArray(partyActivities);
             // The total comes from "@odata.count", which the server returns because the query asks
             // for $count=true; paging relies on it, not on the page size.
             count = (int)partyActivities["@odata.count"];
@@ -97,7 +97,7 @@ namespace RenvoVel.Model
         /// <returns>
         /// All matched parties by filter between skip and take.
         /// </returns>
-        internal object GetPartiesForGrid(ref Guid? eventId, ref int? count, DateTime? date, string filter, string orderBy, int? skip, int? take)
+        internal List<PartyDTO> GetPartiesForGrid(ref Guid? eventId, ref int? count, DateTime? date, string filter, string orderBy, int? skip, int? take)
         {
             List<PartyDTO> result = new List<PartyDTO>();
             count = 0;
@@ -124,7 +124,7 @@ namespace RenvoVel.Model
 
                 url = string.Format("{0}?$filter=EventStartDateTime ge {1} and EventStartDateTime lt {2}&$select=Id", this.EventsUrl, this.EncodeUrl(firstOffsetUtcString), this.EncodeUrl(secondOffsetUtcString));
                 resp = KioskServer.Get(url);
-                JArray eventsO = this.ToJArray(resp);
+                JArray eventsO = ToJArray(resp);
                 // No event on that day means no parties; the count stays 0.
                 if (eventsO.Count == 0)
                 {
@@ -144,7 +144,7 @@ namespace RenvoVel.Model
             // pass an orderBy that is already valid in a URL.
             url = string.Format("{0}({1})/Parties?$select=Id,Title,PartyStatusId,Size,Notes,Spending,MinimumSpending,ExpectedDateTime,ReferredByName,Tables,Flag{2}{3}&$skip={4}&$top={5}&$count=true", this.EventsUrl, eventId, filter != null ? "&$filter=" + this.EncodeUrl(filter) : string.Empty, orderBy != null ? "&$orderby=" + orderBy : string.Empty, skip, take);
             resp = KioskServer.Get(url);
-            JArray partiesO = this.ToJArray(resp);
+            JArray partiesO = ToJArray(resp);
 
             count = (int)resp["@odata.count"];
             foreach (PartyModel pm in partiesO.ToObject<List<PartyModel>>(this.jsonSerializer))
@@ -178,7 +178,7 @@ namespace RenvoVel.Model
         /// <returns>
         /// All matched parties by filter between skip and take.
         /// </returns>
-        internal object GetFuturePartiesForGrid(ref int? count, string filter, string orderBy, int? skip, int? take)
+        internal List<PartyDTO> GetFuturePartiesForGrid(ref int? count, string filter, string orderBy, int? skip, int? take)
         {
             // "From now on" uses the kiosk's local clock converted to the venue offset.
             DateTimeOffset? fromOffset = this.ToVenueOffset(DateTime.Now);
@@ -189,7 +189,7 @@ namespace RenvoVel.Model
             // ExpectedDateTime.
             string url = string.Format("EventParties?$filter=ExpectedDateTime ge {0}{1}&$orderby={2}&$skip={3}&$top={4}&$select=Id,Title,PartyStatusId,Size,Notes,Spending,MinimumSpending,ExpectedDateTime,ReferredById,ReferredByName,Tables,Flag&$count=true", this.EncodeUrl(fromOffsetUtcString), filter != null ? " and " + this.EncodeUrl(filter) : string.Empty, orderBy != null ? orderBy : "ExpectedDateTime", skip, take);
             dynamic resp = KioskServer.Get(url);
-            JArray partiesO = this.ToJArray(resp);
+            JArray partiesO = ToJArray(resp);
 
             count = (int)resp["@odata.count"];
             var result = new List<PartyDTO>();
@@ -229,7 +229,7 @@ namespace RenvoVel.Model
             // expected time.
             string url = string.Format("{0}({1})/Parties?$orderby=ExpectedDateTime", this.EventsUrl, eventId);
             dynamic resp = KioskServer.Get(url);
-            JArray partiesO = this.ToJArray(resp);
+            JArray partiesO = ToJArray(resp);
             foreach (PartyModel pm in partiesO.ToObject<List<PartyModel>>(this.jsonSerializer))
             {
                 PartyDTO toAdd = new PartyDTO();

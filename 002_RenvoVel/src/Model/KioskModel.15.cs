@@ -10,7 +10,7 @@ namespace RenvoVel.Model
 {
     internal partial class KioskModel : IDisposable
     {
-        internal object GetAuditLogs(Guid? entityId, int? entityType, ref int? count, int? skip, int? take)
+        internal List<AuditLogDTO> GetAuditLogs(Guid? entityId, int? entityType, out int? count, int? skip, int? take)
         {
             var dtos = new List<AuditLogDTO>();
             var url = string.Empty;

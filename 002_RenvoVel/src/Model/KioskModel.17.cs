@@ -13,8 +13,6 @@ namespace RenvoVel.Model
     {
         #region Public
 
-        public KioskDataModel Data { get; set; }
-
         public void AddToast(string text, ToastsTypes type)
         {
             try

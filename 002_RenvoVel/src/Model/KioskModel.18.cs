@@ -117,7 +117,7 @@ namespace RenvoVel.Model
                     SetOrderDtoFromModel(orderDTO, item);
                     orderDTOs.Add(orderDTO);
                 }
-                SaveUpdateListModel(tables, FileTypes.Order);
+                SaveUpdateListModel(tables, FileTypes.Order, Today(-1));
             }
             return orderDTOs;
         }

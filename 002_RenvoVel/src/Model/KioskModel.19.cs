@@ -154,6 +154,27 @@ namespace RenvoVel.Model {
         }
 
         /// <summary>
+        /// Copy path for one menu: the scalar properties, with Translations and ActiveTimes
+        /// duplicated rather than shared, as CreateBrand does for the brand.
+        /// </summary>
+        private MenuDTO CreateMenu(MenuDTO entity) {
+            var dto = new MenuDTO {
+                // identifier
+                Id = entity.Id,
+
+                // properties
+                BrandId = entity.BrandId,
+                Title = entity.Title,
+                IsDefault = entity.IsDefault
+            };
+
+            dto.Translations = Copier.Clone(entity.Translations);
+            dto.ActiveTimes = Copier.Clone(entity.ActiveTimes);
+
+            return dto;
+        }
+
+        /// <summary>
         /// Copies only the identifier and scalar properties. Translations, MemberTypes,
         /// OptionModifiers and Menus are left for the caller to set.
         /// </summary>

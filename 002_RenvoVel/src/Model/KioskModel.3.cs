@@ -192,7 +192,7 @@ namespace RenvoVel.Model
 
                     Data.Globals.SyncLogDateTime += String.Concat(Environment.NewLine, $"GET( {arr.Count} ) ".PadRight(15), skip, "/", GETCount, " @ ", Math.Round(watch.Elapsed.TotalSeconds, 3), " - ", fileType);
 
-                    Data.Main.Info += String.Concat(Environment.NewLine, $"GET( {arr.Count} ) ".PadRight(15), skip, "/", GETCount, " @ ", Math.Round(watch.Elapsed.TotalSeconds, 3), " - ", fileType);
+                    if (Data.Main != null) Data.Main.Info += String.Concat(Environment.NewLine, $"GET( {arr.Count} ) ".PadRight(15), skip, "/", GETCount, " @ ", Math.Round(watch.Elapsed.TotalSeconds, 3), " - ", fileType);
                 }
                 while (skip < GETCount && GETCount != null);
 

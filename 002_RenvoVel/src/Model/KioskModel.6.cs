@@ -34,11 +34,11 @@ namespace RenvoVel.Model
             CopySettingsToVenueFolder();
 
             var stopWatch = Stopwatch.StartNew();
-            Data.Main.Info += Environment.NewLine + "Start LoadLocalData() " + Math.Round(stopWatch.Elapsed.TotalSeconds, 3);
+            if (Data.Main != null) Data.Main.Info += Environment.NewLine + "Start LoadLocalData() " + Math.Round(stopWatch.Elapsed.TotalSeconds, 3);
 
             LoadLocalData();
 
-            Data.Main.Info += Environment.NewLine + "End   LoadLocalData() " + Math.Round(stopWatch.Elapsed.TotalSeconds, 3);
+            if (Data.Main != null) Data.Main.Info += Environment.NewLine + "End   LoadLocalData() " + Math.Round(stopWatch.Elapsed.TotalSeconds, 3);
 
             // Stays null when the employee id is not among the loaded employees, so it must run
             // after LoadLocalData.
@@ -46,7 +46,7 @@ namespace RenvoVel.Model
 
             CalendarDTO.ResetCalendar();
 
-            Data.Main.Info += (Environment.NewLine + "Folder: "+ VenueFolder);
+            if (Data.Main != null) Data.Main.Info += (Environment.NewLine + "Folder: "+ VenueFolder);
         }
 
         internal void LoadLocalData(bool withLive = false)

@@ -12,7 +12,7 @@ namespace RenvoVel.Model
 {
     internal partial class KioskModel : IDisposable
     {
-        internal void SyncAndSaveData<T>(bool fullSync = false) 
+        internal void SyncAndSaveData<T>(bool fullSync = false, bool forWindowClosing = false) 
         {
             var fileType = GetFileType<T>();
             var sw = Stopwatch.StartNew();
@@ -31,9 +31,9 @@ namespace RenvoVel.Model
             }
             else if (fileType == FileTypes.Order)
             {
-                // Max throws on an empty sequence, so this branch needs at least one local order.
-                // The newest local LastChanged becomes the starting point for the server query.
-                var opdateOrders = GetOrders(Data.Orders.Max(x => x.LastChanged));
+                // Max of an empty list is null, and GetOrders then starts from yesterday.
+                // The newest local ModifiedDateTime becomes the starting point for the server query.
+                var opdateOrders = GetOrders(Data.Orders.Max(x => x.ModifiedDateTime));
 
                 if (opdateOrders.Any())
                     UpdateLocalListDTO(Data.Orders, opdateOrders);
@@ -127,7 +127,7 @@ namespace RenvoVel.Model
              
                 // The dictionary is rebuilt from the whole table list on every sync, not only from
                 // the changed tables. ToDictionary throws if two tables share an Id.
-                Data.TableCompositions = Data.Tables.ToDictionary(x => x.Id, x => new List<Guid?> { x.WorkingMergedTableId, x.ReservingMergedTableId  });
+                Data.TableCompositions = Data.Tables.ToDictionary(x => x.Id, x => x.ComposedTables);
 
                 // Only entities returned by this sync are mirrored into LiveTables. A matching
                 // live table is updated in place, and a new one is created when none has that Id.
@@ -200,10 +200,10 @@ namespace RenvoVel.Model
 
             try
             {
-                // Each item's LastChanged is read dynamically, and a null one counts as
+                // Each item's ModifiedDateTime is read dynamically, and a null one counts as
                 // DateTime.MinValue. On an empty list FirstOrDefault gives null, so the first sync
                 // asks for everything, the same as a forced sync.
-                var maxDateList = localList.Select(x => (((dynamic)x).LastChanged == null) ? DateTime.MinValue : ((dynamic)x).LastChanged).OrderByDescending(x => x).FirstOrDefault();
+                var maxDateList = localList.Select(x => (((dynamic)x).ModifiedDateTime == null) ? DateTime.MinValue : ((dynamic)x).ModifiedDateTime).OrderByDescending(x => x).FirstOrDefault();
 
                 // A forced sync passes a null date so that every entity is fetched again. Items
                 // are matched by Id, so this refreshes existing ones and adds missing ones but

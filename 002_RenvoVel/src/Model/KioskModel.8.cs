@@ -255,10 +255,38 @@ namespace RenvoVel.Model
 
         internal void InitTableAreas(FileAction action)
         {
+            if (action == FileAction.SaveToFile)
+            {
+                var models = Data.TableAreas.Select(x => { var m = new TableAreaModel(); SerializerHelper.Map(x, m); return m; }).ToList();
+                SaveToFile<List<TableAreaModel>>(models);
+            }
+            else if (action == FileAction.LoadFromFile)
+            {
+                LoadLocalData<TableAreaDTO>();
+            }
+            else if (action == FileAction.LoadFromServer)
+            {
+                SaveToFile<List<TableAreaModel>>(GetTableAreas());
+                LoadLocalData<TableAreaDTO>();
+            }
         }
 
         internal void InitTables(FileAction action)
         {
+            if (action == FileAction.SaveToFile)
+            {
+                var models = Data.Tables.Select(x => { var m = new VenueTableModel(); SerializerHelper.Map(x, m); return m; }).ToList();
+                SaveToFile<List<VenueTableModel>>(models);
+            }
+            else if (action == FileAction.LoadFromFile)
+            {
+                LoadLocalData<VenueTableDTO>();
+            }
+            else if (action == FileAction.LoadFromServer)
+            {
+                SaveToFile<List<VenueTableModel>>(GetTables());
+                LoadLocalData<VenueTableDTO>();
+            }
         }
 
         private string GetPath(string fileType)
@@ -624,11 +652,11 @@ namespace RenvoVel.Model
             return content;
         }
 
-        internal object Venues()
+        internal List<VenueModel> Venues()
         {
             // The server is redirected before the call, so the request goes to this gateway and
             // not to the current venue server.
-            KioskServer.RedirectServer("https://venue-gateway.example/");
+            KioskServer.RedirectServer(KioskServer.VenueGatewayUrl);
             var content = KioskServer.Get("OfficeVenues?$orderby=VenueName");
             JArray results = ToJArray(content);
             // The venue list is read with this class's serializer, which parses dates as

@@ -11,10 +11,10 @@ namespace RenvoVel.Model
     {
         /// <summary>
         /// Switches the kiosk to the given venue. Returns true when offline without force, or once
-        /// the service accepts the switch; returns false when the call throws, returns null or
-        /// reports "Error".
+        /// the service accepts the switch; returns false when the call throws or returns null, and
+        /// null when the service reports "Error" (access denied).
         /// </summary>
-        internal object SwitchVenue(dynamic selectedVenue, bool force = false)
+        internal bool? SwitchVenue(dynamic selectedVenue, bool force = false)
         {
             var venueId = selectedVenue.VenueId;
             var dataCenterName = selectedVenue.DataCenterName;
@@ -52,7 +52,7 @@ namespace RenvoVel.Model
 
             if (result.Status ==  "Error")
             {
-                return false;
+                return null;
             }
 
             // EmployeeId is optional in the reply; without it the current employee stays
@@ -71,13 +71,13 @@ namespace RenvoVel.Model
         }
         internal object CreateNewVenue(dynamic newVenue)
         {
-            KioskServer.RedirectServer("https://venue-gateway.example/");
+            KioskServer.RedirectServer(KioskServer.VenueGatewayUrl);
 
-            var venueName = newVenue.VenueName;
-            var dataCenter = newVenue.DataCenter;
-            var culture = newVenue.Culture;
-            var timeZone = newVenue.TimeZone;
-            var ownerName = newVenue.OwnerName;
+            var venueName = newVenue.NewVenueName;
+            var dataCenter = newVenue.NewVenueDataCenter;
+            var culture = newVenue.NewVenueCulture;
+            var timeZone = newVenue.NewVenueTimeZone;
+            var ownerName = newVenue.NewVenueOwnerName;
 
             // New venues are always requested with startOfflineMode set to true.
             var jObject = JObject.FromObject(new { venue = new { venueName, dataCenter, culture, timeZone, ownerName, startOfflineMode = true } });

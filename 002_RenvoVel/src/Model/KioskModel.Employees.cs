@@ -16,7 +16,7 @@ namespace RenvoVel.Model
         /// Returns one page of employees for the grid and writes the server's total match count to
         /// count, so the caller can size the pager independently of the page length.
         /// </summary>
-        internal object GetEmployeesForGrid(ref int? count, string filter, string orderBy, int? skip, int? take)
+        internal List<EmployeeDTO> GetEmployeesForGrid(ref int? count, string filter, string orderBy, int? skip, int? take)
         {
             // The filter is URL-encoded but orderBy is appended as is, so callers must pass a
             // ready OData orderby expression. A null skip or take formats as an empty value.
@@ -83,7 +83,7 @@ namespace RenvoVel.Model
             return list;
         }
 
-        internal object GetEmployee(Guid Id)
+        internal EmployeeDTO GetEmployee(Guid Id)
         {            
             var result = KioskServer.Get(String.Format("{0}({1})", EmployeesUrl, Id));
             var employee = result.ToObject<EmployeeModel>(jsonSerializer);
@@ -94,7 +94,7 @@ namespace RenvoVel.Model
             return employeeDTO;
         }
 
-        internal object GetEmployeesList(ref int? count, string filter, int take = 100)
+        internal List<EmployeeDTO> GetEmployeesList(out int? count, string filter, int take = 100)
         {
             // Single quotes are doubled to escape them inside the OData string literal before
             // URL-escaping. For example O'Neil becomes O''Neil. Results are ordered by name and

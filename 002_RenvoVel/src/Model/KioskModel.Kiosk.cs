@@ -16,7 +16,7 @@ namespace RenvoVel.Model
         /// Posts a recurring booking and returns the server's value, or null after showing an error
         /// toast.
         /// </summary>
-        internal object PostRecurringParty(JObject content)
+        internal dynamic PostRecurringParty(JObject content)
         {
             var Response = RenvoVel.Server.KioskServer.Post(PartiesUrl + "/Service.Recurring", content);
             // Only a status of exactly "Error" counts as failure; any other status returns the

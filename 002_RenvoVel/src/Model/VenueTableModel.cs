@@ -433,3 +433,33 @@ namespace RenvoVel.Model
         }
     }
 }
+
+namespace RenvoVel.Model
+{
+    /// <summary>
+    /// Table record as the server sends it and the local tables file holds it. ComposedTables
+    /// lists the tables it is made of; a basic table lists only itself.
+    /// </summary>
+    public class VenueTableModel
+    {
+        public Guid Id { get; set; }
+        public Guid? LayoutId { get; set; }
+        public bool? LayoutActive { get; set; }
+        public DateTimeOffset? ModifiedDateTime { get; set; }
+        public string Name { get; set; }
+        public string Area { get; set; }
+        public int? Left { get; set; }
+        public int? Top { get; set; }
+        public int? Width { get; set; }
+        public int? Height { get; set; }
+        public int? TableStyleId { get; set; }
+        public int? MinimumSeats { get; set; }
+        public int? MaximumSeats { get; set; }
+        public int? SeatingPattern { get; set; }
+        public bool? IsExcluded { get; set; }
+        public Guid? TableAreaId { get; set; }
+        public List<Guid?> ComposedTables { get; set; }
+        public string Notes { get; set; }
+        public string Nicknames { get; set; }
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Formatting;
@@ -17,7 +18,12 @@ namespace RenvoVel.Server
 {
     static class KioskServer
     {
-        internal const string SERVERURL = "https://gateway.example/";
+        /// <summary>
+        /// The account server and the venue gateway, read from App.config appSettings; a run or a
+        /// test may set them to another server.
+        /// </summary>
+        internal static string SERVERURL { get; set; } = ConfigurationManager.AppSettings["ServerUrl"] ?? "https://gateway.example/";
+        internal static string VenueGatewayUrl { get; set; } = ConfigurationManager.AppSettings["VenueGatewayUrl"] ?? "https://venue-gateway.example/";
 
         internal static HttpClient Client = new HttpClient();
         internal static string Token = null;
@@ -156,9 +162,9 @@ namespace RenvoVel.Server
         /// This replaces the client only when the address changes. It copies the current Token onto
         /// the new client so that authenticated calls keep working.
         /// </summary>
-        internal static void RedirectServer(string serverUrl = SERVERURL)
+        internal static void RedirectServer(string serverUrl = null)
         {
-            var uri = new Uri(serverUrl);
+            var uri = new Uri(serverUrl ?? SERVERURL);
             if (Client.BaseAddress != uri)
             {
                 Client = new HttpClient();
@@ -169,7 +175,7 @@ namespace RenvoVel.Server
             }
         }
 
-        internal static object Get(string url)
+        internal static dynamic Get(string url)
         {
             HttpResponseMessage response = Client.GetAsync(url).Result;
             return Response(response);
@@ -187,19 +193,19 @@ namespace RenvoVel.Server
             return Response(response);
         }
 
-        internal static object Post(string url, JObject content)
+        internal static dynamic Post(string url, JObject content)
         {
             HttpResponseMessage response = Task.Run(async () => await Client.PostAsJsonAsync(url, content)).Result;
             return Response(response);
         }
 
-        internal static object Put(string url, JObject content)
+        internal static dynamic Put(string url, JObject content)
         {
             var response = Client.PutAsJsonAsync(url, content).Result;
             return Response(response);
         }
 
-        internal static object Delete(string url)
+        internal static dynamic Delete(string url)
         {
             HttpResponseMessage response = Client.DeleteAsync(url).Result;
             return Response(response);

@@ -5,13 +5,10 @@ namespace RenvoVel.View
 {
     /// <summary>
     /// Interaction logic for eventpartiesview.xaml
+    /// Merged: this class repeated EventPartiesView (EventPartiesView.2.xaml.cs), whose constructor
+    /// is the one kept.
     /// </summary>
-    public partial class bView : UserControl
+    public partial class EventPartiesView : UserControl
     {
-        public bView()
-        {
-            // Loads the XAML layout; named elements stay null until this runs.
-            InitializeComponent();
-        }
     }
 }

@@ -60,7 +60,7 @@ namespace RenvoVel.ViewModel
       // Promoters and statuses for the filter lists load in the background, so the lists may be
       // empty at first.
       Task.Factory.StartNew(() => {
-        Promoters = _model.GetEmployees((long)EmployeeTypes.Promoter);
+        Promoters = _model.GetEmployees((long)EmployeeGroups.Promoter);
         PartyStatuses = _model.Data.Metadata.PartyStatuses;
       });
 
@@ -281,7 +281,7 @@ namespace RenvoVel.ViewModel
       }
       //passed slider params
       var SliderParams = JObject.FromObject(new { VenueEvent = _venueEvent });
-      App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int)SliderType.PartyDetails, EntityId = partyId, SliderParams = SliderParams });
+      App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int)SliderTypes.PartyDetails, EntityId = partyId, SliderParams = SliderParams });
     }));
     #endregion
     #region Validation

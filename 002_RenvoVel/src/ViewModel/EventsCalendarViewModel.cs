@@ -106,7 +106,7 @@ namespace RenvoVel.ViewModel
             // Only a new event gets a default date; an existing one is opened by its Id with no
             // parameters.
             JObject jParams = evntId == null ? JObject.FromObject(new { Default_EventDate = dayDTO.Date }) : null;
-            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int) Enums.Slider.EditEvent, EntityId = evntId, SliderParams = jParams });
+            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int) SliderTypes.EventDetails, EntityId = evntId, SliderParams = jParams });
         }
 
         #endregion

@@ -43,7 +43,7 @@ namespace RenvoVel.ViewModel
             else if (lwDto.Type == null && lwDto.Value != null && lwDto.Value != "[]")
             {
                 IsWizardArrMode = true;
-                _wizardArr = JArray.Parse(lwDto.Value);
+                _wizardArr = JArray.Parse(lwDto.Value.ToString());
                 _wizardArrIndex = 0;
                 type = "" + _wizardArr[0];
 

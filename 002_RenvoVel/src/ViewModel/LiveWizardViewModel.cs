@@ -39,7 +39,7 @@ namespace RenvoVel.ViewModel
         private bool _setFocusPhone;
 
         private object _wizardItems;
-        private object _wizardSelectedItem;
+        private dynamic _wizardSelectedItem;
 
         private List<WizardSize> _sizeList;
         private List<WizardDate> _dateList;
@@ -82,6 +82,8 @@ namespace RenvoVel.ViewModel
 
             // Any "Live Slider" message reopens or refreshes this wizard through LiveSlider.
             App.Messenger.Register<LiveWizardDTO>("Live Slider", x => LiveSlider(x));
+            // An employee added from the booked-by step's New shows once these lists are rebuilt.
+            App.Messenger.Register("Notify Employees", () => { _referrerList = null; _bookedByList = null; });
 
             // UpdatePatrons starts empty rather than null, so callers can add to it at once.
             UpdatePatrons = new List<PatronDTO>();

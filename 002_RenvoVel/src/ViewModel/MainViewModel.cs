@@ -1,11 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Threading;
+using MvvmFoundation.Wpf;
+using Newtonsoft.Json.Linq;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.ViewModel;
 using File = System.IO.File;
@@ -14,6 +20,243 @@ namespace RenvoVel.ViewModel
 {
    internal partial class MainViewModel : BaseViewModel
    {
+      /// <summary>
+      /// Holds one main page model per type, built once and reused when its tab is opened again.
+      /// </summary>
+      private readonly Dictionary<Type, ObservableObject> _viewModelsCollection = new Dictionary<Type, ObservableObject>();
+      private ObservableCollection<ObservableObject> _viewModels;
+      private string _header;
+      private string _info;
+      private string _activeTab;
+      private RelayCommand<string> _setActivePageCommand;
+
+      /// <summary>
+      /// Built by the page builder on a worker thread once a venue is selected. The venue's local
+      /// data is loaded first (it reports into Info through Data.Main), so the slider view models
+      /// built next read its metadata.
+      /// </summary>
+      public MainViewModel(KioskModel model)
+      {
+         _model = model;
+         _model.Data.Main = this;
+         _model.InitSwitchVenue();
+
+         PartyDetailsVM = new PartyDetailsViewModel(model);
+         PatronDetailsVM = new PatronDetailsViewModel(model);
+         EventDetailsVM = new EventDetailsViewModel(model);
+         PartyTablesVM = new PartyTablesViewModel(model);
+         EmployeeDetailsVM = new EmployeeDetailsViewModel(model);
+         AuditTrailVM = new AuditTrailViewModel(model);
+         PartyActivitiesVM = new PartyActivitiesViewModel(model);
+         EmployeePermissionsVM = new EmployeePermissionsViewModel(model);
+         ReportGeneratorVM = new ReportGeneratorViewModel(model);
+         RecurringPartyVM = new RecurringPartyViewModel(model);
+         SearchPatronVM = new SearchPatronViewModel(model);
+
+         RegisterSliders();
+         RegisterUpdates();
+      }
+
+      /// <summary>
+      /// Opens the tab used last (kept by SetLastView), or the events tab the first time.
+      /// </summary>
+      public override void OnAdded()
+      {
+         SetActivePage(_model.Data.SystemSettings.LastView?.Module ?? App.ApplicationPageEnum.Events.ToString());
+      }
+
+      #region Properties
+
+      public PartyDetailsViewModel PartyDetailsVM { get; private set; }
+      public PatronDetailsViewModel PatronDetailsVM { get; private set; }
+      public EventDetailsViewModel EventDetailsVM { get; private set; }
+      public PartyTablesViewModel PartyTablesVM { get; private set; }
+      public EmployeeDetailsViewModel EmployeeDetailsVM { get; private set; }
+      public AuditTrailViewModel AuditTrailVM { get; private set; }
+      public PartyActivitiesViewModel PartyActivitiesVM { get; private set; }
+      public EmployeePermissionsViewModel EmployeePermissionsVM { get; private set; }
+      public ReportGeneratorViewModel ReportGeneratorVM { get; private set; }
+      public RecurringPartyViewModel RecurringPartyVM { get; private set; }
+      public SearchPatronViewModel SearchPatronVM { get; private set; }
+
+      /// <summary>
+      /// Open slider panels as a stack: the last one is on top, and CloseSlider removes it.
+      /// </summary>
+      public ObservableCollection<ObservableObject> Sliders { get; } = new ObservableCollection<ObservableObject>();
+
+      public ObservableCollection<JObject> Toasts => _model.Data.Toasts;
+
+      public string Header
+      {
+         get { return _header; }
+         set
+         {
+            _header = value;
+            RaisePropertyChanged(() => Header);
+         }
+      }
+
+      public string Info
+      {
+         get { return _info; }
+         set
+         {
+            _info = value;
+            RaisePropertyChanged(() => Info);
+         }
+      }
+
+      public string ActiveTab
+      {
+         get { return _activeTab; }
+         set
+         {
+            _activeTab = value;
+            RaisePropertyChanged(() => ActiveTab);
+         }
+      }
+
+      /// <summary>
+      /// The main page model shown, at index 0.
+      /// </summary>
+      public ObservableCollection<ObservableObject> ViewModels
+      {
+         get
+         {
+            if (_viewModels == null)
+               _viewModels = new ObservableCollection<ObservableObject>();
+            return _viewModels;
+         }
+      }
+
+      /// <summary>
+      /// The parameter is the main page's name in ApplicationPageEnum, e.g. "Settings".
+      /// </summary>
+      public ICommand SetActivePageCommand
+      {
+         get
+         {
+            return _setActivePageCommand ?? (_setActivePageCommand = new RelayCommand<string>(page =>
+            {
+               SetActivePage(page);
+            }));
+         }
+      }
+
+      #endregion
+
+      #region Main pages
+
+      /// <summary>
+      /// Ignored while a slider is open. A name that is no page only shows a system notice.
+      /// </summary>
+      private void SetActivePage(string page)
+      {
+         if (_model.IsSliderOpen)
+            return;
+
+         App.ApplicationPageEnum value;
+         if (!Enum.TryParse(page, out value))
+         {
+            _model.AddToast(page, ToastsTypes.SystemToast);
+            return;
+         }
+         ActivePage = value;
+         ActiveTab = page;
+         SetLastView(page);
+      }
+
+      private App.ApplicationPageEnum ActivePage
+      {
+         set
+         {
+            if (ViewModels.Count > 0)
+            {
+               var viewModel = ViewModels[0] as BaseViewModel;
+               if (viewModel.AllowViewModelChange)
+               {
+                  UnloadPage();
+                  LoadPage(value);
+               }
+               else
+                  DialogService.ShowMessage("You cannot change views!!!");
+            }
+            else
+            {
+               UnloadPage();
+               LoadPage(value);
+            }
+         }
+      }
+
+      /// <summary>
+      /// The type needs a constructor that takes the KioskModel; one instance per type is cached.
+      /// </summary>
+      private ObservableObject ViewModelBuilder(Type type)
+      {
+         if (!_viewModelsCollection.ContainsKey(type))
+            _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
+         return _viewModelsCollection[type];
+      }
+
+      private void LoadPage(App.ApplicationPageEnum page)
+      {
+         var task = Task.Run(() =>
+         {
+            switch (page)
+            {
+               case App.ApplicationPageEnum.Settings:
+                  return ViewModelBuilder(typeof(SettingsViewModel));
+               case App.ApplicationPageEnum.Patrons:
+                  return ViewModelBuilder(typeof(PatronsViewModel));
+               case App.ApplicationPageEnum.Events:
+                  return ViewModelBuilder(typeof(EventsViewModel));
+               case App.ApplicationPageEnum.Team:
+                  return ViewModelBuilder(typeof(TeamViewModel));
+               case App.ApplicationPageEnum.Reports:
+                  return ViewModelBuilder(typeof(ReportGeneratorViewModel));
+               case App.ApplicationPageEnum.TopPage:
+                  return ViewModelBuilder(typeof(TopPageMainViewModel));
+               case App.ApplicationPageEnum.TablesSettings:
+                  return ViewModelBuilder(typeof(TablesLayoutViewModel));
+               default:
+                  return null;
+            }
+         });
+
+         task.ContinueWith(task1 =>
+         {
+            if (task1.Result == null)
+               return;
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
+            {
+               ((BaseViewModel)task1.Result).OnAdded();
+               ViewModels.Add(task1.Result);
+            }));
+         });
+      }
+
+      /// <summary>
+      /// Cached page models are kept, not disposed, so a return visit reuses them.
+      /// </summary>
+      private void UnloadPage()
+      {
+         if (ViewModels.Count == 0)
+            return;
+         var viewModel = ViewModels[0] as BaseViewModel;
+         if (viewModel == null)
+            return;
+         viewModel.OnRemoved();
+         if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+         {
+            viewModel.Dispose();
+            viewModel = null;
+         }
+         ViewModels.Clear();
+      }
+
+      #endregion
+
       private void RegisterSliders()
       {
          // Handles "Open Slider" messages. Type picks the panel (1 to 11); any other value is

@@ -781,7 +781,7 @@ namespace RenvoVel.ViewModel
                     var sliderParams = JObject.FromObject(new { Operation = 2 });
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = (int)SlidersType.AuditTrail,
+                        Type = (int)SliderTypes.AuditTrail,
                         EntityId = patron.Id,
                         SliderParams = sliderParams
                     });
@@ -804,7 +804,7 @@ namespace RenvoVel.ViewModel
                     var sliderParams = JObject.FromObject(new { ReportId = 3, PatronId = orgPatron.Id, PatronName = orgPatron.Name });
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = (int)SlidersType.Report,
+                        Type = (int)SliderTypes.ReportGenerator,
                         SliderParams = sliderParams
                     });
                 }));
@@ -828,7 +828,7 @@ namespace RenvoVel.ViewModel
                     }
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = (int)SlidersType.PartyDetails,
+                        Type = (int)SliderTypes.PartyDetails,
                         EntityId = partyId
                     });
                 }));

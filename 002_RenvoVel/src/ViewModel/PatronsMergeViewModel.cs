@@ -536,7 +536,7 @@ namespace RenvoVel.ViewModel
             // With "edit", the merged record is opened under the target's id.
             if (edit)
             {
-                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = (int)SliderEnums.Patron, EntityId = intoId });
+                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = (int)SliderTypes.PatronDetails, EntityId = intoId });
             }
         }
 

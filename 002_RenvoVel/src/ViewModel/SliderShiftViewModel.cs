@@ -19,7 +19,7 @@ namespace RenvoVel.ViewModel
 {
     class SliderShiftViewModel : ValidatableViewModelBase
     {       
-        EventShiftModel _shift;
+        EventShiftDTO _shift;
         JArray _startHours;
         JArray _endHours;
         JObject _selectedStartHour;
@@ -38,7 +38,7 @@ namespace RenvoVel.ViewModel
             // Seat lengths skip the first hour entry and offer at most the next 20.
             SeatHours = new JArray(((IEnumerable<JToken>)_model.HoursList).Skip(1).Take(20));
         }
-        public void Init(EventShiftModel shift)
+        public void Init(EventShiftDTO shift)
         {
             _shift = shift;            
             // SeatDuration holds a JSON array of objects with From, To and Value. If Value is

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MvvmFoundation.Wpf;
+using Newtonsoft.Json.Linq;
 using RenvoVel.ViewModel;
 
 namespace RenvoVel.Helpers.Controls
@@ -10,7 +11,7 @@ namespace RenvoVel.Helpers.Controls
     /// <summary>
     /// This is the ViewModel for the message box dialog
     /// </summary>
-    class MessageBoxViewModel : BaseViewModel
+    class MessageBoxKioskViewModel : BaseViewModel
     {
         /// <summary>
         /// Created only in auto-hide mode; otherwise stays null.
@@ -25,6 +26,7 @@ namespace RenvoVel.Helpers.Controls
 
         RelayCommand _clickedYesCommand;
         RelayCommand _clickedNoCommand;
+        RelayCommand<JObject> _clickedButtonCommand;
 
         #endregion Data
         #region Public Properties
@@ -84,13 +86,30 @@ namespace RenvoVel.Helpers.Controls
             }
         }
 
+        /// <summary>
+        /// The request shown; the clicked button is stored in its ResultButton.
+        /// </summary>
+        public DialogDTO Dto { get; private set; }
+
         #endregion Public Properties
 
         #region Constructor
         /// <summary>
+        /// Shows the request's message with its buttons; a request without buttons hides itself.
+        /// </summary>
+        public MessageBoxKioskViewModel(DialogDTO dto)
+        {
+            Dto = dto;
+            Message = dto.Message;
+            VisualStateName = "OkState";
+            if (dto.Buttons == null || dto.Buttons.Count == 0)
+                SetAutoHideMode();
+        }
+
+        /// <summary>
         /// Initializes a new instance of the MessageBoxViewModel class
         /// </summary>
-        public MessageBoxViewModel(object newParams)
+        public MessageBoxKioskViewModel(object newParams)
         {
             if (newParams is MessageBoxDialogParams)
             {
@@ -156,6 +175,22 @@ namespace RenvoVel.Helpers.Controls
             {
                 return _clickedNoCommand
                     ?? (_clickedNoCommand = new RelayCommand(() => DialogResult = false));
+            }
+        }
+
+        /// <summary>
+        /// The parameter is one of Dto.Buttons; it becomes Dto.ResultButton and closes the box.
+        /// </summary>
+        public ICommand ClickedButtonCommand
+        {
+            get
+            {
+                return _clickedButtonCommand
+                    ?? (_clickedButtonCommand = new RelayCommand<JObject>(button =>
+                    {
+                        Dto.ResultButton = button;
+                        DialogResult = Dto.Result;
+                    }));
             }
         }
         #endregion Commands

@@ -1,0 +1,10 @@
+namespace RenvoVel.Helpers
+{
+    /// <summary>
+    /// The LiveEventTypeId of a "Notify Live ViewModel" message.
+    /// </summary>
+    enum LiveEventType
+    {
+        SelectParty = 1
+    }
+}
