@@ -34,6 +34,20 @@ namespace MvvmValidation
         }
 
         /// <summary>
+        /// A required value is invalid when it is null or an empty string. An instance method, as
+        /// callers without the MvvmValidation namespace in scope call it too.
+        /// </summary>
+        public void AddRequiredRule(Expression<Func<object>> target, string errorMessage)
+        {
+            var getValue = target.Compile();
+            AddRule(target, () =>
+            {
+                var value = getValue();
+                return RuleResult.Assert(value != null && !(value is string text && text.Length == 0), errorMessage);
+            });
+        }
+
+        /// <summary>
         /// Runs the rules of one property and returns that property's errors.
         /// </summary>
         public ValidationResult Validate(Expression<Func<object>> target)

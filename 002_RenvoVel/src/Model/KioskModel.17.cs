@@ -24,7 +24,7 @@ namespace RenvoVel.Model
                 // Adding the toast and starting its close timer are marshalled to the UI thread,
                 // so AddToast can be called from any thread. The timer starts only once the toast
                 // is in the list, so it cannot look for an Id that is not there yet.
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                ShowOnUiThread(new Action(() =>
                 {
                     Data.Toasts.Add(toast);
                     CloseToastTimer(ID);
@@ -33,6 +33,16 @@ namespace RenvoVel.Model
             catch
             {
             }
+        }
+
+        /// <summary>
+        /// Kept apart from AddToast, so that without WPF (the model run under Mono) the failure to
+        /// load it is thrown here and caught there.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowOnUiThread(Action action)
+        {
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         public void CloseSlider(string notifyColleaguesMsg = null, dynamic result = null)

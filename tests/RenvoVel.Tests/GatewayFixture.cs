@@ -1,0 +1,71 @@
+using System;
+using System.Dynamic;
+using System.IO;
+using System.Linq;
+using RenvoVel.Model;
+using RenvoVel.Server;
+using RenvoVelGateway;
+using Xunit;
+
+// KioskServer keeps its address and token in static fields: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RenvoVel.Tests
+{
+    /// <summary>
+    /// Starts the gateway stand-in in-process on a free loopback port, points the kiosk's server
+    /// settings at it and keeps the local store in a temporary XDG_DATA_HOME.
+    /// </summary>
+    public sealed class GatewayFixture : IDisposable
+    {
+        public readonly Gateway Gateway = new Gateway();
+        public readonly string DataHome = Path.Combine(Path.GetTempPath(), "renvovel-" + Guid.NewGuid().ToString("N"));
+        int _phones;
+
+        public GatewayFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+            Gateway.Log = _ => { };
+            var baseUrl = Gateway.Start();
+            KioskServer.SERVERURL = baseUrl;
+            KioskServer.VenueGatewayUrl = baseUrl;
+        }
+
+        /// <summary>A device registered and logged in the way LoginViewModel does it.</summary>
+        internal KioskModel NewDevice()
+        {
+            var phone = "0501" + (++_phones).ToString("000000");
+            var model = new KioskModel();
+            model.RegisterDevice(phone);
+            dynamic verified = model.VerifyDevice(phone, Gateway.PendingCode(phone));
+            model.Data.System.TokenJWT = (string)verified.Token;
+            model.Data.System.PhoneNumber = phone;
+            model.Login();
+            return model;
+        }
+
+        /// <summary>A device switched to a new venue, the way VenuesViewModel does it.</summary>
+        internal KioskModel NewVenue(string name = "Venue")
+        {
+            var model = NewDevice();
+            dynamic venue = new ExpandoObject();
+            venue.NewVenueName = name + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            venue.NewVenueDataCenter = "Dev000";
+            venue.NewVenueCulture = "en-us";
+            // A time zone id this machine knows (Mono on Linux reads IANA ids).
+            venue.NewVenueTimeZone = "Asia/Jerusalem";
+            venue.NewVenueOwnerName = "Owner";
+            model.CreateNewVenue(venue);
+            model.Data.System.SelectedVenue = model.Venues().Single(v => v.VenueName == (string)venue.NewVenueName);
+            Assert.True(model.SwitchVenue(model.Data.System.SelectedVenue, false));
+            return model;
+        }
+
+        public void Dispose()
+        {
+            Gateway.Stop();
+            if (Directory.Exists(DataHome))
+                Directory.Delete(DataHome, true);
+        }
+    }
+}
