@@ -122,9 +122,10 @@ namespace RenvoVelGateway
                 client.Polls++;
                 try
                 {
-                    while (!connect && !client.Aborted && client.Pending.Count == 0 && DateTime.UtcNow < until)
+                    // Waits in slices of a second so that a stopped gateway lets its polls go.
+                    while (!connect && !client.Aborted && client.Pending.Count == 0 && DateTime.UtcNow < until && listener != null)
                     {
-                        Monitor.Wait(hubLock, until - DateTime.UtcNow);
+                        Monitor.Wait(hubLock, TimeSpan.FromTicks(Math.Min((until - DateTime.UtcNow).Ticks, TimeSpan.TicksPerSecond)));
                     }
                 }
                 finally

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
@@ -31,11 +32,28 @@ namespace RenvoVel.Tests
             KioskServer.VenueGatewayUrl = baseUrl;
         }
 
+        /// <summary>
+        /// A kiosk model with the globals MainWindowViewModel.InitDataGlobals sets at start (that
+        /// view model needs a WPF application).
+        /// </summary>
+        internal static KioskModel NewKiosk()
+        {
+            var model = new KioskModel();
+            var globals = (IDictionary<string, object>)model.Data.Globals;
+            foreach (var name in new[] { "AppVersion", "IsFullScreen", "LoadingLive", "IsLive", "Clock", "IsBroadcastSync", "IsSync", "IsOfflineMode",
+                "LastKeepAlive", "SyncRequestDateTime", "SyncLogDateTime", "SyncDoneDateTime", "SyncBroadcastDateTime", "DeviceId",
+                "SyncDataTimerStatus", "SyncDataTimerDateTime", "HubStatus" })
+                globals[name] = null;
+            globals["OpenWindows"] = 0;
+            globals["AppVersion"] = "1.0.0";
+            return model;
+        }
+
         /// <summary>A device registered and logged in the way LoginViewModel does it.</summary>
         internal KioskModel NewDevice()
         {
             var phone = "0501" + (++_phones).ToString("000000");
-            var model = new KioskModel();
+            var model = NewKiosk();
             model.RegisterDevice(phone);
             dynamic verified = model.VerifyDevice(phone, Gateway.PendingCode(phone));
             model.Data.System.TokenJWT = (string)verified.Token;

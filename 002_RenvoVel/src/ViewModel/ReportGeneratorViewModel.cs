@@ -66,6 +66,17 @@ namespace RenvoVel.ViewModel
             IsBusy = false;
         }
 
+        /// <summary>
+        /// Closes the slider; on the Reports page (not a slider) there is nothing to close.
+        /// </summary>
+        public override void OnClosing()
+        {
+            if (_model.Data.Main.Sliders.Contains(this))
+            {
+                _model.CloseSlider();
+            }
+        }
+
         public Dictionary<string, int> ReportTypesList { get; }
 
         public ReportInfoDTO Report
@@ -157,20 +168,26 @@ namespace RenvoVel.ViewModel
                 PatronId = _patronId
             }, Report.jsonSerializer);
 
-            var result = _model.PostReports(content) as JObject;
-
-            Report.ReportState = result != null && (string)result["Status"] != "Error";
-            if (Report.ReportState == true)
+            try
             {
-                Report.ReportId = (Guid?)result["ReportId"];
-                Report.ReportName = (string)result["ReportName"];
-                Report.TimeStamp = (DateTime?)result["TimeStamp"];
-                Report.Count = (int?)result["Count"];
-                Report.Duration = (TimeSpan?)result["Duration"];
-            }
-            RaisePropertyChanged(() => Report);
+                var result = _model.PostReports(content) as JObject;
 
-            IsBusy = false;
+                Report.ReportState = result != null && (string)result["Status"] != "Error";
+                if (Report.ReportState == true)
+                {
+                    Report.ReportId = (Guid?)result["ReportId"];
+                    Report.ReportName = (string)result["ReportName"];
+                    Report.TimeStamp = (DateTime?)result["TimeStamp"];
+                    Report.Count = (int?)result["Count"];
+                    Report.Duration = (TimeSpan?)result["Duration"];
+                }
+                RaisePropertyChanged(() => Report);
+            }
+            finally
+            {
+                // A server that cannot be reached leaves the page usable for another try.
+                IsBusy = false;
+            }
         }
     }
 }

@@ -1,0 +1,77 @@
+using System;
+using System.Dynamic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using RenvoVel.Model;
+using RenvoVel.Server;
+using Xunit;
+
+namespace RenvoVel.Tests
+{
+    // J1 device registration and login, J2 venues, and the gateway's query paths, through
+    // KioskModel against the in-process gateway.
+    public class LoginAndVenuesTests : IClassFixture<GatewayFixture>
+    {
+        readonly GatewayFixture fixture;
+
+        public LoginAndVenuesTests(GatewayFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void J1_RegisterVerifyLogin_KeepsTokenInSystemAndLocalStore()
+        {
+            var model = fixture.NewDevice();
+            Assert.False(string.IsNullOrEmpty(model.Data.System.Token));
+            Assert.Equal(KioskServer.Token, model.Data.System.Token);
+
+            model.SyncAndSaveData<SystemModel>(false);
+            var again = GatewayFixture.NewKiosk();
+            Assert.Equal(model.Data.System.Token, again.Data.System.Token);
+            Assert.Equal(model.Data.System.TokenJWT, again.Data.System.TokenJWT);
+        }
+
+        [Fact]
+        public void J1_WrongCode_GetsGatewayErrorAndNoToken()
+        {
+            var model = GatewayFixture.NewKiosk();
+            model.RegisterDevice("0549999999");
+            dynamic result = model.VerifyDevice("0549999999", "000000" == fixture.Gateway.PendingCode("0549999999") ? "111111" : "000000");
+            Assert.Equal("Error", (string)result.Status);
+            Assert.Contains("Invalid code", (string)result.Message);
+            Assert.Null(model.Data.System.TokenJWT);
+            Assert.Null(model.Data.System.Token);
+        }
+
+        [Fact]
+        public void J2_CreateListSwitchVenue()
+        {
+            var model = fixture.NewVenue("Harbour");
+            var venue = model.Data.System.SelectedVenue;
+            Assert.Equal(venue.VenueId, model.Data.VenueGuid);
+            Assert.Contains(model.Venues(), v => v.VenueId == venue.VenueId);
+
+            dynamic unknown = new ExpandoObject();
+            unknown.VenueId = Guid.NewGuid();
+            unknown.DataCenterName = "Dev000";
+            unknown.VenueOpenApiUrl = venue.VenueOpenApiUrl;
+            bool? switched = model.SwitchVenue(unknown, false);
+            Assert.NotEqual(true, switched);
+        }
+
+        [Fact]
+        public void GridQuery_FiltersSortsAndPagesPatrons()
+        {
+            var model = fixture.NewVenue("Grid");
+            foreach (var name in new[] { "Noa Cohen", "Avi Cohen", "Dan Levi", "Tal Cohen" })
+                model.PostPatron(JObject.FromObject(new { Name = name, PhoneNumber = "050" + name.Length }));
+
+            int? count = null;
+            var page = model.GetPatronsForGrid(ref count, "contains(Name,'Cohen')", "Name desc", 1, 2);
+            Assert.Equal(3, count);
+            Assert.Equal(new[] { "Noa Cohen", "Avi Cohen" }, page.Select(p => p.Name));
+        }
+    }
+}
