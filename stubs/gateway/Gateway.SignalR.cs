@@ -76,10 +76,6 @@ namespace RenvoVelGateway
 
         object Negotiate(Call c)
         {
-            if (c.Q("transport") != null && c.Q("transport") != "longPolling")
-            {
-                throw Error(400, "Protocol error: Unknown transport.");
-            }
             var client = new HubClient { ConnectionId = Guid.NewGuid().ToString(), Token = NewToken(), VenueId = Venue(c).VenueId };
             lock (hubLock)
             {

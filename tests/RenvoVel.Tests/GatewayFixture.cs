@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
@@ -26,6 +28,9 @@ namespace RenvoVel.Tests
         public GatewayFixture()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+            // The culture MainWindowViewModel.SetCultureInfo sets, which ResourcesHelper reads.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-us");
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us");
             Gateway.Log = _ => { };
             var baseUrl = Gateway.Start();
             KioskServer.SERVERURL = baseUrl;

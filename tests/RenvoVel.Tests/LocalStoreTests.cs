@@ -11,9 +11,7 @@ using Xunit;
 namespace RenvoVel.Tests
 {
     // The kiosk's local store (issue 3): what a KioskModel saves, a new KioskModel loads back, from
-    // encrypted files under a temporary XDG_DATA_HOME. Tests that set XDG_DATA_HOME share one
-    // collection, so they never run at the same time.
-    [Collection("XDG_DATA_HOME")]
+    // encrypted files under a temporary XDG_DATA_HOME.
     public class LocalStoreTests : IDisposable
     {
         readonly string home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Windows;
+using System.Xml.Linq;
 
 namespace RenvoVel.Helpers
 {
@@ -20,9 +23,33 @@ namespace RenvoVel.Helpers
             catch (FileNotFoundException)
             {
                 // The WPF assemblies are absent (the model run under Mono), so there is no
-                // application to ask.
-                return null;
+                // application to ask: the same dictionary is read from its copy embedded in the
+                // assembly, for the thread's UI culture (set from the system's CultureInfo).
+                return FromEmbeddedDictionary(key);
             }
+        }
+
+        static readonly Dictionary<string, Dictionary<string, string>> Dictionaries = new Dictionary<string, Dictionary<string, string>>();
+
+        private static string FromEmbeddedDictionary(string key)
+        {
+            var culture = Thread.CurrentThread.CurrentUICulture.Name.ToLowerInvariant();
+            Dictionary<string, string> dictionary;
+            lock (Dictionaries)
+            {
+                if (!Dictionaries.TryGetValue(culture, out dictionary))
+                {
+                    Dictionaries[culture] = dictionary = new Dictionary<string, string>();
+                    using (var stream = typeof(ResourcesHelper).Assembly.GetManifestResourceStream("RenvoVel.Localization." + culture + ".xaml"))
+                    {
+                        if (stream != null)
+                            foreach (var entry in XDocument.Load(stream).Root.Elements())
+                                dictionary[(string)entry.Attribute(XName.Get("Key", "http://schemas.microsoft.com/winfx/2006/xaml"))] = entry.Value;
+                    }
+                }
+            }
+            dictionary.TryGetValue(key, out var value);
+            return value;
         }
 
         /// <summary>

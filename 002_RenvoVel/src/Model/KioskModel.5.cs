@@ -239,11 +239,11 @@ namespace RenvoVel.Model
                     _hourList = new JArray();
 
                     var i = 0;
-                    // Quarter-hour steps give 96 entries, where value is the index (0 → 00:00, 1 →
+                    // Quarter-hour steps give 96 entries, where Id is the index (0 → 00:00, 1 →
                     // 00:15, … 95 → 23:45).
                     for (double f = 0d; f < 24d; f += 0.25d)
                     {
-                        _hourList.Add(JObject.FromObject(new { value = i++, text = TimeSpan.FromHours(f).ToString(@"hh\:mm") }));
+                        _hourList.Add(JObject.FromObject(new { Id = i++, Hour = TimeSpan.FromHours(f).ToString(@"hh\:mm") }));
                     }
                 }
 
