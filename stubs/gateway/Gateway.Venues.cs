@@ -40,7 +40,9 @@ namespace RenvoVelGateway
                 Insert(data, "VenueEmployees", new JObject(
                     new JProperty("Name", (string)venue["ownerName"] ?? c.Phone),
                     new JProperty("PhoneNumber", c.Phone),
-                    new JProperty("IsActive", true)), c);
+                    new JProperty("IsActive", true),
+                    // Every right (Y) at each of the 130 positions of the kiosk's permission string.
+                    new JProperty("Permissions", new string('Y', 130))), c);
                 Log("Venue created: " + name + " (" + data.VenueId + ")");
                 return new JObject(new JProperty("PrivateCode", "VenueCreated"), new JProperty("VenueId", data.VenueId.ToString()));
             });

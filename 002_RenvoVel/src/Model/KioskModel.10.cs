@@ -279,8 +279,9 @@ namespace RenvoVel.Model
 
 		internal object DeleteMetadata(string id, JObject content)
 		{
-			// Same URL shape as PutMetadata; content is used only for its ItemId and is not sent.
-			string uri = string.Format("VenueMetadata({0})?metadata={1}", content["ItemId"], id);
+			// Same URL shape as PutMetadata; content is used only for its ItemId (MetadataItemId in
+			// the section-3 shape NotificationDTO.ToServerModel builds) and is not sent.
+			string uri = string.Format("VenueMetadata({0})?metadata={1}", content["ItemId"] ?? content["MetadataItemId"], id);
 
 			object response = KioskServer.Delete(uri);
 

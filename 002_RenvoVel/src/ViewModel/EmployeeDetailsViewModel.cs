@@ -182,12 +182,12 @@ namespace RenvoVel.ViewModel
             set
             {
                 employee.Role = value;
-                // Picking a role resets permissions to "N" plus the role value (role Value 3 gives
-                // "N3"). This replaces anything set in the permissions panel. Clearing the role
-                // keeps the previous string.
+                // Picking a role resets permissions to "N" plus the role value, filled with "N" to the
+                // full permission length (role Value "YR" gives "NYRN...N"). This replaces anything
+                // set in the permissions panel. Clearing the role keeps the previous string.
                 if (employee.Role != null)
                 {
-                    employee.Permissions = "N" + employee.Role.Value;
+                    employee.Permissions = ("N" + employee.Role.Value).PadRight(PermissionTypes.PermissionsLength, 'N');
                 }
                 RaisePropertyChanged(() => SelectedRole);
                 Validator.Validate(() => SelectedRole);
@@ -442,7 +442,7 @@ namespace RenvoVel.ViewModel
             if (employee.IsNew == true) return;
             var sliderParams = JObject.FromObject(new
             {
-                type = 5
+                From = 5
             });
             App.Messenger.NotifyColleagues("Open Slider", new SliderDTO()
             {
@@ -463,8 +463,8 @@ namespace RenvoVel.ViewModel
                 return;
             }
             // Role is non-null here because its required rule has just passed. Example: no saved
-            // permissions and role Value 3 gives "N3".
-            var permissionString = employee.Permissions ?? "N" + employee.Role.Value;
+            // permissions and role Value "YR" gives "NYRN...N" of the full permission length.
+            var permissionString = employee.Permissions ?? ("N" + employee.Role.Value).PadRight(PermissionTypes.PermissionsLength, 'N');
             var sliderParams = JObject.FromObject(new
             {
                 Permissions = permissionString

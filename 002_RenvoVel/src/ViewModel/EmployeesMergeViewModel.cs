@@ -471,7 +471,8 @@ namespace RenvoVel.ViewModel
             {
                 return _showDetailsCommand ?? (_showDetailsCommand = new RelayCommand<EmployeeDTO>(employee =>
                 {
-
+                    // Opens the employee's details slider, as the employees grid does.
+                    App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = 5, EntityId = employee?.Id });
                 }));
             }
         }

@@ -92,10 +92,9 @@ namespace RenvoVel.ViewModel
                         Role = _model.Data.Metadata.EmployeeRoles.FirstOrDefault(x => x.Id == roleId),
                         IsNew = true
                     };
-                    if (employee.Role != null)
-                    {
-                        employee.Permissions = "N" + employee.Role.Value;
-                    }
+                    // As picking the role in the employee details does; a row whose role is unknown
+                    // gets no rights, so every saved employee has a full permission string.
+                    employee.Permissions = ("N" + employee.Role?.Value).PadRight(PermissionTypes.PermissionsLength, 'N');
 
                     var content = employee.ToServerModel();
                     int number;
@@ -104,9 +103,9 @@ namespace RenvoVel.ViewModel
                         content.Add("EmployeeNumber", number);
                     }
 
-                    // A refused row answers with Status "Error" and is not counted.
+                    // A refused row answers with Status "Error" (or nothing readable) and is not counted.
                     var result = _model.PostEmployee(content) as JObject;
-                    if (result == null || (string)result["Status"] != "Error")
+                    if (result != null && (string)result["Status"] != "Error")
                     {
                         imported++;
                     }

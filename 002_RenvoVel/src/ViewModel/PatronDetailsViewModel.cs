@@ -778,7 +778,7 @@ namespace RenvoVel.ViewModel
                     {
                         return;
                     }
-                    var sliderParams = JObject.FromObject(new { Operation = 2 });
+                    var sliderParams = JObject.FromObject(new { From = 2 });
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
                         Type = (int)SliderTypes.AuditTrail,

@@ -581,6 +581,14 @@ namespace RenvoVel.ViewModel
                     ?? (_showDetailsCommand = new RelayCommand<PatronDTO>(
                         delegate (PatronDTO Patron)
                         {
+                            // Opens a chosen record in the patron details slider; a side with no
+                            // record chosen yet opens nothing.
+                            if (Patron == null)
+                            {
+                                return;
+                            }
+
+                            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = (int)SliderTypes.PatronDetails, EntityId = Patron.Id });
                         }
                     ));
             }

@@ -32,6 +32,7 @@ namespace RenvoVel.ViewModel
         private RelayCommand _addShiftCommand;
         private RelayCommand _removeShiftCommand;
         private RelayCommand<EventShiftDTO> _selectShiftCommand;
+        private RelayCommand _editShiftCommand;
         private RelayCommand<object> _addSeatCommand;
         private RelayCommand _fixWorkplansCommand;       
         #endregion
@@ -277,6 +278,15 @@ namespace RenvoVel.ViewModel
                             };
                         });
 
+                        // The server refuses the changes while coming events on a plan's days hold
+                        // parties; then nothing is sent.
+                        dynamic canChange = _model.CanChangeWorkplans(workplansObjects.ToList());
+                        if ((bool?)canChange?.CanChange != true)
+                        {
+                            _model.AddToast(ResourcesHelper.Get("Dict_Err_WorkplansCannotChange"), ToastsTypes.FailToast);
+                            return;
+                        }
+
                         foreach(var w in workplansObjects)
                         {
                             _model.PutWorkplan(w.id, w.content);
@@ -351,6 +361,25 @@ namespace RenvoVel.ViewModel
         public ICommand SelectShiftCommand
         {
             get { return _selectShiftCommand ?? (_selectShiftCommand = new RelayCommand<EventShiftDTO>(shift => { SelectShift(shift); })); }
+        }
+
+        /// <summary>
+        /// Opens the shift slider on the selected shift; it edits the shift in place, so the next
+        /// save sends its changes.
+        /// </summary>
+        public ICommand EditShiftCommand
+        {
+            get
+            {
+                return _editShiftCommand ?? (_editShiftCommand = new RelayCommand(() =>
+                {
+                    if (SelectedShift == null)
+                        return;
+                    var sliderShift = new SliderShiftViewModel(_model);
+                    sliderShift.Init(SelectedShift);
+                    _model.Data.Main.Sliders.Add(sliderShift);
+                }));
+            }
         }
 
         public ICommand AddSeatCommand
