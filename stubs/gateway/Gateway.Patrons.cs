@@ -35,7 +35,7 @@ namespace RenvoVelGateway
                 var visits = PartiesOfPatron(venue, Id(row)).Where(IsVisit).ToList();
                 row["Visits"] = visits.Count;
                 var last = visits.Select(p => DateOf(p["ArrivedDateTime"]) ?? DateOf(p["SeatDateTime"]) ?? DateOf(p["ExpectedDateTime"])).Max();
-                row["LastEnteredDateTime"] = last == null ? null : IsoDate(last.Value);
+                row["LastEnteredDateTime"] = last == null ? JValue.CreateNull() : new JValue(IsoDate(last.Value));
             });
 
             Nav("Patrons", "AccountHistory", (venue, row) => new JArray(PartiesOfPatron(venue, Id(row))

@@ -40,7 +40,7 @@ namespace RenvoVel.Model
             {
                 // The create reply is either the bare string "ok" or an object with Status "ok";
                 // either form means success and yields null.
-                if (response != null && (response == "ok" || response.Status == "ok"))
+                if (response != null && (response as string == "ok" || response.Status == "ok"))
                 {
                     return null;
                 }

@@ -216,6 +216,7 @@ namespace RenvoVel.Model
 
         protected virtual void Dispose(bool disposing)
         {
+            syncDataTimer?.Dispose();
         }
     }
 }

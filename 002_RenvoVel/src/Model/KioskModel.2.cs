@@ -113,6 +113,86 @@ namespace RenvoVel.Model
             SaveToFile(Path.Combine(syncDir, Guid.NewGuid() + ".top"), content.ToString());
         }
 
+        /// <summary>
+        /// Runs after a venue switch, once InitSwitchVenue has set up the venue's folder: loads the
+        /// venue's live data too and, unless offline, pulls all of the venue's data (a full sync)
+        /// into the progress the sync loading dialog shows (Data.SyncLoading, done at the end);
+        /// then starts the sync timer.
+        /// </summary>
+        internal void SyncSwitchVenue()
+        {
+            var syncLoading = Data.SyncLoading;
+            try
+            {
+                LoadLocalData(true);
+                if (Data.Globals.IsOfflineMode != true)
+                {
+                    SyncVenueData(true);
+                    SyncLiveData(true);
+                    SyncAndSaveData<SystemNotificationDTO>(true);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteMessage("SyncSwitchVenue()", ex);
+            }
+            if (syncLoading != null)
+                syncLoading.IsDone = true;
+            syncDataTimer = new Timer(x => SyncDataTimerTick(), null, SyncDataTimerPeriod, SyncDataTimerPeriod);
+        }
+
+        /// <summary>
+        /// One run of the sync timer, skipped while another runs: uploads the offline queue (the
+        /// records SyncParty and SyncPatron wrote into the venue's sync folder), then, unless
+        /// offline, pulls what changed on the server.
+        /// </summary>
+        internal void SyncDataTimerTick()
+        {
+            if (syncDataBusy)
+                return;
+            syncDataBusy = true;
+            Data.Globals.SyncDataTimerDateTime = Now();
+            Data.Globals.SyncDataTimerStatus = "Running";
+            try
+            {
+                if (GetSyncFilesCount() > 0)
+                {
+                    var data = new JArray();
+                    SyncFiles.Clear();
+                    foreach (var path in Directory.GetFiles(Path.Combine(AppFolder, VenueFolder, "sync"), "*.top"))
+                    {
+                        var record = JObject.Parse(LoadFromFile(path));
+                        SyncFiles[(Guid)record["Id"]] = path;
+                        data.Add(record);
+                    }
+                    Sync(data);
+                }
+
+                if (Data.Globals.IsOfflineMode != true)
+                {
+                    Data.Globals.SyncRequestDateTime = Now();
+                    Data.Globals.SyncLogDateTime = Now().ToString();
+                    SyncVenueData();
+                    SyncLiveData();
+                    SyncAndSaveData<SystemNotificationDTO>();
+                    SyncAndSaveData<OrderDTO>();
+                    Data.Globals.SyncDoneDateTime = Now();
+                }
+                Data.Globals.SyncDataTimerStatus = "Done";
+            }
+            catch (Exception ex)
+            {
+                Data.Globals.SyncDataTimerStatus = ex.Message;
+                Logger.WriteMessage("SyncDataTimerTick()", ex);
+            }
+            finally
+            {
+                // Sync sets IsSync while it uploads; closing the main window waits for it to clear.
+                Data.Globals.IsSync = false;
+                syncDataBusy = false;
+            }
+        }
+
         #endregion
 
         #endregion

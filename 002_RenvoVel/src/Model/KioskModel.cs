@@ -33,6 +33,7 @@ namespace RenvoVel.Model
 
 
         private Timer syncDataTimer;
+        private const int SyncDataTimerPeriod = 60000;
         /// <summary>
         /// Static, so the busy flag and import id are shared by every KioskModel instance rather
         /// than kept per kiosk model.

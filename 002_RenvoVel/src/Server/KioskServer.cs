@@ -31,6 +31,7 @@ namespace RenvoVel.Server
 
         static IHubProxy hubProxy;
         static HubConnection hubConnection;
+        static bool reconnect = true;
 
         internal static object HubStatus = JObject.FromObject(new { Status = "Init" });
 
@@ -315,7 +316,6 @@ namespace RenvoVel.Server
         {
             // reconnect is false only for the first Closed event after a call that replaced an
             // existing connection. Every Closed event resets it to true.
-            bool reconnect = true;
             if (hubConnection != null)
             {
                 reconnect = false;

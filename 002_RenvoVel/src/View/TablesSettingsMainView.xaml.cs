@@ -10,7 +10,7 @@ namespace RenvoVel.View
     {
         public TablesSettingsMainView()
         {
-            // InitializeComponent builds this control from its XAML, which declares no content.
+            // InitializeComponent builds this control from its XAML: the tab buttons and the sub-page.
             InitializeComponent();
         }
     }

@@ -105,7 +105,7 @@ namespace RenvoVel.ViewModel
             Guid? evntId = dayDTO.Info?.Id;
             // Only a new event gets a default date; an existing one is opened by its Id with no
             // parameters.
-            JObject jParams = evntId == null ? JObject.FromObject(new { Default_EventDate = dayDTO.Date }) : null;
+            JObject jParams = evntId == null ? JObject.FromObject(new { Date = dayDTO.Date }) : null;
             App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int) SliderTypes.EventDetails, EntityId = evntId, SliderParams = jParams });
         }
 

@@ -32,14 +32,17 @@ namespace RenvoVel.ViewModel
 
       /// <summary>
       /// Built by the page builder on a worker thread once a venue is selected. The venue's local
-      /// data is loaded first (it reports into Info through Data.Main), so the slider view models
-      /// built next read its metadata.
+      /// data is loaded first (it reports into Info through Data.Main) and pulled from the server
+      /// under the sync progress dialog, so the slider view models built next read its metadata.
       /// </summary>
       public MainViewModel(KioskModel model)
       {
          _model = model;
          _model.Data.Main = this;
          _model.InitSwitchVenue();
+         _model.Data.SyncLoading = new SyncDTO(ResourcesHelper.Get("Dict_PleaseWait"));
+         DialogService.ShowDialog(typeof(Helpers.Controls.SyncLoadingViewModel), null, _model);
+         _model.SyncSwitchVenue();
 
          PartyDetailsVM = new PartyDetailsViewModel(model);
          PatronDetailsVM = new PatronDetailsViewModel(model);
@@ -213,12 +216,14 @@ namespace RenvoVel.ViewModel
                   return ViewModelBuilder(typeof(EventsViewModel));
                case App.ApplicationPageEnum.Team:
                   return ViewModelBuilder(typeof(TeamViewModel));
+               case App.ApplicationPageEnum.Live:
+                  return ViewModelBuilder(typeof(LiveViewModel));
                case App.ApplicationPageEnum.Reports:
                   return ViewModelBuilder(typeof(ReportGeneratorViewModel));
                case App.ApplicationPageEnum.TopPage:
                   return ViewModelBuilder(typeof(TopPageMainViewModel));
                case App.ApplicationPageEnum.TablesSettings:
-                  return ViewModelBuilder(typeof(TablesLayoutViewModel));
+                  return ViewModelBuilder(typeof(TablesSettingsMainViewModel));
                default:
                   return null;
             }

@@ -843,10 +843,10 @@ namespace RenvoVel.ViewModel
                 return _addNewPatronCommand ?? (_addNewPatronCommand = new RelayCommand(() =>
                 {
                     // Opens the same slider type as the patron details command, with no EntityId
-                    // and the current search text as the first name.
+                    // and the current search text as the name.
                     JObject sliderParams = JObject.FromObject(new
                     {
-                        FirstName = _filterPatron,
+                        Name = _filterPatron,
                     });
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
@@ -887,7 +887,7 @@ namespace RenvoVel.ViewModel
                     // Tables" message handled by UpdateTables.
                     JObject sliderParams = JObject.FromObject(new
                     {
-                        tables = Party.Tables,
+                        Tables = Party.Tables,
                     });
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
@@ -950,7 +950,7 @@ namespace RenvoVel.ViewModel
 
                     JObject sliderParams = JObject.FromObject(new
                     {
-                        EntityTypeId = 1,
+                        From = 1,
                     });
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO

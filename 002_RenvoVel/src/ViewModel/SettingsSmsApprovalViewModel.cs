@@ -260,8 +260,9 @@ namespace RenvoVel.ViewModel
             var newData = _notifications.Except(serverData, EqualityHelper.NotificationsEqualityComparer.Instance);
 
             // This local metadata list is updated after each server call, so the model stays in
-            // step without a full sync.
-            var metadata = _model.Data.Metadata.MetadataList.Where(x => x.MetadataId == "3").Select(x => x.MetadataItems).FirstOrDefault();
+            // step without a full sync. A venue with no template yet has no section 3: its first
+            // templates reach the model with the next sync.
+            var metadata = _model.Data.Metadata.MetadataList.Where(x => x.MetadataId == "3").Select(x => x.MetadataItems).FirstOrDefault() ?? new ObservableCollection<MetadataItemDTO>();
 
             foreach (var notification in newData)
             {

@@ -280,11 +280,14 @@ namespace RenvoVel.ViewModel
 
                         // The server refuses the changes while coming events on a plan's days hold
                         // parties; then nothing is sent.
-                        dynamic canChange = _model.CanChangeWorkplans(workplansObjects.ToList());
-                        if ((bool?)canChange?.CanChange != true)
+                        if (workplans.Any())
                         {
-                            _model.AddToast(ResourcesHelper.Get("Dict_Err_WorkplansCannotChange"), ToastsTypes.FailToast);
-                            return;
+                            dynamic canChange = _model.CanChangeWorkplans(workplansObjects.ToList());
+                            if ((bool?)canChange?.CanChange != true)
+                            {
+                                _model.AddToast(ResourcesHelper.Get("Dict_Err_WorkplansCannotChange"), ToastsTypes.FailToast);
+                                return;
+                            }
                         }
 
                         foreach(var w in workplansObjects)

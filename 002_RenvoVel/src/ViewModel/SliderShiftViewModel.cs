@@ -285,7 +285,9 @@ namespace RenvoVel.ViewModel
         }
         void ConfigureValidationRules()
         {
-           
+            // Name is validated as it is typed; a capacity left empty counts as none set.
+            Validator.AddRequiredRule(() => Name,
+                String.Format(ResourcesHelper.Get("Dict_Valid_IsRequired"), ResourcesHelper.Get("Dict_Name")));
         }
     }
         

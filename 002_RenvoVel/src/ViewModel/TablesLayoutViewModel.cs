@@ -12,7 +12,8 @@ namespace RenvoVel.ViewModel
 {
     /// <summary>
     /// The venue's tables on the layout canvas: selected and moved as the view's mouse handlers
-    /// drive it, and saved to the server with PutTable.
+    /// drive it, and saved to the server: new tables with PostTable, changed ones with PutTable,
+    /// removed ones with DeleteTable.
     /// </summary>
     class TablesLayoutViewModel : BaseViewModel
     {
@@ -48,7 +49,7 @@ namespace RenvoVel.ViewModel
         /// Refreshes the venue's areas and tables from the server into the local store; the
         /// tables shown are copies, so moves stay local until saved.
         /// </summary>
-        private void LoadTables()
+        protected virtual void LoadTables()
         {
             try
             {
@@ -105,7 +106,9 @@ namespace RenvoVel.ViewModel
         }
 
         /// <summary>
-        /// Sends each moved table's changed fields, then reloads the tables from the server.
+        /// Posts the new tables, sends each changed table's changed fields, and deletes the
+        /// tables removed from the list unless the server says a current or future party uses
+        /// them; then reloads the tables from the server, so a refused table shows again.
         /// </summary>
         public ICommand SaveTablesCommand
         {
@@ -113,25 +116,43 @@ namespace RenvoVel.ViewModel
             {
                 return _saveTablesCommand ?? (_saveTablesCommand = new RelayCommand(() =>
                 {
-                    var changed = Tables.Select(x => new { table = x, org = _model.Data.Tables.FirstOrDefault(o => o.Id == x.Id) })
-                        .Where(x => x.org != null && (x.table.Top != x.org.Top || x.table.Left != x.org.Left))
-                        .ToList();
-                    if (!changed.Any())
+                    var added = Tables.Where(x => x.Extended.IsNew == true).ToList();
+                    var changed = Tables.Where(x => x.Extended.IsNew != true).Except(_model.Data.Tables, EqualityHelper.TablesEqualityComparer.Instance).ToList();
+                    var removed = _model.Data.Tables.Where(x => !Tables.Contains(x)).ToList();
+                    if (!added.Any() && !changed.Any() && !removed.Any())
                     {
                         _model.AddToast(ResourcesHelper.Get("Dict_NoChangesWereFound"), ToastsTypes.SystemToast);
                         return;
                     }
+                    if (added.Concat(changed).Any(x => !x.IsValid()))
+                    {
+                        _model.AddToast(ResourcesHelper.Get("Dict_FixValidationErrors"), ToastsTypes.FailToast);
+                        return;
+                    }
+                    var refused = new List<string>();
                     try
                     {
-                        foreach (var x in changed)
-                            _model.PutTable(x.table.Id, x.table.ToServerModel(x.org));
+                        foreach (var table in added)
+                            _model.PostTable(table.ToServerModel());
+                        foreach (var table in changed)
+                            _model.PutTable(table.Id, table.ToServerModel(_model.Data.Tables.First(x => x.Id == table.Id)));
+                        foreach (var table in removed)
+                        {
+                            if (_model.CanDeleteTables(table.Id).CanDelete == true)
+                                _model.DeleteTable(table.Id);
+                            else
+                                refused.Add(table.Name);
+                        }
                     }
                     catch
                     {
                         _model.AddToast(ResourcesHelper.Get("Dict_Err_NoInternetConnectionAvailable"), ToastsTypes.FailToast);
                         return;
                     }
-                    _model.AddToast(ResourcesHelper.Get("Dict_OperationCompletedSuccessfully"), ToastsTypes.SuccessToast);
+                    if (refused.Any())
+                        _model.AddToast(string.Format(ResourcesHelper.Get("Dict_Err_TablesInUse"), string.Join(", ", refused)), ToastsTypes.FailToast);
+                    else
+                        _model.AddToast(ResourcesHelper.Get("Dict_OperationCompletedSuccessfully"), ToastsTypes.SuccessToast);
                     LoadTables();
                 }));
             }

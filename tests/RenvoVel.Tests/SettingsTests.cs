@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using RenvoVel.Helpers;
+using RenvoVel.Model;
+using Xunit;
+
+namespace RenvoVel.Tests
+{
+    // J4 settings: venue metadata, SMS approval templates, tables and workplans, through
+    // KioskModel the way the settings view models and their sliders call it, against the
+    // in-process gateway.
+    public class SettingsTests : IClassFixture<GatewayFixture>
+    {
+        readonly GatewayFixture fixture;
+
+        public SettingsTests(GatewayFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        /// <summary>A venue with its local data and metadata loaded, as the main workspace has it.</summary>
+        KioskModel Venue(string name)
+        {
+            var model = fixture.NewVenue(name);
+            model.InitSwitchVenue();
+            model.SyncAndSaveData<MetadataDTO>(true);
+            return model;
+        }
+
+        [Fact]
+        public void J4a_MetadataItemPostedChangedDeleted_ShowsInGetMetadata()
+        {
+            var model = Venue("Metadata");
+
+            // SliderAddMetaViewModel adds a user item (ItemId -1); SettingsVenueViewModel.SaveMetadata
+            // posts it, keeps the id the server gave, and later puts the edited item.
+            var item = new MetadataItemDTO { IsSystem = false, ItemId = -1, ItemName = "Birthday", ItemOrder = 1, ItemValue = "B" };
+            dynamic posted = model.PostMetadata(MetadataSections.OccasionTypes, item.ToJObject());
+            item.ItemId = (long?)posted.ItemId;
+            Assert.True(item.ItemId > 0);
+            item.ItemName = "Birthday party";
+            model.PutMetadata(MetadataSections.OccasionTypes, item.ToJObject());
+
+            var read = ((List<MetadataModel>)model.GetMetadata(MetadataSections.OccasionTypes)).Single();
+            Assert.Equal(item.ItemId, read.ItemId);
+            Assert.Equal("Birthday party", read.ItemName);
+            Assert.Equal("B", read.ItemValue);
+
+            model.DeleteMetadata(MetadataSections.OccasionTypes, item.ToJObject());
+            Assert.Empty((List<MetadataModel>)model.GetMetadata(MetadataSections.OccasionTypes));
+        }
+
+        [Fact]
+        public void J4b_SmsTemplateSavedInSection3_ReadBackAndDeleted()
+        {
+            var model = Venue("Sms");
+
+            // SettingsSmsApprovalViewModel: NewNotificationCommand, the template typed, then
+            // SaveNotificationsCommand and RetrieveNotificationsCommand("server").
+            var notification = new NotificationDTO
+            {
+                IsNew = true,
+                MetadataItemId = 1,
+                MetadataItemOrder = 1,
+                TypeId = 5,
+                IsSms = true,
+                Template = "Welcome to %VENUENAME% at %TIME%",
+                ActionSend = new NotificationActionDTO(1, null),
+                ActionReplyApprove = new NotificationActionDTO(2, null),
+                ActionReplyDecline = new NotificationActionDTO(3, null),
+                ActionReplyContact = new NotificationActionDTO(4, null),
+                ActionReplyInvalid = new NotificationActionDTO(5, null)
+            };
+            dynamic item = model.PostMetadata(MetadataSections.NotificationTemplates, notification.ToServerModel());
+            Assert.Equal(1L, (long)item.ItemId);
+            model.SyncAndSaveData<MetadataDTO>(true);
+
+            var value = JObject.Parse(model.GetMetadataValue(MetadataSections.NotificationTemplates, 1));
+            Assert.Equal("Welcome to %VENUENAME% at %TIME%", (string)value["NotificationTemplate"]);
+            Assert.Equal("Welcome to %VENUENAME% at %TIME%", model.Data.Metadata.Notifications.Single().Template);
+            Assert.True(model.Data.Metadata.Notifications.Single().IsSms);
+
+            // DeleteNotificationCommand flags it; the next save deletes it in its section-3 shape.
+            model.DeleteMetadata(MetadataSections.NotificationTemplates, model.Data.Metadata.Notifications.Single().ToServerModel());
+            model.SyncAndSaveData<MetadataDTO>(true);
+            Assert.Null(model.GetMetadataValue(MetadataSections.NotificationTemplates, 1));
+        }
+
+        [Fact]
+        public void J4c_TablePostedMovedDeleted_TableOfFuturePartyIsKept()
+        {
+            var model = Venue("Tables");
+
+            // SliderAddAreaViewModel posts the area; SettingsTablesViewModel.AddTableCommand puts a
+            // new table in it and SaveTablesCommand posts it; LoadTables reloads.
+            var area = model.PostTableArea(JObject.FromObject(new { Name = "Hall", HeadPositionX = 0, HeadPositionY = 0, Width = 700, Height = 700 }));
+            model.Data.TableAreas.Add(area);
+            model.InitTableAreas(FileAction.SaveToFile);
+            var table = new VenueTableDTO { TableArea = area, Top = 0, Left = 0, Width = 50, Height = 50, Name = "T1", MinimumSeats = 2, MaximumSeats = 4 };
+            table.Extended.IsNew = true;
+            Assert.True(table.IsValid());
+            model.PostTable(table.ToServerModel());
+            var kept = new VenueTableDTO { TableArea = area, Top = 100, Left = 0, Width = 50, Height = 50, Name = "T2", MinimumSeats = 2, MaximumSeats = 6 };
+            model.PostTable(kept.ToServerModel());
+            model.InitTableAreas(FileAction.LoadFromServer);
+            model.InitTables(FileAction.LoadFromServer);
+            var stored = model.Data.Tables.Single(x => x.Name == "T1");
+            Assert.Equal("Hall", stored.TableArea.Name);
+            Assert.Equal(4, stored.MaximumSeats);
+
+            // A drag on the canvas moves the copy; the save puts only what changed.
+            var moved = (VenueTableDTO)stored.Clone();
+            moved.Top = 40;
+            moved.Left = 30;
+            Assert.Equal(new[] { moved }, new[] { moved }.Except(model.Data.Tables, EqualityHelper.TablesEqualityComparer.Instance));
+            model.PutTable(moved.Id, moved.ToServerModel(stored));
+            model.InitTables(FileAction.LoadFromServer);
+            stored = model.Data.Tables.Single(x => x.Name == "T1");
+            Assert.Equal(40, stored.Top);
+            Assert.Equal(30, stored.Left);
+
+            // T2 is booked for a party tomorrow.
+            var keptId = model.Data.Tables.Single(x => x.Name == "T2").Id;
+            var party = new PartyDTO { Title = "Dana", Size = 4, ExpectedDateTime = DateTimeOffset.Now.AddDays(1), ExpectedDurationDateTime = DateTimeOffset.Now.AddDays(1).AddHours(2) };
+            party.Tables.Add(new PartyTableDTO { TableId = keptId });
+            model.PostParty(party.ToServerModel(new PartyDTO()));
+
+            // Both removed from the list: the save asks first and deletes only the free one.
+            Assert.True(model.CanDeleteTables(stored.Id).CanDelete);
+            model.DeleteTable(stored.Id);
+            Assert.False(model.CanDeleteTables(keptId).CanDelete);
+            model.InitTables(FileAction.LoadFromServer);
+            Assert.Equal(new[] { "T2" }, model.Data.Tables.Select(x => x.Name));
+
+            // LoadLayoutImageCommand uploads the picked image under the name GetLayoutImage reads.
+            var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0xFF };
+            model.PostFileToStorage(StorageContainers.Layout, model.Data.VenueGuid + ".png", png);
+            model.SyncAndSaveData<LayoutImageDTO>(true);
+            Assert.Equal(png, Convert.FromBase64String(model.Data.LayoutImage.Image));
+        }
+
+        [Fact]
+        public void J4d_WorkplanPostedAndChanged()
+        {
+            var model = Venue("Workplans");
+
+            // FixWorkplansCommand posts a plan's copy for a day without its own plan.
+            var plan = new WorkplanDTO { Name = "Monday", Title = "Dinner", DaysOfWeek = 2, WorkplanShifts = new List<EventShiftDTO> { new EventShiftDTO().New() } };
+            plan.WorkplanShifts[0].Name = "Evening";
+            var content = plan.ToServerModel(null);
+            content.Remove("EventId");
+            model.PostWorkplans(content);
+            model.SyncAndSaveData<WorkplanDTO>(true);
+            var stored = model.Data.Workplans.Single();
+            Assert.Equal("Evening", stored.WorkplanShifts.Single().Name);
+
+            // SettingsWorkplansViewModel edits a copy; the shift slider sets the shift's start hour
+            // from HoursList; the save asks CanChange, then puts the changed fields.
+            var edited = stored.DeepCopy();
+            edited.Title = "Late dinner";
+            edited.WorkplanShifts[0].StartTime = (string)model.HoursList.Single(x => (int)x["Id"] == 76)["Hour"];
+            var updates = new[] { edited }.Except(model.Data.Workplans, EqualityHelper.WorkplansEqualityComparer.Instance)
+                .Select(w => new { id = w.Id, content = w.ToServerModel(stored) }).ToList();
+            dynamic canChange = model.CanChangeWorkplans(updates);
+            Assert.True((bool)canChange.CanChange);
+            model.PutWorkplan(updates[0].id, updates[0].content);
+
+            model.SyncAndSaveData<WorkplanDTO>(true);
+            var read = model.Data.Workplans.Single();
+            Assert.Equal("Late dinner", read.Title);
+            Assert.Equal("19:00", read.WorkplanShifts.Single().StartTime);
+            Assert.Equal("Evening", read.WorkplanShifts.Single().Name);
+            Assert.Equal(2, read.DaysOfWeek);
+        }
+    }
+}
