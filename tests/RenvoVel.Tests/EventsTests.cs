@@ -170,6 +170,12 @@ namespace RenvoVel.Tests
             Assert.Equal("Alpha two", page1.Single().Title);
             Assert.Equal("Alpha one", page2.Single().Title);
             Assert.Equal(PartyStatuses.Reserved, page1.Single().PartyStatus.Id);
+
+            // FuturePartiesCommand: every upcoming party of the venue, by expected time.
+            int? futureCount = 0;
+            var future = model.GetFuturePartiesForGrid(ref futureCount, filter, null, 0, 12);
+            Assert.Equal(3, futureCount);
+            Assert.Equal("Alpha elsewhere", future.Last().Title);
         }
 
         [Fact]

@@ -157,7 +157,8 @@ namespace RenvoVel.ViewModel
         /// parties manager), Selected (the recurring party slider's Queued page) and partyId (the
         /// patron slider, opened from the wizard) show a party. Action RecurRemove: parties of a
         /// recurring group were deleted. Visible: the view mode to show (LiveViewModeTypes; the
-        /// wizard's tables step asks for the scheduler), with the party it concerns.
+        /// wizard's tables step asks for the scheduler), with the party it concerns; the page has
+        /// one place for its views, so Place (0) needs nothing more.
         /// </summary>
         private void NotifyLiveViewModel(object message)
         {
@@ -476,6 +477,10 @@ namespace RenvoVel.ViewModel
                     if (isNew)
                     {
                         InvitationSummary(party, error, partyEvent);
+
+                        // The party is the server's now, under the id it gave.
+                        party.Id = (Guid)error["Id"];
+                        party.IsNew = null;
                     }
                 }
                 catch (Exception e)
@@ -498,7 +503,8 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
-            // The saved party (with the server's id for a new one) comes back with the pull.
+            // The saved party comes back with the pull; a new one is then selected as the pull
+            // listed it.
             try
             {
                 _model.SyncLiveData();
@@ -506,6 +512,10 @@ namespace RenvoVel.ViewModel
             catch (Exception e)
             {
                 Logger.WriteMessage("LiveViewModel.SaveParty() SyncLiveData", e);
+            }
+            if (SelectedParty == party)
+            {
+                SelectedParty = _model.Data.LiveParties.FirstOrDefault(x => x.Id == party.Id) ?? party;
             }
             Refresh();
         }

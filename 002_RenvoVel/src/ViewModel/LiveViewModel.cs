@@ -203,7 +203,7 @@ namespace RenvoVel.ViewModel
                         return;
                     }
 
-                    if (Wizard.IsVisible && Wizard.WizardType == WizardTypes.Tables && _wizardParty != null)
+                    if (Wizard.WizardType == WizardTypes.Tables && _wizardParty != null)
                     {
                         var row = _wizardParty.Tables.FirstOrDefault(x => x.TableId == table.Id);
                         if (row == null)
@@ -478,7 +478,7 @@ namespace RenvoVel.ViewModel
 
             if (Event != null && Event.EventStartDateTime != null && Event.EventEndDateTime != null)
             {
-                var placing = Wizard.IsVisible && Wizard.WizardType == WizardTypes.Tables ? _wizardParty : null;
+                var placing = Wizard.WizardType == WizardTypes.Tables ? _wizardParty : null;
                 var time = placing != null ? placing.ExpectedDateTime.Value : LiveTime;
                 TimeSpan? duration = placing != null ? placing.ExpectedDurationDateTime - placing.ExpectedDateTime : null;
                 bool isScheduler = ViewMode == LiveViewModeTypes.Scheduler || ViewMode == LiveViewModeTypes.FullScheduler;
