@@ -129,7 +129,7 @@ namespace RenvoVelGateway
                     }
                     copy["EventId"] = Id(DayEvent(c, day, party, zone, offset));
                     copy["ExpectedDateTime"] = IsoDate(expected);
-                    copy["ExpectedDurationDateTime"] = length == null ? null : IsoDate(expected + length.Value);
+                    copy["ExpectedDurationDateTime"] = length == null ? JValue.CreateNull() : new JValue(IsoDate(expected + length.Value));
                     copy["Ticket"] = ticket;
                     Insert(venue, PartiesSet, copy, c);
                 }

@@ -47,17 +47,21 @@ namespace RenvoVel.Tests
         {
             using (var model = fixture.NewVenue("Queue"))
             {
+                model.PostParty(JObject.FromObject(new { Size = 2, ExpectedDateTime = model.Now().AddHours(1) }));
                 EnterVenue(model);
-                var partyId = Guid.NewGuid();
-                model.SyncParty(partyId, JObject.FromObject(new { Size = 6, PartyStatusId = 2, ExpectedDateTime = model.Now().AddHours(3) }), "POST");
+                // Saved while the server was out of reach, the way the live page does it: kept
+                // locally (no ModifiedDateTime yet, beside the pulled party) and queued.
+                var party = new PartyDTO { Id = Guid.NewGuid(), IsLocalParty = true, Size = 6 };
+                model.Data.LiveParties.Add(party);
+                model.SyncParty(party.Id, JObject.FromObject(new { Size = 6, PartyStatusId = 2, ExpectedDateTime = model.Now().AddHours(3) }), "POST");
                 Assert.Equal(1, model.GetSyncFilesCount());
 
                 model.SyncDataTimerTick();
 
                 Assert.Equal(0, model.GetSyncFilesCount());
-                Assert.Equal(6, (int)KioskServer.Get("EventParties(" + partyId + ")").Size);
-                Assert.Equal(6, model.Data.LiveParties.Single(p => p.Id == partyId).Size);
+                Assert.Equal(6, (int)KioskServer.Get("EventParties(" + party.Id + ")").Size);
                 Assert.Equal("Done", (string)model.Data.Globals.SyncDataTimerStatus);
+                Assert.NotNull(party.ModifiedDateTime);
                 Assert.False((bool)model.Data.Globals.IsSync);
             }
         }

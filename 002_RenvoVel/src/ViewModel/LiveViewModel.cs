@@ -68,13 +68,16 @@ namespace RenvoVel.ViewModel
             RegisterMessages();
 
             DataGlobals.LoadingLive = true;
-            try
+            if (DataGlobals.IsOfflineMode != true)
             {
-                _model.SyncLiveData();
-            }
-            catch (Exception e)
-            {
-                Logger.WriteMessage("LiveViewModel() SyncLiveData", e);
+                try
+                {
+                    _model.SyncLiveData();
+                }
+                catch (Exception e)
+                {
+                    Logger.WriteMessage("LiveViewModel() SyncLiveData", e);
+                }
             }
             DataGlobals.LoadingLive = false;
 
@@ -356,7 +359,7 @@ namespace RenvoVel.ViewModel
 
             if (Event != null)
             {
-                if (Event.IsNew != true)
+                if (Event.IsNew != true && DataGlobals.IsOfflineMode != true)
                 {
                     LoadEventParties(Event.Id);
                 }
@@ -519,6 +522,14 @@ namespace RenvoVel.ViewModel
                 for (var hour = Event.EventStartDateTime.Value; hour < Event.EventEndDateTime.Value; hour = hour.AddMinutes(15))
                 {
                     hours.Add(hour);
+                }
+            }
+            else
+            {
+                // A day without an event seats no one.
+                foreach (var table in tables)
+                {
+                    table.ClearParties();
                 }
             }
 
