@@ -201,8 +201,8 @@ namespace RenvoVel.Model
             try
             {
                 // Each item's ModifiedDateTime is read dynamically, and a null one counts as
-                // DateTimeOffset.MinValue. On an empty list FirstOrDefault gives null, so the first sync
-                // asks for everything, the same as a forced sync.
+                // DateTimeOffset.MinValue. On an empty list FirstOrDefault gives null, so the first
+                // sync asks for everything, the same as a forced sync.
                 var maxDateList = localList.Select(x => (((dynamic)x).ModifiedDateTime == null) ? DateTimeOffset.MinValue : ((dynamic)x).ModifiedDateTime).OrderByDescending(x => x).FirstOrDefault();
 
                 // A forced sync passes a null date so that every entity is fetched again. Items

@@ -51,6 +51,7 @@ namespace RenvoVel.ViewModel
         private RelayCommand<string> _employeeSliderCommand;
         private RelayCommand _auditSliderCommand;
         private RelayCommand _activitiesSliderCommand;
+        private RelayCommand _recurringSliderCommand;
 
         public PartyDetailsViewModel(KioskModel model)
         {
@@ -978,6 +979,27 @@ namespace RenvoVel.ViewModel
                     {
                         Type = 7,
                         EntityId = Party.Id,
+                    });
+                }));
+            }
+        }
+
+        public ICommand RecurringSliderCommand
+        {
+            get
+            {
+                return _recurringSliderCommand ?? (_recurringSliderCommand = new RelayCommand(() =>
+                {
+                    if (Party.IsNew == true)
+                    {
+                        return;
+                    }
+
+                    // RecurringPartyViewModel.Init casts sliderParams.Party to PartyDTO.
+                    App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
+                    {
+                        Type = SliderTypes.RecurringParty,
+                        SliderParams = new { Party }
                     });
                 }));
             }
