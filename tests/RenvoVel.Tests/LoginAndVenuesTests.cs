@@ -38,7 +38,8 @@ namespace RenvoVel.Tests
         {
             var model = GatewayFixture.NewKiosk();
             model.RegisterDevice("0549999999");
-            dynamic result = model.VerifyDevice("0549999999", "000000" == fixture.Gateway.PendingCode("0549999999") ? "111111" : "000000");
+            var wrongCode = fixture.Gateway.PendingCode("0549999999") == "000000" ? "111111" : "000000";
+            dynamic result = model.VerifyDevice("0549999999", wrongCode);
             Assert.Equal("Error", (string)result.Status);
             Assert.Contains("Invalid code", (string)result.Message);
             Assert.Null(model.Data.System.TokenJWT);
