@@ -17,14 +17,14 @@ namespace RenvoVelGateway
             {
                 foreach (var patron in c.Venue.Rows("Patrons").Where(p => SameKey(p["PromoterId"], fromId)).ToList())
                 {
-                    Update(c.Venue, "Patrons", Find(c.Venue, "Patrons", Id(patron)), new JObject(new JProperty("PromoterId", intoId)), c);
+                    Update(c.Venue, "Patrons", patron, new JObject(new JProperty("PromoterId", intoId)), c);
                 }
                 foreach (var party in c.Venue.Rows(PartiesSet).ToList())
                 {
                     var diff = new JObject(new[] { "ReferredById", "BookedById", "TableServerId" }.Where(f => SameKey(party[f], fromId)).Select(f => new JProperty(f, intoId)));
                     if (diff.HasValues)
                     {
-                        Update(c.Venue, PartiesSet, Find(c.Venue, PartiesSet, Id(party)), diff, c);
+                        Update(c.Venue, PartiesSet, party, diff, c);
                     }
                 }
             }));

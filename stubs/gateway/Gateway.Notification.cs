@@ -30,7 +30,7 @@ namespace RenvoVelGateway
                 var templateId = (long?)body["TemplateId"];
                 if (templateId != null)
                 {
-                    var template = c.Venue.Rows(MetadataSet).FirstOrDefault(r => (string)r["MetadataId"] == "3" && (long?)r["ItemId"] == templateId)
+                    var template = MetadataItem(c.Venue, "3", templateId.Value)
                         ?? throw Error(404, "Notification template " + templateId + " not found.");
                     text = text ?? (string)(Parse((string)template["ItemValue"] ?? "{}") as JObject)?["NotificationTemplate"];
                 }

@@ -43,13 +43,13 @@ namespace RenvoVelGateway
         {
             const string set = @"(?<set>\w+)", key = @"\((?<key>[^)]*)\)", nav = @"/(?<nav>\w+)", key2 = @"\((?<key2>[^)]*)\)";
 
-            Map("GET", set, Scope.Venue, c => Collection(c, Venue(c), Known(c), Venue(c).Rows(Known(c))));
-            Map("POST", set, Scope.Venue, c => Created(Read(Venue(c), Known(c), Insert(Venue(c), Known(c), c.Json, c))));
-            Map("GET", set + key, Scope.Venue, c => Shape(c, Venue(c), Known(c), Read(Venue(c), Known(c), Stored(c, Known(c), c["key"]))));
-            Map("PUT", set + key, Scope.Venue, c => Read(Venue(c), Known(c), Update(Venue(c), Known(c), Stored(c, Known(c), c["key"]), c.Json, c)));
+            Map("GET", set, Scope.Venue, c => Collection(c, c.Venue, Known(c), c.Venue.Rows(Known(c))));
+            Map("POST", set, Scope.Venue, c => Created(Read(c.Venue, Known(c), Insert(c.Venue, Known(c), c.Json, c))));
+            Map("GET", set + key, Scope.Venue, c => Shape(c, c.Venue, Known(c), Read(c.Venue, Known(c), Stored(c, Known(c), c["key"]))));
+            Map("PUT", set + key, Scope.Venue, c => Read(c.Venue, Known(c), Update(c.Venue, Known(c), Stored(c, Known(c), c["key"]), c.Json, c)));
             Map("DELETE", set + key, Scope.Venue, c =>
             {
-                Remove(Venue(c), Known(c), Stored(c, Known(c), c["key"]), c);
+                Remove(c.Venue, Known(c), Stored(c, Known(c), c["key"]), c);
                 return NoContent();
             });
 
@@ -106,7 +106,7 @@ namespace RenvoVelGateway
             {
                 throw Error(400, "The key of " + set + " is missing.");
             }
-            return Find(Venue(c), set, key) ?? throw Error(404, set + "(" + key + ") not found.");
+            return Find(c.Venue, set, key) ?? throw Error(404, set + "(" + key + ") not found.");
         }
 
         Navigation NavOf(Call c) =>

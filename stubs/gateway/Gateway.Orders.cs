@@ -3,8 +3,6 @@
 // which is not rebuilt, so they are what was stored there. GetOpenTables {modifiedDateTime} answers
 // the bare array of orders modified after that time; OrderInvoice {partyId} records an invoice of the
 // party's orders and answers it; xz {} records the X report (totals) of the orders and answers it.
-using System;
-using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -17,13 +15,8 @@ namespace RenvoVelGateway
         {
             Map("POST", "api/Orders/GetOpenTables", Scope.Venue, c =>
             {
-                string since = (string)c.Json["modifiedDateTime"];
-                if (!DateTimeOffset.TryParse(since ?? "", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var after))
-                {
-                    throw Error(400, "The modifiedDateTime is missing.");
-                }
-                return new JArray(c.Venue.Rows("Orders").Where(o =>
-                    DateTimeOffset.TryParse((string)o["ModifiedDateTime"] ?? "", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var modified) && modified > after));
+                var after = DateOf(c.Json["modifiedDateTime"]) ?? throw Error(400, "The modifiedDateTime is missing.");
+                return new JArray(c.Venue.Rows("Orders").Where(o => DateOf(o["ModifiedDateTime"]) > after));
             });
 
             Map("POST", "api/Orders/OrderInvoice", Scope.Venue, c =>

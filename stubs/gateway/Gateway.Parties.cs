@@ -236,7 +236,7 @@ namespace RenvoVelGateway
                 new JProperty("EventShifts", shifts)), c);
         }
 
-        #region Shared by the party, patron, table and employee areas
+        #region Shared by the areas
 
         static IEnumerable<string> PartyPatronIds(JObject party) =>
             (party["Patrons"] as JArray ?? new JArray()).OfType<JObject>().Select(r => (string)r["PatronId"])
@@ -257,7 +257,7 @@ namespace RenvoVelGateway
         /// <summary>The venue's time zone (metadata section 0, item 2), or null when this machine does not know it.</summary>
         TimeZoneInfo VenueZone(VenueData venue)
         {
-            string id = (string)venue.Rows(MetadataSet).FirstOrDefault(r => (string)r["MetadataId"] == "0" && (long?)r["ItemId"] == 2)?["ItemValue"];
+            string id = (string)MetadataItem(venue, "0", 2)?["ItemValue"];
             try
             {
                 return id == null ? null : TimeZoneInfo.FindSystemTimeZoneById(id);

@@ -31,7 +31,7 @@ namespace RenvoVelGateway
                 {
                     throw Error(400, "Unknown report type '" + body["ReportType"] + "'.");
                 }
-                DateTimeOffset? from = ReportDate(body["From"]), until = ReportDate(body["Until"])?.AddDays(1);
+                DateTimeOffset? from = DateOf(body["From"]), until = DateOf(body["Until"])?.AddDays(1);
                 string patronId = (string)body["PatronId"];
                 if (type == 3 && string.IsNullOrEmpty(patronId))
                 {
@@ -39,10 +39,10 @@ namespace RenvoVelGateway
                 }
                 var parties = c.Venue.Rows("EventParties").Select(r => Read(c.Venue, "EventParties", r)).Where(p =>
                 {
-                    var expected = ReportDate(p["ExpectedDateTime"]);
+                    var expected = DateOf(p["ExpectedDateTime"]);
                     return expected != null && !(expected < from) && !(expected >= until)
-                        && (type != 3 || ReportPatronIds(p).Contains(patronId, StringComparer.OrdinalIgnoreCase));
-                }).OrderBy(p => ReportDate(p["ExpectedDateTime"])).ToList();
+                        && (type != 3 || PartyPatronIds(p).Contains(patronId, StringComparer.OrdinalIgnoreCase));
+                }).OrderBy(p => DateOf(p["ExpectedDateTime"])).ToList();
 
                 var rows = new List<string[]>();
                 switch (type)
@@ -57,7 +57,7 @@ namespace RenvoVelGateway
                         break;
                     case 2:
                         rows.Add(new[] { "Date", "Invites", "Guests", "Patrons", "Spending" });
-                        rows.AddRange(parties.GroupBy(p => ReportDate(p["ExpectedDateTime"]).Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)).Select(g => ReportRow(g.Key, g)));
+                        rows.AddRange(parties.GroupBy(p => DateOf(p["ExpectedDateTime"]).Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)).Select(g => ReportRow(g.Key, g)));
                         break;
                     default:
                         rows.Add(new[] { "Date", "Title", "Guests", "Spending", "PartyStatusId" });
@@ -93,27 +93,20 @@ namespace RenvoVelGateway
             });
         }
 
-        static DateTimeOffset? ReportDate(JToken value) =>
-            DateTimeOffset.TryParse((string)value ?? "", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var date) ? date : (DateTimeOffset?)null;
-
-        static IEnumerable<string> ReportPatronIds(JObject party) =>
-            ((party["Patrons"] as JArray)?.Select(p => (string)p["PatronId"]) ?? Enumerable.Empty<string>())
-            .Concat(new[] { (string)party["ContactPatronId"] }).Where(id => id != null).Distinct(StringComparer.OrdinalIgnoreCase);
-
         /// <summary>Key, invites, guests, distinct patrons and spending of a group of parties.</summary>
         static string[] ReportRow(string key, IEnumerable<JObject> parties) => new[]
         {
             key,
             parties.Count().ToString(CultureInfo.InvariantCulture),
             parties.Sum(p => (decimal?)p["Size"] ?? 0).ToString(CultureInfo.InvariantCulture),
-            parties.SelectMany(ReportPatronIds).Distinct(StringComparer.OrdinalIgnoreCase).Count().ToString(CultureInfo.InvariantCulture),
+            parties.SelectMany(PartyPatronIds).Distinct(StringComparer.OrdinalIgnoreCase).Count().ToString(CultureInfo.InvariantCulture),
             parties.Sum(p => (decimal?)p["Spending"] ?? 0).ToString(CultureInfo.InvariantCulture)
         };
 
         /// <summary>Date, event title and name of the event's shift ("HH:mm" StartTime..EndTime) the party is expected in.</summary>
         string ReportShift(VenueData venue, JObject party)
         {
-            var expected = ReportDate(party["ExpectedDateTime"]).Value;
+            var expected = DateOf(party["ExpectedDateTime"]).Value;
             var venueEvent = Find(venue, "VenueEvents", (string)party["EventId"] ?? "");
             var time = expected.TimeOfDay;
             var shift = (venueEvent?["EventShifts"] as JArray)?.FirstOrDefault(s =>

@@ -76,7 +76,7 @@ namespace RenvoVelGateway
 
         object Negotiate(Call c)
         {
-            var client = new HubClient { ConnectionId = Guid.NewGuid().ToString(), Token = NewToken(), VenueId = Venue(c).VenueId };
+            var client = new HubClient { ConnectionId = Guid.NewGuid().ToString(), Token = NewToken(), VenueId = c.Venue.VenueId };
             lock (hubLock)
             {
                 hubClients[client.Token] = client;
@@ -103,7 +103,7 @@ namespace RenvoVelGateway
             }
             lock (hubLock)
             {
-                return hubClients.TryGetValue(c.Q("connectionToken") ?? "", out var client) && client.VenueId == Venue(c).VenueId
+                return hubClients.TryGetValue(c.Q("connectionToken") ?? "", out var client) && client.VenueId == c.Venue.VenueId
                     ? client : throw Error(400, "The connection token is not valid.");
             }
         }

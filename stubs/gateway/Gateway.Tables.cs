@@ -104,9 +104,9 @@ namespace RenvoVelGateway
         }
 
         /// <summary>The physical tables a table stands for: its ComposedTables, or itself.</summary>
-        static IEnumerable<string> TableMembers(VenueData venue, string tableId)
+        IEnumerable<string> TableMembers(VenueData venue, string tableId)
         {
-            var composed = venue.Rows("VenueTables").FirstOrDefault(t => SameKey(t["Id"], tableId))?["ComposedTables"] as JArray;
+            var composed = Find(venue, "VenueTables", tableId)?["ComposedTables"] as JArray;
             return composed != null && composed.Count > 0 ? composed.Select(m => (string)m).Where(m => m != null) : new[] { tableId };
         }
     }

@@ -44,9 +44,7 @@ namespace RenvoVel.Tests
         [Fact]
         public void J10_SystemNotification_CheckedByLiveEmployee_ComesBackCheckedOnSync()
         {
-            var model = fixture.NewVenue("ToDo");
-            model.InitSwitchVenue();
-            model.SyncAndSaveData<MetadataDTO>(true);
+            var model = fixture.OpenVenue("ToDo");
             model.SyncAndSaveData<EmployeeDTO>(true);
             dynamic todo = KioskServer.Post("ToDoLists", JObject.FromObject(new { Subject = "Call back", Body = "Table 4 asked for the manager" }));
             model.SyncAndSaveData<SystemNotificationDTO>();

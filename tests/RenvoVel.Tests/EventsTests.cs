@@ -24,18 +24,8 @@ namespace RenvoVel.Tests
         /// A venue with its party statuses (metadata section 7, posted the way SettingsVenueViewModel
         /// posts items) and its metadata synced, as MainViewModel has it before the Events tab opens.
         /// </summary>
-        KioskModel Venue(string name)
-        {
-            var model = fixture.NewVenue(name);
-            model.InitSwitchVenue();
-            foreach (var status in new[] { PartyStatuses.Invited, PartyStatuses.Reserved, PartyStatuses.Done, PartyStatuses.NoShow, PartyStatuses.Canceled, PartyStatuses.Standby, PartyStatuses.WithoutTable })
-            {
-                var item = new MetadataItemDTO { ItemId = status, IsSystem = true, ItemName = "Status " + status, ItemOrder = status };
-                model.PostMetadata(MetadataSections.PartyStatuses, item.ToJObject());
-            }
-            model.SyncAndSaveData<MetadataDTO>(true);
-            return model;
-        }
+        KioskModel Venue(string name) => fixture.OpenVenue(name, PartyStatuses.Invited, PartyStatuses.Reserved, PartyStatuses.Done, PartyStatuses.NoShow,
+            PartyStatuses.Canceled, PartyStatuses.Standby, PartyStatuses.WithoutTable);
 
         /// <summary>A day of next month (venue-local calendar day, as the calendar's DayDTO holds it).</summary>
         static DateTime Day(int day)
@@ -44,25 +34,9 @@ namespace RenvoVel.Tests
             return new DateTime(next.Year, next.Month, day);
         }
 
-        /// <summary>
-        /// EventDetailsViewModel for a new event of a calendar day: the weekday's workplan (20:00 to
-        /// 02:00) gives the times and shifts, then SaveEvent posts ToServerModel against a blank event.
-        /// </summary>
-        static EventDTO NewEvent(KioskModel model, DateTime day, string title, params EventShiftDTO[] shifts)
-        {
-            var workplan = new WorkplanDTO
-            {
-                Title = title,
-                DaysOfWeek = (int)Math.Pow(2, (int)day.DayOfWeek),
-                EventStartDateTime = new DateTimeOffset(2000, 1, 1, 20, 0, 0, TimeSpan.Zero),
-                EventEndDateTime = new DateTimeOffset(2000, 1, 1, 2, 0, 0, TimeSpan.Zero),
-                WorkplanShifts = shifts.ToList()
-            };
-            var ev = new EventDTO();
-            model.CreateEventFromWorkplan(ev, workplan, day);
-            dynamic posted = model.PostEvent(ev.ToServerModel(new EventDTO()));
-            return model.GetEvent((Guid)posted.Id);
-        }
+        /// <summary>A new event of a calendar day, saved by EventDetailsViewModel and read back.</summary>
+        static EventDTO NewEvent(KioskModel model, DateTime day, string title, params EventShiftDTO[] shifts) =>
+            model.GetEvent(GatewayFixture.PostWorkplanEvent(model, day, title, shifts));
 
         /// <summary>
         /// PartyDetailsViewModel for a new party of an event: the event's time line, the status and

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.Server;
 using RenvoVelGateway;
@@ -82,6 +83,45 @@ namespace RenvoVel.Tests
             model.Data.System.SelectedVenue = model.Venues().Single(v => v.VenueName == (string)venue.NewVenueName);
             Assert.True(model.SwitchVenue(model.Data.System.SelectedVenue, false));
             return model;
+        }
+
+        /// <summary>
+        /// A new venue opened the way MainViewModel opens it (local data first), with the given party
+        /// statuses (metadata section 7, posted the way SettingsVenueViewModel posts items) and its
+        /// metadata synced.
+        /// </summary>
+        internal KioskModel OpenVenue(string name, params int[] partyStatuses)
+        {
+            var model = NewVenue(name);
+            model.InitSwitchVenue();
+            foreach (var status in partyStatuses)
+            {
+                var item = new MetadataItemDTO { ItemId = status, IsSystem = true, ItemName = "Status " + status, ItemOrder = status };
+                model.PostMetadata(MetadataSections.PartyStatuses, item.ToJObject());
+            }
+            model.SyncAndSaveData<MetadataDTO>(true);
+            return model;
+        }
+
+        /// <summary>
+        /// EventDetailsViewModel for a new event of a calendar day: the weekday's workplan (20:00 to
+        /// 02:00) gives the times and shifts, then SaveEvent posts ToServerModel against a blank event.
+        /// Returns the posted event's id.
+        /// </summary>
+        internal static Guid PostWorkplanEvent(KioskModel model, DateTime day, string title, params EventShiftDTO[] shifts)
+        {
+            var workplan = new WorkplanDTO
+            {
+                Title = title,
+                DaysOfWeek = (int)Math.Pow(2, (int)day.DayOfWeek),
+                EventStartDateTime = new DateTimeOffset(2000, 1, 1, 20, 0, 0, TimeSpan.Zero),
+                EventEndDateTime = new DateTimeOffset(2000, 1, 1, 2, 0, 0, TimeSpan.Zero),
+                WorkplanShifts = shifts.ToList()
+            };
+            var ev = new EventDTO();
+            model.CreateEventFromWorkplan(ev, workplan, day);
+            dynamic posted = model.PostEvent(ev.ToServerModel(new EventDTO()));
+            return (Guid)posted.Id;
         }
 
         public void Dispose()

@@ -28,34 +28,18 @@ namespace RenvoVel.Tests
         /// </summary>
         KioskModel Venue(string name, out EventDTO ev)
         {
-            var model = fixture.NewVenue(name);
-            model.InitSwitchVenue();
-            foreach (var status in new[] { PartyStatuses.Invited, PartyStatuses.Reserved, PartyStatuses.Canceled })
-            {
-                var item = new MetadataItemDTO { ItemId = status, IsSystem = true, ItemName = "Status " + status, ItemOrder = status };
-                model.PostMetadata(MetadataSections.PartyStatuses, item.ToJObject());
-            }
-            model.SyncAndSaveData<MetadataDTO>(true);
+            var model = fixture.OpenVenue(name, PartyStatuses.Invited, PartyStatuses.Reserved, PartyStatuses.Canceled);
             model.PostTable(JObject.FromObject(new { Name = "T1", MaximumSeats = 4 }));
             model.PostTable(JObject.FromObject(new { Name = "T2", MaximumSeats = 6 }));
 
             var today = model.ToVenueOffset(model.Now()).Value.Date;
-            var workplan = new WorkplanDTO
-            {
-                Title = "Tonight",
-                DaysOfWeek = (int)Math.Pow(2, (int)today.DayOfWeek),
-                EventStartDateTime = new DateTimeOffset(2000, 1, 1, 20, 0, 0, TimeSpan.Zero),
-                EventEndDateTime = new DateTimeOffset(2000, 1, 1, 2, 0, 0, TimeSpan.Zero),
-                WorkplanShifts = new List<EventShiftDTO> { new EventShiftDTO { Name = "Evening", StartTime = "20:00", EndTime = "02:00", SeatDuration = "[{\"From\":1,\"To\":10,\"Value\":2}]" } }
-            };
-            var newEvent = new EventDTO();
-            model.CreateEventFromWorkplan(newEvent, workplan, today);
-            dynamic posted = model.PostEvent(newEvent.ToServerModel(new EventDTO()));
+            var eventId = GatewayFixture.PostWorkplanEvent(model, today, "Tonight",
+                new EventShiftDTO { Name = "Evening", StartTime = "20:00", EndTime = "02:00", SeatDuration = "[{\"From\":1,\"To\":10,\"Value\":2}]" });
 
             model.LoadLocalData(true);
             model.SyncVenueData(true);
             model.SyncLiveData(true);
-            ev = model.Data.LiveEvents.Single(x => x.Id == (Guid)posted.Id);
+            ev = model.Data.LiveEvents.Single(x => x.Id == eventId);
             return model;
         }
 

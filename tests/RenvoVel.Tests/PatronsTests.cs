@@ -19,18 +19,6 @@ namespace RenvoVel.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// A venue with its metadata loaded, as MainViewModel has it (local data, then the sync)
-        /// before the Patrons tab opens: the venue's time zone converts the times read back.
-        /// </summary>
-        KioskModel Venue(string name)
-        {
-            var model = fixture.NewVenue(name);
-            model.InitSwitchVenue();
-            model.SyncAndSaveData<MetadataDTO>(true);
-            return model;
-        }
-
         /// <summary>Saves a new patron the way PatronDetailsViewModel.SavePatron does.</summary>
         static Guid NewPatron(KioskModel model, PatronDTO patron)
         {
@@ -89,7 +77,9 @@ namespace RenvoVel.Tests
         [Fact]
         public void J5c_PatronPostedEditedAndNoted_ReadsBackWithNoteAndAudit()
         {
-            var model = Venue("Details");
+            // The venue as MainViewModel has it before the Patrons tab opens (local data, then the
+            // metadata sync): the venue's time zone converts the times read back.
+            var model = fixture.OpenVenue("Details");
             var id = NewPatron(model, new PatronDTO { Name = "Ron", PhoneNumber = "0501112233" });
 
             // PatronDetailsViewModel.Init for an existing patron, then SavePatron after edits.

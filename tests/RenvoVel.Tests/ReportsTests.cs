@@ -23,10 +23,8 @@ namespace RenvoVel.Tests
         [Fact]
         public void J10_Report_CountsThePartiesOfThePeriod()
         {
-            var model = fixture.NewVenue("Reports");
             // MainViewModel opens the venue's local data first; the synced metadata holds its time zone.
-            model.InitSwitchVenue();
-            model.SyncAndSaveData<MetadataDTO>(true);
+            var model = fixture.OpenVenue("Reports");
             // Two parties in the period and one after it, posted as PartyDetailsViewModel posts a new one.
             foreach (var day in new[] { 10, 11, 12 })
             {

@@ -20,19 +20,10 @@ namespace RenvoVel.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>A venue with its local data and metadata loaded, as the main workspace has it.</summary>
-        KioskModel Venue(string name)
-        {
-            var model = fixture.NewVenue(name);
-            model.InitSwitchVenue();
-            model.SyncAndSaveData<MetadataDTO>(true);
-            return model;
-        }
-
         [Fact]
         public void J4a_MetadataItemPostedChangedDeleted_ShowsInGetMetadata()
         {
-            var model = Venue("Metadata");
+            var model = fixture.OpenVenue("Metadata");
 
             // SliderAddMetaViewModel adds a user item (ItemId -1); SettingsVenueViewModel.SaveMetadata
             // posts it, keeps the id the server gave, and later puts the edited item.
@@ -55,7 +46,7 @@ namespace RenvoVel.Tests
         [Fact]
         public void J4b_SmsTemplateSavedInSection3_ReadBackAndDeleted()
         {
-            var model = Venue("Sms");
+            var model = fixture.OpenVenue("Sms");
 
             // SettingsSmsApprovalViewModel: NewNotificationCommand, the template typed, then
             // SaveNotificationsCommand and RetrieveNotificationsCommand("server").
@@ -91,7 +82,7 @@ namespace RenvoVel.Tests
         [Fact]
         public void J4c_TablePostedMovedDeleted_TableOfFuturePartyIsKept()
         {
-            var model = Venue("Tables");
+            var model = fixture.OpenVenue("Tables");
 
             // SliderAddAreaViewModel posts the area; SettingsTablesViewModel.AddTableCommand puts a
             // new table in it and SaveTablesCommand posts it; LoadTables reloads.
@@ -144,7 +135,7 @@ namespace RenvoVel.Tests
         [Fact]
         public void J4d_WorkplanPostedAndChanged()
         {
-            var model = Venue("Workplans");
+            var model = fixture.OpenVenue("Workplans");
 
             // FixWorkplansCommand posts a plan's copy for a day without its own plan.
             var plan = new WorkplanDTO { Name = "Monday", Title = "Dinner", DaysOfWeek = 2, WorkplanShifts = new List<EventShiftDTO> { new EventShiftDTO().New() } };

@@ -1,15 +1,14 @@
-using Newtonsoft.Json;
-
 namespace RenvoVel.Helpers
 {
     /// <summary>
-    /// Deep copy through a JSON round trip, so the copy shares no objects with the source.
+    /// Deep copy through a JSON round trip (SerializerHelper's), so the copy shares no objects with
+    /// the source.
     /// </summary>
     internal static class Copier
     {
         internal static T Clone<T>(T source)
         {
-            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source));
+            return SerializerHelper.Deserialize<T>(SerializerHelper.Serialize(source));
         }
     }
 }

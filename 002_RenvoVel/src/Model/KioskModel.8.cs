@@ -260,10 +260,6 @@ namespace RenvoVel.Model
                 var models = Data.TableAreas.Select(x => { var m = new TableAreaModel(); SerializerHelper.Map(x, m); return m; }).ToList();
                 SaveToFile<List<TableAreaModel>>(models);
             }
-            else if (action == FileAction.LoadFromFile)
-            {
-                LoadLocalData<TableAreaDTO>();
-            }
             else if (action == FileAction.LoadFromServer)
             {
                 SaveToFile<List<TableAreaModel>>(GetTableAreas());
@@ -273,16 +269,7 @@ namespace RenvoVel.Model
 
         internal void InitTables(FileAction action)
         {
-            if (action == FileAction.SaveToFile)
-            {
-                var models = Data.Tables.Select(x => { var m = new VenueTableModel(); SerializerHelper.Map(x, m); return m; }).ToList();
-                SaveToFile<List<VenueTableModel>>(models);
-            }
-            else if (action == FileAction.LoadFromFile)
-            {
-                LoadLocalData<VenueTableDTO>();
-            }
-            else if (action == FileAction.LoadFromServer)
+            if (action == FileAction.LoadFromServer)
             {
                 SaveToFile<List<VenueTableModel>>(GetTables());
                 LoadLocalData<VenueTableDTO>();

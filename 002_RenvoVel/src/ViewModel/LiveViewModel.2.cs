@@ -452,10 +452,7 @@ namespace RenvoVel.ViewModel
                     {
                         if (partyEvent != null && partyEvent.IsNew == true)
                         {
-                            dynamic created = _model.PostEvent(partyEvent.ToServerModel());
-                            partyEvent.Id = (Guid)created.Id;
-                            partyEvent.IsNew = null;
-                            _model.Data.LiveEvents.Add(partyEvent);
+                            PostNewEvent(partyEvent);
                             content["EventId"] = partyEvent.Id;
                         }
 
@@ -518,6 +515,18 @@ namespace RenvoVel.ViewModel
                 SelectedParty = _model.Data.LiveParties.FirstOrDefault(x => x.Id == party.Id) ?? party;
             }
             Refresh();
+        }
+
+        /// <summary>
+        /// An event that is still only the workplan's is created on the server, under the id it
+        /// gives, and joins the live events.
+        /// </summary>
+        private void PostNewEvent(EventDTO newEvent)
+        {
+            dynamic created = _model.PostEvent(newEvent.ToServerModel());
+            newEvent.Id = (Guid)created.Id;
+            newEvent.IsNew = null;
+            _model.Data.LiveEvents.Add(newEvent);
         }
 
         /// <summary>
@@ -645,10 +654,7 @@ namespace RenvoVel.ViewModel
                 {
                     if (liveEvent.IsNew == true)
                     {
-                        dynamic created = _model.PostEvent(liveEvent.ToServerModel());
-                        liveEvent.Id = (Guid)created.Id;
-                        liveEvent.IsNew = null;
-                        _model.Data.LiveEvents.Add(liveEvent);
+                        PostNewEvent(liveEvent);
                     }
                     else
                     {

@@ -77,7 +77,7 @@ namespace RenvoVel.ViewModel
             int group = type == 1 ? 2 : 256;
             var templateId = type == 3
                 ? (long?)result["MetadataItemId"]
-                : _model.Data.Metadata.Notifications.Where(x => (x.TypeId & group) == group).Select(x => x.MetadataItemId).FirstOrDefault();
+                : _model.Data.Metadata.Notifications.Where(x => x.MessageGroup == group).Select(x => x.MetadataItemId).FirstOrDefault();
 
             Send(result["Recipients"].ToObject<List<Guid>>(), eventTime, (int?)templateId, (string)result["Text"]);
         }

@@ -47,8 +47,8 @@ namespace RenvoVel.ViewModel
 
         /// <summary>
         /// Built by the main page's builder on a worker thread. The venue switch has loaded the live
-        /// data from the local files (LoadLocalData with live data); it is synced from the server
-        /// here, and an unreachable server leaves the page on the local data.
+        /// data (LoadLocalData with live data) and pulled it; what changed on the server since then
+        /// is pulled here, and an unreachable server leaves the page on the local data.
         /// </summary>
         public LiveViewModel(KioskModel model)
         {

@@ -538,30 +538,11 @@ namespace RenvoVel.ViewModel
         }
 
         /// <summary>
-        /// The shift of the current event holding time, matched by time of day the way the event
-        /// manager matches them (times before the event start count as after midnight).
+        /// The shift of the current event holding time (EventDTO.GetShift); none without shifts.
         /// </summary>
         private EventShiftDTO GetShift(DateTimeOffset time)
         {
-            var timeOfDay = time.TimeOfDay;
-
-            if (_vEvent.EventStartDateTime.Value.TimeOfDay > timeOfDay)
-            {
-                timeOfDay = timeOfDay.Add(TimeSpan.FromDays(1));
-            }
-
-            return (_vEvent.EventShifts ?? new List<EventShiftDTO>()).FirstOrDefault(x =>
-            {
-                var start = TimeSpan.Parse(x.StartTime);
-                var end = TimeSpan.Parse(x.EndTime);
-
-                if (end <= start)
-                {
-                    end = end.Add(TimeSpan.FromDays(1));
-                }
-
-                return start <= timeOfDay && timeOfDay < end;
-            });
+            return _vEvent.EventShifts == null ? null : _vEvent.GetShift(time.TimeOfDay);
         }
 
         /// <summary>

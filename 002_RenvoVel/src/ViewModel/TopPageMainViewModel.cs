@@ -33,7 +33,7 @@ namespace RenvoVel.ViewModel
         public override void OnAdded()
         {
             _model.Data.Main.Header = ResourcesHelper.Get("Dict_TopPage");
-            LoadPage();
+            Run(ReadPage);
         }
 
         #region Properties
@@ -159,11 +159,6 @@ namespace RenvoVel.ViewModel
         #endregion
 
         #region Methods
-
-        private void LoadPage()
-        {
-            Run(ReadPage);
-        }
 
         /// <summary>
         /// The server answers "read" with the page { Name, Content: [lines], Url, Images: [file
