@@ -20,12 +20,8 @@ namespace RenvoVel.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// A venue with its party statuses (metadata section 7, posted the way SettingsVenueViewModel
-        /// posts items) and its metadata synced, as MainViewModel has it before the Events tab opens.
-        /// </summary>
-        KioskModel Venue(string name) => fixture.OpenVenue(name, PartyStatuses.Invited, PartyStatuses.Reserved, PartyStatuses.Done, PartyStatuses.NoShow,
-            PartyStatuses.Canceled, PartyStatuses.Standby, PartyStatuses.WithoutTable);
+        /// <summary>A venue with its data synced, as MainViewModel has it before the Events tab opens.</summary>
+        KioskModel Venue(string name) => fixture.OpenVenue(name);
 
         /// <summary>A day of next month (venue-local calendar day, as the calendar's DayDTO holds it).</summary>
         static DateTime Day(int day)
@@ -114,7 +110,7 @@ namespace RenvoVel.Tests
             // The groups: standby; reserved with invited and without table; done; canceled with no-show.
             Assert.Equal(new int?[] { 0, 3, 0, 1 }, info.Single(x => x.Id == first.Id).CalendarStatuses.Select(x => x.Sum));
             Assert.Equal(new int?[] { 0, 0, 1, 0 }, info.Single(x => x.Id == second.Id).CalendarStatuses.Select(x => x.Sum));
-            Assert.Equal("Status 2", info.Single(x => x.Id == first.Id).CalendarStatuses.ElementAt(1).DisplayStatus.Name);
+            Assert.Equal("Reserved", info.Single(x => x.Id == first.Id).CalendarStatuses.ElementAt(1).DisplayStatus.Name);
             Assert.Equal(first.Id, month.Days.Single(x => x.IsInSelectedMonth && x.Date == Day(10)).Info.Id);
             Assert.Null(month.Days.Single(x => x.IsInSelectedMonth && x.Date == Day(11)).Info);
         }

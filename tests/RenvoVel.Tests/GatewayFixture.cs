@@ -86,40 +86,29 @@ namespace RenvoVel.Tests
         }
 
         /// <summary>
-        /// A new venue opened the way MainViewModel opens it (local data first), with the given party
-        /// statuses (metadata section 7, posted the way SettingsVenueViewModel posts items) and its
-        /// metadata synced.
+        /// A new venue opened the way MainViewModel opens it (local data first), with the venue's
+        /// data (metadata, workplans ...) synced.
         /// </summary>
-        internal KioskModel OpenVenue(string name, params int[] partyStatuses)
+        internal KioskModel OpenVenue(string name)
         {
             var model = NewVenue(name);
             model.InitSwitchVenue();
-            foreach (var status in partyStatuses)
-            {
-                var item = new MetadataItemDTO { ItemId = status, IsSystem = true, ItemName = "Status " + status, ItemOrder = status };
-                model.PostMetadata(MetadataSections.PartyStatuses, item.ToJObject());
-            }
-            model.SyncAndSaveData<MetadataDTO>(true);
+            model.SyncVenueData(true);
             return model;
         }
 
         /// <summary>
-        /// EventDetailsViewModel for a new event of a calendar day: the weekday's workplan (20:00 to
-        /// 02:00) gives the times and shifts, then SaveEvent posts ToServerModel against a blank event.
-        /// Returns the posted event's id.
+        /// EventDetailsViewModel for a new event of a calendar day: the weekday's workplan gives the
+        /// times and shifts, the title and the shifts (when given) are edited, then SaveEvent posts
+        /// ToServerModel against a blank event. Returns the posted event's id.
         /// </summary>
         internal static Guid PostWorkplanEvent(KioskModel model, DateTime day, string title, params EventShiftDTO[] shifts)
         {
-            var workplan = new WorkplanDTO
-            {
-                Title = title,
-                DaysOfWeek = (int)Math.Pow(2, (int)day.DayOfWeek),
-                EventStartDateTime = new DateTimeOffset(2000, 1, 1, 20, 0, 0, TimeSpan.Zero),
-                EventEndDateTime = new DateTimeOffset(2000, 1, 1, 2, 0, 0, TimeSpan.Zero),
-                WorkplanShifts = shifts.ToList()
-            };
             var ev = new EventDTO();
-            model.CreateEventFromWorkplan(ev, workplan, day);
+            model.CreateEventFromWorkplan(ev, model.Data.Workplans.Single(x => x.DaysOfWeek == (int)Math.Pow(2, (int)day.DayOfWeek)), day);
+            ev.Title = title;
+            if (shifts.Length > 0)
+                ev.EventShifts = shifts.ToList();
             dynamic posted = model.PostEvent(ev.ToServerModel(new EventDTO()));
             return (Guid)posted.Id;
         }

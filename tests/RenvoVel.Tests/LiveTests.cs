@@ -22,19 +22,18 @@ namespace RenvoVel.Tests
         }
 
         /// <summary>
-        /// A venue with its party statuses, two tables and an event tonight (20:00 to 02:00, one
-        /// shift seating 1 to 10 guests for two hours), its data loaded and pulled the way the venue
-        /// switch has it before the Live tab opens.
+        /// A venue with two tables and an event tonight from its workplan (20:00 to 02:00, one
+        /// shift seating for two hours), its data loaded and pulled the way the venue switch has it
+        /// before the Live tab opens.
         /// </summary>
         KioskModel Venue(string name, out EventDTO ev)
         {
-            var model = fixture.OpenVenue(name, PartyStatuses.Invited, PartyStatuses.Reserved, PartyStatuses.Canceled);
+            var model = fixture.OpenVenue(name);
             model.PostTable(JObject.FromObject(new { Name = "T1", MaximumSeats = 4 }));
             model.PostTable(JObject.FromObject(new { Name = "T2", MaximumSeats = 6 }));
 
             var today = model.ToVenueOffset(model.Now()).Value.Date;
-            var eventId = GatewayFixture.PostWorkplanEvent(model, today, "Tonight",
-                new EventShiftDTO { Name = "Evening", StartTime = "20:00", EndTime = "02:00", SeatDuration = "[{\"From\":1,\"To\":10,\"Value\":2}]" });
+            var eventId = GatewayFixture.PostWorkplanEvent(model, today, "Tonight");
 
             model.LoadLocalData(true);
             model.SyncVenueData(true);

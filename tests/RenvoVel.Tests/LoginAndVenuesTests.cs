@@ -3,6 +3,7 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.Server;
 using Xunit;
@@ -60,6 +61,27 @@ namespace RenvoVel.Tests
             unknown.VenueOpenApiUrl = venue.VenueOpenApiUrl;
             bool? switched = model.SwitchVenue(unknown, false);
             Assert.NotEqual(true, switched);
+        }
+
+        [Fact]
+        public void J2_NewVenue_SyncedHasSystemStatusesAndAnEventForEachDay()
+        {
+            var model = fixture.NewVenue("Seeded");
+            model.InitSwitchVenue();
+            model.SyncSwitchVenue();
+            model.Dispose();
+
+            var statuses = typeof(PartyStatuses).GetFields().Select(f => (int?)(int)f.GetValue(null));
+            Assert.Equal(statuses, model.Data.Metadata.PartyStatuses.Select(x => x.Id));
+            Assert.Equal(new int?[] { 1, 2, 4, 8, 16, 32, 64 }, model.Data.Workplans.Select(x => x.DaysOfWeek).OrderBy(x => x));
+            var today = model.ToVenueOffset(model.Now()).Value.Date;
+            for (int day = 0; day < 7; day++)
+            {
+                var ev = model.GetEvent(today.AddDays(day));
+                Assert.Equal(today.AddDays(day), ev.EventDateTime.Value.Date);
+                Assert.Equal(20, ev.EventStartDateTime.Value.Hour);
+                Assert.Single(ev.EventShifts);
+            }
         }
 
         [Fact]

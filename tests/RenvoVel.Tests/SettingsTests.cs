@@ -133,19 +133,12 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
-        public void J4d_WorkplanPostedAndChanged()
+        public void J4d_WorkplanChanged()
         {
             var model = fixture.OpenVenue("Workplans");
 
-            // FixWorkplansCommand posts a plan's copy for a day without its own plan.
-            var plan = new WorkplanDTO { Name = "Monday", Title = "Dinner", DaysOfWeek = 2, WorkplanShifts = new List<EventShiftDTO> { new EventShiftDTO().New() } };
-            plan.WorkplanShifts[0].Name = "Evening";
-            var content = plan.ToServerModel(null);
-            content.Remove("EventId");
-            model.PostWorkplans(content);
-            model.SyncAndSaveData<WorkplanDTO>(true);
-            var stored = model.Data.Workplans.Single();
-            Assert.Equal("Evening", stored.WorkplanShifts.Single().Name);
+            // The venue's own Monday plan, as the gateway gives every new venue.
+            var stored = model.Data.Workplans.Single(x => x.DaysOfWeek == 2);
 
             // SettingsWorkplansViewModel edits a copy; the shift slider sets the shift's start hour
             // from HoursList; the save asks CanChange, then puts the changed fields.
@@ -159,7 +152,7 @@ namespace RenvoVel.Tests
             model.PutWorkplan(updates[0].id, updates[0].content);
 
             model.SyncAndSaveData<WorkplanDTO>(true);
-            var read = model.Data.Workplans.Single();
+            var read = model.Data.Workplans.Single(x => x.Id == stored.Id);
             Assert.Equal("Late dinner", read.Title);
             Assert.Equal("19:00", read.WorkplanShifts.Single().StartTime);
             Assert.Equal("Evening", read.WorkplanShifts.Single().Name);

@@ -602,11 +602,21 @@ namespace RenvoVel.ViewModel
         }
 
         /// <summary>
-        /// The live event running at that moment, or else the venue day's event from the model.
+        /// The live event running at that moment, or else the venue day's event from the model. A
+        /// day without a workplan has no event (building it throws), and the current one is kept.
         /// </summary>
         internal void SetEvent(DateTimeOffset date)
         {
-            SetEvent(_model.Data.LiveEvents.FirstOrDefault(x => x.EventStartDateTime <= date && date < x.EventEndDateTime) ?? _model.GetEvent(date.DateTime));
+            EventDTO vEvent;
+            try
+            {
+                vEvent = _model.Data.LiveEvents.FirstOrDefault(x => x.EventStartDateTime <= date && date < x.EventEndDateTime) ?? _model.GetEvent(date.DateTime);
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
+            SetEvent(vEvent);
         }
 
         #endregion
