@@ -4,6 +4,8 @@
 // RegisterSync (and the other Register calls) join it to that venue's groups. After every write to
 // a venue's data the connections registered for Sync get
 //   {"C":"<message id>","M":[{"H":"SyncHub","M":"Sync","A":[{"VenueId":"<venue guid>","DataType":"<set>","Ids":["<id>"]}]}]}
+// and after a write to its system notifications (ToDoLists) those registered for Notification get
+// the same with "M":"Notification".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,15 +63,21 @@ namespace RenvoVelGateway
                 Map(method, "signalr/send", Scope.Venue, HubSend);
             }
 
-            // Every write to a venue's own data tells its Sync listeners which rows changed.
+            // Every write to a venue's own data tells its Sync listeners which rows changed; a
+            // system notification (ToDoLists) tells its Notification listeners.
             AfterWrite("*", change =>
             {
-                if (EntitySets.Contains(change.Set) || change.Set == MetadataSet)
+                var news = new JObject(
+                    new JProperty("VenueId", change.Venue.VenueId.ToString()),
+                    new JProperty("DataType", change.Set),
+                    new JProperty("Ids", new JArray(Id(change.After ?? change.Before))));
+                if (change.Set == "ToDoLists")
                 {
-                    Push(change.Venue.VenueId, "RegisterSync", "Sync", new JObject(
-                        new JProperty("VenueId", change.Venue.VenueId.ToString()),
-                        new JProperty("DataType", change.Set),
-                        new JProperty("Ids", new JArray(Id(change.After ?? change.Before)))));
+                    Push(change.Venue.VenueId, "RegisterNotification", "Notification", news);
+                }
+                else if (EntitySets.Contains(change.Set) || change.Set == MetadataSet)
+                {
+                    Push(change.Venue.VenueId, "RegisterSync", "Sync", news);
                 }
             });
         }

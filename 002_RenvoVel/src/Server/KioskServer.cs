@@ -335,6 +335,7 @@ namespace RenvoVel.Server
                 // OpenTables events are passed on for every venue.
                 if (x == null || x.VenueId != venueId) return;
 
+                x.Function = "sync";
                 App.Messenger.NotifyColleagues("Broadcast Hub", x);
             });
 
@@ -342,6 +343,7 @@ namespace RenvoVel.Server
             {
                 if (x == null || x.VenueId != venueId) return;
 
+                x.Function = "notification";
                 App.Messenger.NotifyColleagues("Broadcast Hub", x);
             });
 
@@ -350,7 +352,7 @@ namespace RenvoVel.Server
                 if (x == null) return;
 
                 // All events share the "Broadcast Hub" channel, so the Function field lets
-                // listeners tell these two kinds apart.
+                // listeners tell the kinds apart.
                 x.Function = "ipphone";
                 App.Messenger.NotifyColleagues("Broadcast Hub", x);
             });

@@ -43,6 +43,7 @@ namespace RenvoVel.ViewModel
          _model.Data.SyncLoading = new SyncDTO(ResourcesHelper.Get("Dict_PleaseWait"));
          DialogService.ShowDialog(typeof(Helpers.Controls.SyncLoadingViewModel), null, _model);
          _model.SyncSwitchVenue();
+         App.Messenger.Register<object>("Broadcast Hub", x => BroadcastHub(x as JObject));
 
          PartyDetailsVM = new PartyDetailsViewModel(model);
          PatronDetailsVM = new PatronDetailsViewModel(model);
@@ -66,6 +67,40 @@ namespace RenvoVel.ViewModel
       public override void OnAdded()
       {
          SetActivePage(_model.Data.SystemSettings.LastView?.Module ?? App.ApplicationPageEnum.Events.ToString());
+      }
+
+      /// <summary>
+      /// The hub's news of this venue: a Sync pulls the venue's data now, the way the sync timer
+      /// does (skipped while a pull runs), a Notification pulls the system notifications. IpPhone
+      /// and OpenTables news are the Live page's.
+      /// </summary>
+      private void BroadcastHub(JObject hub)
+      {
+         var function = (string)hub?["Function"];
+         if (function == "sync")
+         {
+            Task.Run(() =>
+            {
+               DataGlobals.IsBroadcastSync = true;
+               _model.SyncDataTimerTick();
+               DataGlobals.IsBroadcastSync = false;
+               DataGlobals.SyncBroadcastDateTime = _model.Now();
+            });
+         }
+         else if (function == "notification")
+         {
+            Task.Run(() =>
+            {
+               try
+               {
+                  _model.SyncAndSaveData<SystemNotificationDTO>();
+               }
+               catch (Exception e)
+               {
+                  Logger.WriteMessage("MainViewModel.BroadcastHub()", e);
+               }
+            });
+         }
       }
 
       #region Properties
