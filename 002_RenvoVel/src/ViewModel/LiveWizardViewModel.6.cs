@@ -167,10 +167,12 @@ namespace RenvoVel.ViewModel
                 {
                     if (obj == null)
                     {
+                        // A new guest made at the contact step comes back as the party's contact.
+                        var wizard = _wizardType == WizardTypes.AddContact ? WizardTypes.UpdateContactPatron : _wizardType;
                         App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                         {
                             Type = SliderTypes.PatronDetails,
-                            SliderParams = JObject.FromObject(new { Name = TbxPatronName, PhoneNumber = TbxPatronPhone, Wizard = _wizardType })
+                            SliderParams = JObject.FromObject(new { Name = TbxPatronName, PhoneNumber = TbxPatronPhone, Wizard = wizard })
                         });
                     }
                     else if (obj is PatronDTO patron)
