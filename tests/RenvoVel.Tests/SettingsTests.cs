@@ -44,7 +44,7 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
-        public void J4b_SmsTemplateSavedInSection3_ReadBackAndDeleted()
+        public void J4b_SmsTemplateSavedInSection3_EditedAndDeleted()
         {
             var model = fixture.OpenVenue("Sms");
 
@@ -72,6 +72,17 @@ namespace RenvoVel.Tests
             Assert.Equal("Welcome to %VENUENAME% at %TIME%", (string)value["NotificationTemplate"]);
             Assert.Equal("Welcome to %VENUENAME% at %TIME%", model.Data.Metadata.Notifications.Single().Template);
             Assert.True(model.Data.Metadata.Notifications.Single().IsSms);
+
+            // The page edits a copy (OnAdded's DeepCopy): a flag alone makes it a change; the save
+            // sends it with the message group, which the live page's send message filters by.
+            var edited = model.Data.Metadata.Notifications.Single().DeepCopy();
+            edited.ActionReplyApprove.Flag = 3;
+            Assert.Single(new[] { edited }.Except(model.Data.Metadata.Notifications, EqualityHelper.NotificationsEqualityComparer.Instance));
+            edited.MessageGroup = NotificationTypes.ArrivedList;
+            model.PostMetadata(MetadataSections.NotificationTemplates, edited.ToServerModel());
+            model.SyncAndSaveData<MetadataDTO>(true);
+            Assert.Equal(3L, model.Data.Metadata.Notifications.Single().ActionReplyApprove.Flag);
+            Assert.Equal(NotificationTypes.ArrivedList, model.Data.Metadata.Notifications.Single().MessageGroup);
 
             // DeleteNotificationCommand flags it; the next save deletes it in its section-3 shape.
             model.DeleteMetadata(MetadataSections.NotificationTemplates, model.Data.Metadata.Notifications.Single().ToServerModel());

@@ -176,12 +176,18 @@ namespace RenvoVel.Model
 
         #region Internal Methods
         /// <summary>
-        /// Returns a new instance with the values copied by SerializerHelper.Map.
+        /// Returns a new instance with the values copied by SerializerHelper.Map, and copies of the
+        /// actions, so an edit of the copy's flags leaves this notification unchanged.
         /// </summary>
         internal NotificationDTO DeepCopy()
         {
             NotificationDTO obj = new NotificationDTO();
             SerializerHelper.Map(this, obj);
+            obj.ActionSend = Copier.Clone(ActionSend);
+            obj.ActionReplyApprove = Copier.Clone(ActionReplyApprove);
+            obj.ActionReplyDecline = Copier.Clone(ActionReplyDecline);
+            obj.ActionReplyContact = Copier.Clone(ActionReplyContact);
+            obj.ActionReplyInvalid = Copier.Clone(ActionReplyInvalid);
             return obj;
         }
 

@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using RenvoVel.Helpers;
 
@@ -19,7 +20,7 @@ namespace RenvoVel.Model
         public int? DaysOfWeek { get; set; }
         public DateTimeOffset? EventStartDateTime { get; set; }
         public DateTimeOffset? EventEndDateTime { get; set; }
-        public List<EventShiftDTO> WorkplanShifts { get; set; }
+        public ObservableCollection<EventShiftDTO> WorkplanShifts { get; set; }
 
         /// <summary>
         /// A copy with its own shifts, each pointing back to the copy, so edits to it leave this

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace RenvoVel.Model
 {
@@ -17,6 +17,6 @@ namespace RenvoVel.Model
         public int? DaysOfWeek { get; set; }
         public DateTimeOffset? EventStartDateTime { get; set; }
         public DateTimeOffset? EventEndDateTime { get; set; }
-        public List<EventShiftDTO> WorkplanShifts { get; set; }
+        public ObservableCollection<EventShiftDTO> WorkplanShifts { get; set; }
     }
 }

@@ -96,7 +96,7 @@ namespace RenvoVel.ViewModel
                 // Except yields edited items that have no equal among the stored items under
                 // MetadataItemsEqualityComparer, so each yielded item is either changed or newly
                 // added.
-                var existingItems = existngMetadata.Where(x => x.Id == metadata.Id).Select(x => x.MetadataItems).FirstOrDefault();
+                var existingItems = existngMetadata.Where(x => x.MetadataId == metadata.MetadataId).Select(x => x.MetadataItems).FirstOrDefault();
                 var changedOrNewItems = metadata.MetadataItems.Except(existingItems, MetadataItemsEqualityComparer.Instance);
 
                 foreach (var item in changedOrNewItems)

@@ -10,14 +10,13 @@ namespace RenvoVel.Helpers.Converters
     {
         public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            var imagebytes = value as byte[];
-
-            // Anything other than a byte array, or unreadable image data, yields no image instead
-            // of an error.
-            if (imagebytes == null) return null;
+            // A string is taken as Base64 image data (the patron and employee pictures). Anything
+            // else, or unreadable image data, yields no image instead of an error.
+            if (!(value is byte[]) && !(value is string)) return null;
 
             try
             {
+                var imagebytes = value as byte[] ?? System.Convert.FromBase64String((string)value);
                 var bi = new BitmapImage();
                 bi.BeginInit();
                 bi.StreamSource = new MemoryStream(imagebytes);
