@@ -115,6 +115,11 @@ namespace RenvoVel.Tests
                 Assert.DoesNotContain("Dana", text);
                 Convert.FromBase64String(text);
             }
+
+            // Nor does any phone number, 0500000000 included, get a plain text copy beside them.
+            model.Data.System.PhoneNumber = "0500000000";
+            model.SyncAndSaveData<SystemModel>(false);
+            Assert.Empty(Directory.GetFiles(AppFolder, "*.txt", SearchOption.AllDirectories));
         }
 
         [Fact]

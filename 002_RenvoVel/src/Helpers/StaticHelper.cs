@@ -1,11 +1,14 @@
 using System;
+using System.Configuration;
 using Newtonsoft.Json.Linq;
 
 namespace RenvoVel.Helpers
 {
     internal static class Constants
     {
-        internal static string RonG = "0500000000";
+        // The phone number of a support device that also writes a plain copy of each local file;
+        // none unless the PlainCopyPhoneNumber setting names one.
+        internal static string RonG = ConfigurationManager.AppSettings["PlainCopyPhoneNumber"] ?? string.Empty;
     }
 
     /// <summary>

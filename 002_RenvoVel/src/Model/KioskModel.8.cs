@@ -339,8 +339,8 @@ namespace RenvoVel.Model
             lock (Locker)
             {
                 File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
-                // For this one phone number, an unencrypted copy is also written next to the file,
-                // with .top replaced by .txt.
+                // For the support phone number set in the settings (none by default), an unencrypted
+                // copy is also written next to the file, with .top replaced by .txt.
                 if (Data.System != null && Data.System.PhoneNumber == Constants.RonG)
                 {
                     File.WriteAllBytes(path.Replace(".top", ".txt"), data);
