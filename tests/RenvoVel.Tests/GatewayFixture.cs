@@ -5,6 +5,10 @@ using System.Threading;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.Server;
@@ -111,6 +115,32 @@ namespace RenvoVel.Tests
                 ev.EventShifts = shifts.ToList();
             dynamic posted = model.PostEvent(ev.ToServerModel(new EventDTO()));
             return (Guid)posted.Id;
+        }
+
+        /// <summary>
+        /// A server on a free loopback port that answers one request with this status and body and
+        /// no Content-Type, as a server other than the gateway may answer.
+        /// </summary>
+        internal static string AnswerOnce(string status, string body = "")
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream(), Encoding.ASCII))
+                {
+                    int length = 0;
+                    for (var line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
+                        if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                            length = int.Parse(line.Substring(15).Trim());
+                    reader.Read(new char[length], 0, length);
+                    var reply = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                    client.GetStream().Write(reply, 0, reply.Length);
+                }
+                listener.Stop();
+            });
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
         }
 
         public void Dispose()

@@ -35,6 +35,26 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
+        public void J1_AnswersWithoutJsonOrModelState_LoginAndRegisterGiveAnError()
+        {
+            var model = GatewayFixture.NewKiosk();
+            var gateway = KioskServer.SERVERURL;
+            try
+            {
+                KioskServer.SERVERURL = GatewayFixture.AnswerOnce("401 Unauthorized");
+                Assert.Equal("Error", (string)((dynamic)model.Login()).Status);
+                Assert.Null(model.Data.System.Token);
+
+                KioskServer.SERVERURL = GatewayFixture.AnswerOnce("500 Internal Server Error", "{\"message\":\"An error has occurred.\"}");
+                Assert.Contains("An error has occurred.", (string)((dynamic)model.Register("dana@example.com", "secret1")).Error);
+            }
+            finally
+            {
+                KioskServer.SERVERURL = gateway;
+            }
+        }
+
+        [Fact]
         public void J1_WrongCode_GetsGatewayErrorAndNoToken()
         {
             var model = GatewayFixture.NewKiosk();

@@ -31,7 +31,6 @@ namespace RenvoVel.Server
 
         static IHubProxy hubProxy;
         static HubConnection hubConnection;
-        static bool reconnect = true;
 
         internal static object HubStatus = JObject.FromObject(new { Status = "Init" });
 
@@ -97,12 +96,12 @@ namespace RenvoVel.Server
             if (response.IsSuccessStatusCode)
             {
                 // The media type is forced to text/json so that ReadAsAsync picks the JSON
-                // formatter whatever type the server declared.
-                response.Content.Headers.ContentType.MediaType = "text/json";
+                // formatter whatever type the server declared, or when it declared none.
+                response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
                 JObject accessData = response.Content.ReadAsAsync<JObject>().Result;
-                // A missing, empty or whitespace-only access_token counts as a failed login, and
-                // the stored Token is left untouched.
-                if (accessData["access_token"] == null || String.IsNullOrWhiteSpace(accessData["access_token"].ToString()))
+                // No body, or a missing, empty or whitespace-only access_token, counts as a failed
+                // login, and the stored Token is left untouched.
+                if (accessData?["access_token"] == null || String.IsNullOrWhiteSpace(accessData["access_token"].ToString()))
                 {
                     return JObject.FromObject(new { Status = "Error", Error = "Invalid token" });
                 }
@@ -119,11 +118,12 @@ namespace RenvoVel.Server
                 // On a rejected login the token is cleared. The Authorization header already on
                 // the client is not removed here.
                 Token = null;
-                response.Content.Headers.ContentType.MediaType = "text/json";
+                response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
                 dynamic red = response.Content.ReadAsAsync<Object>().Result;
 
-                // The error text is taken from the error_description field of the body.
-                return JObject.FromObject(new { Status = "Error", Error = red["error_description"] });
+                // The error text is taken from the error_description field of the body; an empty
+                // body gives none.
+                return JObject.FromObject(new { Status = "Error", Error = red?["error_description"] });
             }
         }
 
@@ -149,12 +149,13 @@ namespace RenvoVel.Server
             }
             else
             {
-                response.Content.Headers.ContentType.MediaType = "text/json";
+                response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
                 dynamic red = response.Content.ReadAsAsync<Object>().Result;
 
                 // The message is the text between the first '[' and the following ']' of the
-                // serialized modelState. For example, {"x":["Bad email"]} yields "Bad email".
-                return JObject.FromObject(new { Status = "Error", Error = red.modelState.ToString().Split('[', ']')[1] });
+                // serialized modelState. For example, {"x":["Bad email"]} yields "Bad email". A
+                // body without modelState is the message whole.
+                return JObject.FromObject(new { Status = "Error", Error = red?["modelState"] != null ? red.modelState.ToString().Split('[', ']')[1] : red?.ToString() });
             }
         }
 
@@ -314,17 +315,18 @@ namespace RenvoVel.Server
 
         internal static void ConnectSignalR(string venueId)
         {
-            // reconnect is false only for the first Closed event after a call that replaced an
-            // existing connection. Every Closed event resets it to true.
+            // A connection replaced by a later call is stopped, and its Closed handler, finding it
+            // is no longer the current one, does not restart it.
             if (hubConnection != null)
             {
-                reconnect = false;
-                hubConnection.Stop();
+                var replaced = hubConnection;
+                hubConnection = null;
+                replaced.Stop();
             }
 
             // The hub URL and bearer header are captured now. A later change of Token or base
             // address needs another call to this method.
-            hubConnection = new HubConnection(Client.BaseAddress.ToString());
+            var connection = hubConnection = new HubConnection(Client.BaseAddress.ToString());
             hubConnection.Headers.Add("Authorization", "Bearer " + Token);
             hubProxy = hubConnection.CreateHubProxy("SyncHub");
 
@@ -391,15 +393,15 @@ namespace RenvoVel.Server
 
             hubConnection.Closed +=() =>
                 {
-                    if (reconnect)
+                    if (connection == hubConnection)
                     {
-                        // After a drop, the handler waits 5 seconds and restarts whatever
-                        // connection the static field holds at that moment. This blocks the thread
-                        // that raised Closed.
+                        // After a drop, the handler waits 5 seconds and connects again, the hub's
+                        // Register calls included, unless a later call has replaced this
+                        // connection meanwhile. This blocks the thread that raised Closed.
                         Thread.Sleep(5000);
-                        hubConnection.Start();
+                        if (connection == hubConnection)
+                            ConnectSignalR(venueId);
                     }
-                    reconnect = true;
                 };
         }
 
