@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Model;
 using RenvoVel.Server;
@@ -63,6 +65,24 @@ namespace RenvoVel.Tests
                 Assert.Equal("Done", (string)model.Data.Globals.SyncDataTimerStatus);
                 Assert.NotNull(party.ModifiedDateTime);
                 Assert.False((bool)model.Data.Globals.IsSync);
+            }
+        }
+
+        [Fact]
+        public void TimerRun_SessionTheServerRejects_EndsTheRun_NextRunUploadsAfresh()
+        {
+            using (var model = fixture.NewVenue("Rejected"))
+            {
+                EnterVenue(model);
+                model.SyncParty(Guid.NewGuid(), JObject.FromObject(new { Size = 2, ExpectedDateTime = model.Now().AddHours(1) }), "POST");
+                // An import session left open by an earlier run that the server no longer knows.
+                typeof(KioskModel).GetField("syncDataImportId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "lost-session");
+
+                Assert.True(Task.Run(() => model.SyncDataTimerTick()).Wait(TimeSpan.FromSeconds(20)));
+                Assert.False((bool)model.Data.Globals.IsSync);
+                model.SyncDataTimerTick();
+
+                Assert.Equal(0, model.GetSyncFilesCount());
             }
         }
 

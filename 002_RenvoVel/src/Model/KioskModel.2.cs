@@ -31,9 +31,9 @@ namespace RenvoVel.Model
             Data.Globals.IsSync = true;
 
             var importMessage = JObject.FromObject(new { sessionId = syncDataImportId, method = "progressimport" });
-            // Loop ends only on server status "imported", or by an early return when an exception
-            // is hit in offline mode. Online errors are swallowed and polling retries every 2
-            // seconds.
+            // Loop ends on server status "imported", or by an early return when a poll fails; the
+            // next run then resumes polling on the session, or uploads afresh when the server
+            // rejected it.
             while (resp == null || resp.Status != "imported")
                 try
                 {
@@ -66,8 +66,9 @@ namespace RenvoVel.Model
                 }
                 catch
                 {
-                    if (Data.Globals.IsOfflineMode == true)
-                        return;
+                    if (resp?.Status == "Error")
+                        syncDataImportId = null;
+                    return;
                 }
             // The session is closed and the id cleared so the next Sync posts a fresh upload.
             resp = KioskServer.Post(method, JObject.FromObject(new { sessionId = syncDataImportId, method = "endimport" }));
