@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
+using RenvoVel.Server;
 using Xunit;
 
 namespace RenvoVel.Tests
@@ -180,6 +181,24 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
+        public void J6c_ShiftAfterOneThatRunsPastMidnight_GivesItsTimesShiftAndSeatDuration()
+        {
+            var ev = new EventDTO
+            {
+                EventShifts = new List<EventShiftDTO>
+                {
+                    new EventShiftDTO { Order = 1, Name = "Night", StartTime = "22:00", EndTime = "04:00", SeatDuration = "[{\"From\":1,\"To\":20,\"Value\":3}]" },
+                    new EventShiftDTO { Order = 2, Name = "Dawn", StartTime = "04:00", EndTime = "08:00", SeatDuration = "[{\"From\":1,\"To\":20,\"Value\":1.5}]" }
+                }
+            };
+
+            // The live page's shift and the party's seat time for a guest arriving at 05:00.
+            Assert.Equal("Dawn", ev.GetShift(TimeSpan.FromHours(5)).Name);
+            Assert.Equal(TimeSpan.FromHours(1.5), ev.GetDuration(new DateTimeOffset(2024, 3, 2, 5, 0, 0, TimeSpan.Zero), 4));
+            Assert.Equal("Night", ev.GetShift(TimeSpan.FromHours(1)).Name);
+        }
+
+        [Fact]
         public void J6d_PartyWithPatronAndTable_TableRemovedByPut()
         {
             var model = Venue("PartyDetails");
@@ -302,7 +321,10 @@ namespace RenvoVel.Tests
                 }
             });
 
-            // The model shows the error toast and hands back no ticket.
+            // The model shows the error toast and hands back no ticket, as it does when the
+            // server answers with no reply at all.
+            Assert.Null(model.PostRecurringParty(obj));
+            KioskServer.RedirectServer(GatewayFixture.AnswerOnce("200 OK"));
             Assert.Null(model.PostRecurringParty(obj));
         }
     }

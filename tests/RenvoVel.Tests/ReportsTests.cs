@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
+using RenvoVel.Server;
 using Xunit;
 
 namespace RenvoVel.Tests
@@ -82,6 +83,10 @@ namespace RenvoVel.Tests
             var error = model.TopPageFile("create", JObject.FromObject(new { Name = "Other" }));
 
             Assert.Equal("The file 'Welcome' already exists.", error);
+
+            // A create answered with no reply at all is an error too.
+            KioskServer.RedirectServer(GatewayFixture.AnswerOnce("200 OK"));
+            Assert.Equal(ResourcesHelper.Get("Dict_Err_Error"), model.TopPageFile("create", JObject.FromObject(new { Name = "Other" })));
         }
     }
 }

@@ -60,12 +60,11 @@ namespace RenvoVel.Model
             });
 
             // The original is cut down to the same shift fields as the update so that the shift
-            // arrays compare like for like; ShiftCapacity is left out of it, so a shifts array
-            // carrying it never matches the original.
+            // arrays compare like for like.
             var orgToEventToUpdate = JObject.FromObject(orgEvent ?? new EventDTO(), jsonSerializer);
             if (orgToEventToUpdate["EventShifts"].HasValues)
                 orgToEventToUpdate["EventShifts"] =
-                   JArray.FromObject(((JArray)orgToEventToUpdate["EventShifts"]).Select(x => new { Name = x["Name"], EndTime = x["EndTime"], StartTime = x["StartTime"], SeatDuration = x["SeatDuration"], KitchenCapacity = x["KitchenCapacity"] }));
+                   JArray.FromObject(((JArray)orgToEventToUpdate["EventShifts"]).Select(x => new { Name = x["Name"], EndTime = x["EndTime"], StartTime = x["StartTime"], SeatDuration = x["SeatDuration"], KitchenCapacity = x["KitchenCapacity"], ShiftCapacity = x["ShiftCapacity"] }));
 
             // get list of items that updated from orignal 
             var res = new JObject();
@@ -111,12 +110,10 @@ namespace RenvoVel.Model
                     // becomes 22:00-26:00.
                     if (curEndTime <= curStartTime)
                         curEndTime = curEndTime.Add(TimeSpan.FromDays(1));
-                    // A time before the shift start is moved to the next day, so 01:00 tests as
-                    // 25:00 against 22:00-26:00. The shift keeps the moved value, so later shifts
-                    // see it too.
-                    if (curTime < curStartTime)
-                        curTime = curTime.Add(TimeSpan.FromDays(1));
-                    if (curStartTime <= curTime && curTime <= curEndTime)
+                    // A time before the shift start is moved to the next day for this shift, so
+                    // 01:00 tests as 25:00 against 22:00-26:00; later shifts see the time as given.
+                    var shiftTime = curTime < curStartTime ? curTime.Add(TimeSpan.FromDays(1)) : curTime;
+                    if (curStartTime <= shiftTime && shiftTime <= curEndTime)
                     {
                         // SeatDuration is a JSON array of rows with From, To and Value; a size
                         // within From..To inclusive gives Value hours, e.g. From 1, To 4, Value
@@ -172,11 +169,11 @@ namespace RenvoVel.Model
             {
                 var start = TimeSpan.Parse(a.StartTime);
                 var end = TimeSpan.Parse(a.EndTime);
-                // As in GetDuration, a time before the shift start counts as the next day, and
-                // stays moved for later shifts.
-                if (start > time) time = time.Add(TimeSpan.FromDays(1));
+                // As in GetDuration, a time before the shift start counts as the next day for
+                // this shift only.
+                var shiftTime = start > time ? time.Add(TimeSpan.FromDays(1)) : time;
                 if (end <= start) end = end.Add(TimeSpan.FromDays(1));
-                if (start <= time && time < end) return a;
+                if (start <= shiftTime && shiftTime < end) return a;
             }
             return null;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using RenvoVel.Helpers;
 using RenvoVel.Server;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -46,8 +47,8 @@ namespace RenvoVel.Model
                 }
 
                 // On failure the reply's Message is itself a JSON string, parsed again to pull its
-                // inner Message.
-                return (string)JObject.Parse((string)response.Message)["Message"];
+                // inner Message; no reply at all is a general error.
+                return response == null ? ResourcesHelper.Get("Dict_Err_Error") : (string)JObject.Parse((string)response.Message)["Message"];
             }
 
             // Actions other than create return the raw server reply unchanged.

@@ -19,9 +19,9 @@ namespace RenvoVel.Model
         internal dynamic PostRecurringParty(JObject content)
         {
             var Response = RenvoVel.Server.KioskServer.Post(PartiesUrl + "/Service.Recurring", content);
-            // Only a status of exactly "Error" counts as failure; any other status returns the
-            // value.
-            if(Response != null && Response.Status == "Error")
+            // No response, or a status of exactly "Error", counts as failure; any other status
+            // returns the value.
+            if(Response == null || Response.Status == "Error")
             {
                 AddToast(ResourcesHelper.Get("Dict_Err_Error"), ToastsTypes.FailToast);
                 return null;
