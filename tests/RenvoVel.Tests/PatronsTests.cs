@@ -45,6 +45,7 @@ namespace RenvoVel.Tests
             Assert.Equal(new[] { "Guest A", "Guest B" }, page.Select(p => p.Name));
             Assert.All(page, p => Assert.Equal(promoter.Id, p.Promoter.Id));
             Assert.All(page, p => Assert.Equal("Zed", p.Promoter.Name));
+            Assert.Equal(new[] { "Guest A", "Guest B" }, model.GetPatrons(0, string.Format("PromoterId eq {0}", promoter.Id), 0, 12).Result.Select(p => p.Name).OrderBy(n => n));
         }
 
         [Fact]

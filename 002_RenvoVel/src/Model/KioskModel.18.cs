@@ -31,10 +31,9 @@ namespace RenvoVel.Model
 
         internal async Task<List<PatronDTO>> GetPatrons(long partyId, string filter, int? skip, int? take)
         {
-            // Only placeholders 0, 2 and 3 are used. $count=true makes the server return the
-            // @odata.count value that is read below. A null skip or take is formatted as an empty
-            // value.
-            string reguest = string.Format("{0}?$skip={2}&$top={3}&$count=true&$expand=PatronNotes,AccountHistory,Summary",
+            // $count=true makes the server return the @odata.count value that is read below. A
+            // null skip or take is formatted as an empty value.
+            string reguest = string.Format("{0}?$skip={2}&$top={3}&$count=true&$expand=PatronNotes,AccountHistory,Summary{1}",
                 PatronsUrl,
                 filter != null ? "&$filter=" + EncodeUrl(filter) : string.Empty,
                 skip,
