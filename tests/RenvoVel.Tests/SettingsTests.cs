@@ -112,7 +112,12 @@ namespace RenvoVel.Tests
             Assert.Equal("Hall", stored.TableArea.Name);
             Assert.Equal(4, stored.MaximumSeats);
 
-            // A drag on the canvas moves the copy; the save puts only what changed.
+            // A drag on the canvas moves the copy; the save puts only what changed, and a table
+            // joined to one more table counts as changed.
+            stored.Attributes = new List<VenueAttributeDTO> { new VenueAttributeDTO { Id = Guid.NewGuid(), Name = "Window" } };
+            var joined = (VenueTableDTO)stored.Clone();
+            joined.ComposedTables.Add(Guid.NewGuid());
+            Assert.Equal(new[] { joined }, new[] { joined }.Except(model.Data.Tables, EqualityHelper.TablesEqualityComparer.Instance));
             var moved = (VenueTableDTO)stored.Clone();
             moved.Top = 40;
             moved.Left = 30;

@@ -78,7 +78,7 @@ namespace RenvoVel.Helpers
                                                         if (a.SeatingPattern == b.SeatingPattern)
                                                             if (areAreasTheSame == true)
                                                                 if (a.IsExcluded == b.IsExcluded)
-                                                                    if (a.ComposedTables.Intersect(b.ComposedTables).Count() == a.ComposedTables.Count())
+                                                                    if (a.ComposedTables.Count == b.ComposedTables.Count && a.ComposedTables.Intersect(b.ComposedTables).Count() == a.ComposedTables.Count())
                                                                         if (a.Attributes.Count == b.Attributes.Count)
                                                                             if ((a.Attributes.Select(x => x.Id)).Intersect(b.Attributes.Select(x => x.Id)).Count() == a.Attributes.Count)
                                                                                 return true;

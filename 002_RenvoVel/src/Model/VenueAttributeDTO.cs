@@ -35,7 +35,7 @@ namespace RenvoVel.Model
         public object Clone()
         {
             // Tables is copied into a new list, so editing the clone's list leaves the original
-            // untouched. A null Tables throws ArgumentNullException. IsSelected is not copied.
+            // untouched; a null Tables stays null. IsSelected is not copied.
             var partyAttributeDto = new VenueAttributeDTO
             {
                 Id = Id,
@@ -47,7 +47,7 @@ namespace RenvoVel.Model
                 EndTime = EndTime,
                 ConfirmationRequired = ConfirmationRequired,
                 Style = Style,
-                Tables = new List<Guid?>(Tables)
+                Tables = Tables != null ? new List<Guid?>(Tables) : null
             };
             return partyAttributeDto;
         }

@@ -300,7 +300,8 @@ namespace RenvoVel.Model
         /// </summary>
         internal JObject ToServerModel(VenueTableDTO orgTable = null)
         {
-            // Sends the area as its Id and attributes as ids only, under the name TableAttributes.
+            // Sends the area as its Id and attributes as ids only, under the name TableAttributes
+            // (renamed below).
             var model = JObject.FromObject(new
             {
                 Height,
@@ -316,7 +317,7 @@ namespace RenvoVel.Model
                 IsExcluded,
                 Notes,
                 Nicknames,
-                TableAttributes = Attributes?.Select(x => x.Id),
+                Attributes = Attributes?.Select(x => x.Id),
                 ComposedTables
             });
 
@@ -331,7 +332,7 @@ namespace RenvoVel.Model
             if (orgTable != null)
             {
                 // The baseline holds attributes as a list of ids so they compare like for like
-                // with the new TableAttributes.
+                // with the new Attributes.
                 if (orgTable.Attributes != null) old["Attributes"] = JArray.FromObject(orgTable.Attributes.Select(x => x.Id));
             }
 
