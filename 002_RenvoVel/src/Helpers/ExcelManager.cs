@@ -43,9 +43,18 @@ namespace RenvoVel.Helpers
 
         internal void ReadExcel(String path)
         {
-            // The file opens read-only and is released only through CloseExcel.
+            // The file opens read-only and is released through CloseExcel, or here when no
+            // reader can be made of it.
             FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read);
-            _excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+            try
+            {
+                _excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+            }
+            catch
+            {
+                stream.Dispose();
+                throw;
+            }
 
             // The first row is column names, so data starts on the second row.
             _excelReader.IsFirstRowAsColumnNames = true;

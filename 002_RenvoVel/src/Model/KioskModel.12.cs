@@ -76,10 +76,9 @@ namespace RenvoVel.Model
             // rather than UTC.
             var date = ToVenueOffset(time);
             var time1 = date.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
-            // The range runs from the given instant to one month later minus one second. For
-            // example, 2024-03-01T00:00 gives an end of 2024-03-31T23:59:59. Any event in that
-            // last second is outside the "lt" filter.
-            var time2 = date.Value.AddMonths(1).AddSeconds(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
+            // The range runs from the given instant up to, and not including, one month later. For
+            // example, 2024-03-01T00:00 gives an end of 2024-04-01T00:00 for the "lt" filter.
+            var time2 = date.Value.AddMonths(1).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
             var url = string.Format(@"{0}/Service.CalendarInfo?$filter=EventDateTime ge {1} and EventDateTime lt {2}", EventsUrl, EncodeUrl(time1), EncodeUrl(time2));
 
             var obj = KioskServer.Get(url);
@@ -135,9 +134,8 @@ namespace RenvoVel.Model
             // This drops the time of day so the filter covers the whole venue-local day.
             dt = dt.Subtract(dt.TimeOfDay);
             var from = dt.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
-            // The end of the range is one second before midnight, and the filter uses "lt", so the
-            // last second of the day is excluded.
-            var to = dt.AddDays(1).AddSeconds(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
+            // The end of the range is the next midnight, which the "lt" filter leaves out.
+            var to = dt.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
             var url = string.Format(@"{0}?$filter=EventStartDateTime ge {1} and EventStartDateTime lt {2}", EventsUrl, EncodeUrl(from), EncodeUrl(to));
             var obj = KioskServer.Get(url);
             JArray array = ToJArray(obj);

@@ -117,9 +117,8 @@ namespace RenvoVel.Model
                 // Round-trip format keeps the venue offset (zzz) so the server compares against
                 // venue-local midnight, not UTC midnight.
                 string firstOffsetUtcString = fromOffset.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
-                // The window ends one second before the next midnight; with the strict "lt" below,
-                // the final second of the day is excluded.
-                DateTimeOffset? toOffset = fromOffset.Value.AddDays(1).AddSeconds(-1);
+                // The window ends at the next midnight, which the strict "lt" below leaves out.
+                DateTimeOffset? toOffset = fromOffset.Value.AddDays(1);
                 string secondOffsetUtcString = toOffset.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz");
 
                 url = string.Format("{0}?$filter=EventStartDateTime ge {1} and EventStartDateTime lt {2}&$select=Id", this.EventsUrl, this.EncodeUrl(firstOffsetUtcString), this.EncodeUrl(secondOffsetUtcString));

@@ -149,10 +149,10 @@ namespace RenvoVel.Model
         internal EventDTO GetEvent(DateTime time)
         {
             var queryTime = ToVenueOffset(time, true).Value;
-            // Truncates to midnight in venue time, so the window runs from 00:00:00 to 23:59:59 of
-            // that day.
+            // Truncates to midnight in venue time, so the window runs from 00:00:00 of that day up
+            // to, and not including, the next midnight.
             queryTime = queryTime.Subtract(queryTime.TimeOfDay);
-            var toTime = queryTime.AddDays(1).AddSeconds(-1);
+            var toTime = queryTime.AddDays(1);
 
             var eventDto = Data.LiveEvents.FirstOrDefault(x => queryTime <= x.EventStartDateTime && x.EventStartDateTime < toTime);
             if (eventDto != null)

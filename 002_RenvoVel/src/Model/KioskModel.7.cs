@@ -23,7 +23,7 @@ namespace RenvoVel.Model
             }
             else if (fileType == FileTypes.Patron)
             {
-                UpdateList(Data.Patrons);
+                UpdateList(Data.Patrons, fullSync);
             }
             else if (fileType == FileTypes.Event)
             {

@@ -349,13 +349,10 @@ namespace RenvoVel.Model
                 _showOrders = value;
                 RaisePropertyChanged(() => ShowOrders);
 
-                // TableOrder depends on ShowOrders, so bindings are refreshed when orders become
-                // visible.
-                if (_showOrders)
-                {
-                    RaisePropertyChanged(() => TableOrder);
-                }
-                
+                // TableOrder depends on ShowOrders, so bindings are refreshed when orders are shown
+                // or hidden.
+                RaisePropertyChanged(() => TableOrder);
+
             }
         }
         public OrderDTO TableOrder

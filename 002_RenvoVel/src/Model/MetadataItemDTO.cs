@@ -4,6 +4,7 @@ namespace RenvoVel.Model
 {
     public class MetadataItemDTO : BaseDTO
     {
+        private long? _itemId;
         private string _itemName;
         private string _itemValue;
         private int? _itemOrder;
@@ -29,10 +30,21 @@ namespace RenvoVel.Model
         #region Properties
 
         /// <summary>
-        /// Changing ItemId does not raise DisplayName, so a bound label keeps its old id until
-        /// ItemName changes.
+        /// DisplayName is computed from ItemId, so changing ItemId raises it too.
         /// </summary>
-        public long? ItemId { get; set; }
+        public long? ItemId
+        {
+            get
+            {
+                return _itemId;
+            }
+            set
+            {
+                _itemId = value;
+                RaisePropertyChanged("ItemId");
+                RaisePropertyChanged("DisplayName");
+            }
+        }
 
         public bool? IsSystem { get; set; }
 
@@ -76,6 +88,7 @@ namespace RenvoVel.Model
             {
                 _itemOrder = value;
                 RaisePropertyChanged("ItemOrder");
+                RaisePropertyChanged("DisplayName");
             }
         }
 

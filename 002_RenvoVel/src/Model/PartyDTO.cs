@@ -120,6 +120,7 @@ namespace RenvoVel.Model
             {
                 _minimumSpending = value;
                 RaisePropertyChanged(() => MinimumSpending);
+                RaisePropertyChanged(() => MinimumSpendingStr);
             }
         }
 

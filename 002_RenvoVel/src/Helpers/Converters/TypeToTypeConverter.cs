@@ -17,8 +17,8 @@ namespace RenvoVel.Helpers.Converters
 
             try
             {
-                // A "!" is stripped, so "1!" acts like "1"; "1?" is not, as the "?" stays.
-                conversion = conversion.Replace("!", "");
+                // A "!" or "?" is stripped, so "1!" and "1?" act like "1".
+                conversion = conversion.Replace("!", "").Replace("?", "");
 
                 if (conversion == "1")
                 {
