@@ -14,6 +14,8 @@ namespace RenvoVel.ViewModel
     {
         private readonly Dictionary<Type, ObservableObject> _viewModelsCollection;
         private string _tabNumber;
+        // Counts the page loads started; only the last one's page is added (UI thread only).
+        private int _pageRequest;
 
         public EventsViewModel(KioskModel model)
         {
@@ -72,6 +74,7 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
+            var request = _pageRequest;
             switch (page)
             {
                 case "1":
@@ -86,6 +89,9 @@ namespace RenvoVel.ViewModel
                     _model.AddToast(page , ToastsTypes.SystemToast);
                     return;
             }
+
+            // The page shown refused the change, so the tab stays on it.
+            if (request == _pageRequest) return;
 
             TabNumber = page;
         }
@@ -146,21 +152,27 @@ namespace RenvoVel.ViewModel
 
         private ObservableObject ViewModelBuilder(Type type)
         {
-            if (!_viewModelsCollection.ContainsKey(type))
+            // Builds run on pool threads and UnloadPage reads on the UI thread, so the cache is
+            // used under its lock.
+            lock (_viewModelsCollection)
             {
-                // Needs a constructor that takes a KioskModel. It runs once per type, and later
-                // requests get the same instance.
-                _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
+                if (!_viewModelsCollection.ContainsKey(type))
+                {
+                    // Needs a constructor that takes a KioskModel. It runs once per type, and later
+                    // requests get the same instance.
+                    _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
+                }
+
+                var viewModel = _viewModelsCollection[type];
+                return viewModel;
             }
-			
-            var viewModel = _viewModelsCollection[type];
-            return viewModel;
         }
 
         private void LoadPage(App.ApplicationPageEnum page)
         {
             // Builds or fetches the page off the UI thread. Unknown page values yield null and
             // nothing is shown.
+            var request = ++_pageRequest;
             var loadTask = Task.Run(() =>
             {
                 switch (page)
@@ -182,9 +194,10 @@ namespace RenvoVel.ViewModel
 
                 // Runs on the UI thread at Loaded priority because ViewModels is a bound
                 // collection and the page was built on a pool thread. OnAdded runs before the page
-                // is shown.
+                // is shown. A page asked for later replaces this one, so this one is then not added.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (Action)delegate
                 {
+                    if (request != _pageRequest) return;
                     (task.Result as BaseViewModel).OnAdded();
                     ViewModels.Add(task.Result);
                 });
@@ -202,10 +215,13 @@ namespace RenvoVel.ViewModel
 
             // Pages built by ViewModelBuilder stay cached for reuse, so only pages outside the
             // cache are disposed.
-            if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+            lock (_viewModelsCollection)
             {
-                viewModel.Dispose();
-                viewModel = null;
+                if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+                {
+                    viewModel.Dispose();
+                    viewModel = null;
+                }
             }
 
             ViewModels.Clear();

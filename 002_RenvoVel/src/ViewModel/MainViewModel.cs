@@ -29,6 +29,8 @@ namespace RenvoVel.ViewModel
       private string _info;
       private string _activeTab;
       private RelayCommand<string> _setActivePageCommand;
+      // Counts the page loads started; only the last one's page is added (UI thread only).
+      private int _pageRequest;
 
       /// <summary>
       /// Built by the page builder on a worker thread once a venue is selected. The venue's local
@@ -199,7 +201,11 @@ namespace RenvoVel.ViewModel
             _model.AddToast(page, ToastsTypes.SystemToast);
             return;
          }
+         var request = _pageRequest;
          ActivePage = value;
+         // The page shown refused the change, so the tab and the last view stay on it.
+         if (request == _pageRequest)
+            return;
          ActiveTab = page;
          SetLastView(page);
       }
@@ -232,13 +238,19 @@ namespace RenvoVel.ViewModel
       /// </summary>
       private ObservableObject ViewModelBuilder(Type type)
       {
-         if (!_viewModelsCollection.ContainsKey(type))
-            _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
-         return _viewModelsCollection[type];
+         // Builds run on pool threads and UnloadPage reads on the UI thread, so the cache is used
+         // under its lock.
+         lock (_viewModelsCollection)
+         {
+            if (!_viewModelsCollection.ContainsKey(type))
+               _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
+            return _viewModelsCollection[type];
+         }
       }
 
       private void LoadPage(App.ApplicationPageEnum page)
       {
+         var request = ++_pageRequest;
          var task = Task.Run(() =>
          {
             switch (page)
@@ -270,6 +282,9 @@ namespace RenvoVel.ViewModel
                return;
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
             {
+               // A page asked for later replaces this one, so this one is then not added.
+               if (request != _pageRequest)
+                  return;
                ((BaseViewModel)task1.Result).OnAdded();
                ViewModels.Add(task1.Result);
             }));
@@ -287,10 +302,13 @@ namespace RenvoVel.ViewModel
          if (viewModel == null)
             return;
          viewModel.OnRemoved();
-         if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+         lock (_viewModelsCollection)
          {
-            viewModel.Dispose();
-            viewModel = null;
+            if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+            {
+               viewModel.Dispose();
+               viewModel = null;
+            }
          }
          ViewModels.Clear();
       }

@@ -95,6 +95,9 @@ namespace RenvoVel.ViewModel {
         /// </summary>
         private Dictionary<Type, ObservableObject> _viewModelsCollection = new Dictionary<Type, ObservableObject>();
 
+        // Counts the page loads started; only the last one's page is added (UI thread only).
+        private int _pageRequest;
+
         public MainWindowViewModel() {
             _model = new KioskModel();
 
@@ -269,15 +272,20 @@ namespace RenvoVel.ViewModel {
         /// never removed from the cache.
         /// </summary>
         private ObservableObject ViewModelBuilder(Type type) {
-            if (!this._viewModelsCollection.ContainsKey(type))
-                this._viewModelsCollection[type] = (ObservableObject) Activator.CreateInstance(type,
-                    this._model);
-            return this._viewModelsCollection[type];
+            // Builds run on pool threads and UnloadPage reads on the UI thread, so the cache is
+            // used under its lock.
+            lock (this._viewModelsCollection) {
+                if (!this._viewModelsCollection.ContainsKey(type))
+                    this._viewModelsCollection[type] = (ObservableObject) Activator.CreateInstance(type,
+                        this._model);
+                return this._viewModelsCollection[type];
+            }
         }
 
         private void LoadPage(App.ApplicationPageEnum page) {
             // View models are built on a thread-pool thread, so their constructors run off the UI
             // thread.
+            var request = ++this._pageRequest;
             var newPageTask = Task.Run(() => {
                 switch (page) {
                 case App.ApplicationPageEnum.Login:
@@ -298,9 +306,12 @@ namespace RenvoVel.ViewModel {
                     return;
                 
                 // OnAdded and the collection change run on the UI thread, because the bound
-                // collection has to change there. Until this runs, ViewModels stays empty.
+                // collection has to change there. Until this runs, ViewModels stays empty. A page
+                // asked for later replaces this one, so this one is then not added.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded,
                     new Action(() => {
+                        if (request != this._pageRequest)
+                            return;
                         ((BaseViewModel) task.Result).OnAdded();
                         this.ViewModels.Add(task.Result);
                     }));
@@ -317,9 +328,11 @@ namespace RenvoVel.ViewModel {
             viewModel.OnRemoved();
             // Pages built through ViewModelBuilder are always in the cache, so only view models
             // placed in ViewModels some other way get disposed.
-            if (!this._viewModelsCollection.ContainsKey(viewModel.GetType())) {
-                viewModel.Dispose();
-                viewModel = null;
+            lock (this._viewModelsCollection) {
+                if (!this._viewModelsCollection.ContainsKey(viewModel.GetType())) {
+                    viewModel.Dispose();
+                    viewModel = null;
+                }
             }
             ViewModels.Clear();
         }

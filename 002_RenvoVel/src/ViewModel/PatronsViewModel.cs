@@ -21,6 +21,8 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private Dictionary<Type, ObservableObject> _viewModelsCollection;
         private string _tabNumber;
+        // Counts the page loads started; only the last one's page is added (UI thread only).
+        private int _pageRequest;
         #endregion Declarations
 
         #region Constructor
@@ -56,6 +58,7 @@ namespace RenvoVel.ViewModel
             if (_model.IsSliderOpen)
                 return;
 
+            var request = _pageRequest;
             if (page == "1")
             {
                 ActivePage = App.ApplicationPageEnum.Patrons_Main;
@@ -71,6 +74,10 @@ namespace RenvoVel.ViewModel
                 _model.AddToast(page, ToastsTypes.SystemToast);
                 return;
             }
+
+            // The child shown refused the switch, so the tab stays on it.
+            if (request == _pageRequest)
+                return;
 
             TabNumber = page;
         }
@@ -119,15 +126,21 @@ namespace RenvoVel.ViewModel
 
         private ObservableObject ViewModelBuilder(Type type)
         {
-            if (!_viewModelsCollection.ContainsKey(type))
-                _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
-            return _viewModelsCollection[type];
+            // Builds run on pool threads and UnloadPage reads on the UI thread, so the cache is
+            // used under its lock.
+            lock (_viewModelsCollection)
+            {
+                if (!_viewModelsCollection.ContainsKey(type))
+                    _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
+                return _viewModelsCollection[type];
+            }
         }
 
         private void LoadPage(App.ApplicationPageEnum page)
         {
             // Only the instance lookup runs off the UI thread. OnAdded and the collection change
             // run on the dispatcher, which owns the bound collection.
+            var request = ++_pageRequest;
             Task<ObservableObject> task = Task.Run(() =>
             {
                 switch (page)
@@ -148,6 +161,9 @@ namespace RenvoVel.ViewModel
                 App.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded
                     , (Action)(() =>
                 {
+                    // A child asked for later replaces this one, so this one is then not added.
+                    if (request != _pageRequest)
+                        return;
                     ((BaseViewModel)task.Result).OnAdded();
                     ViewModels.Add(task.Result);
                 }));
@@ -166,13 +182,16 @@ namespace RenvoVel.ViewModel
 
             // Cached view models get OnRemoved but are not disposed, so they can be shown again.
             vm.OnRemoved();
-            if (!_viewModelsCollection.ContainsKey(vm.GetType()))
+            lock (_viewModelsCollection)
             {
-                vm.Dispose();
-                vm = null;
+                if (!_viewModelsCollection.ContainsKey(vm.GetType()))
+                {
+                    vm.Dispose();
+                    vm = null;
+                }
             }
             // Emptied so the next loaded child is at index 0. The collection stays empty until
-            // LoadPage's dispatcher callback runs.
+            // the dispatcher callback of the last LoadPage runs.
             ViewModels.Clear();
         }
 

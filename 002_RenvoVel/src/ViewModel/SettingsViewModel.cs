@@ -23,6 +23,8 @@ namespace RenvoVel.ViewModel
         private string _tabNumber;
         private RelayCommand<string> _setActivePageCommand;
         private ObservableCollection<ObservableObject> _viewModels;
+        // Counts the page loads started; only the last one's page is added (UI thread only).
+        private int _pageRequest;
 
         #region Initialize Things
 
@@ -62,7 +64,8 @@ namespace RenvoVel.ViewModel
         #region Commands binding
 
         /// <summary>
-        /// While a side panel is open the request is ignored and the tab number stays as it was.
+        /// While a side panel is open, or when the page shown refuses the change, the request is
+        /// ignored and the tab number stays as it was.
         /// Any value outside "1" to "4" only shows a system notice with that value, and the tab
         /// number is not changed.
         /// </summary>
@@ -73,6 +76,7 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
+            var request = _pageRequest;
             if (page == "1") ActivePage = App.ApplicationPageEnum.Settings_Venue;
             else if (page == "2") ActivePage = App.ApplicationPageEnum.Settings_SmsApproval;
             else if (page == "3") ActivePage = App.ApplicationPageEnum.Settings_Tables;
@@ -82,6 +86,8 @@ namespace RenvoVel.ViewModel
                 _model.AddToast(page, ToastsTypes.SystemToast);
                 return;
             }
+            // The page shown refused the change, so the tab stays on it.
+            if (request == _pageRequest) return;
             TabNumber = page;
         }
 
@@ -138,21 +144,28 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private ObservableObject ViewModelBuilder(Type type)
         {
-            if (!_viewModelsCollection.ContainsKey(type))
+            // Builds run on pool threads and UnloadPage reads on the UI thread, so the cache is
+            // used under its lock.
+            lock (_viewModelsCollection)
             {
-                _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, this._model);
-            }
+                if (!_viewModelsCollection.ContainsKey(type))
+                {
+                    _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, this._model);
+                }
 
-            return _viewModelsCollection[type];
+                return _viewModelsCollection[type];
+            }
         }
 
         /// <summary>
         /// The page model is built on a worker thread. It is then added through the dispatcher at
         /// Loaded priority because ViewModels is bound to the UI. OnAdded runs before the page is
-        /// added to the list.
+        /// added to the list. Only the page asked for last is added; an earlier one still loading
+        /// is then not added.
         /// </summary>
         private void LoadPage(App.ApplicationPageEnum page)
         {
+            var request = ++_pageRequest;
             var task = Task.Run(() =>
             {
                 switch (page)
@@ -177,6 +190,7 @@ namespace RenvoVel.ViewModel
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded,
                     new Action(() =>
                     {
+                        if (request != _pageRequest) return;
                         (task1.Result as BaseViewModel).OnAdded();
                         ViewModels.Add(task1.Result);
                     }));
@@ -197,10 +211,13 @@ namespace RenvoVel.ViewModel
 
             viewModel.OnRemoved();
             // Disposal applies only to a page model that did not come from the cache.
-            if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+            lock (_viewModelsCollection)
             {
-                viewModel.Dispose();
-                viewModel = null;
+                if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+                {
+                    viewModel.Dispose();
+                    viewModel = null;
+                }
             }
             ViewModels.Clear();
         }

@@ -22,6 +22,8 @@ namespace RenvoVel.ViewModel
         private readonly Dictionary<Type, ObservableObject> _viewModelsCollection = new Dictionary<Type, ObservableObject>();
         private ObservableCollection<ObservableObject> _viewModels;
         private RelayCommand<string> _setActivePageCommand;
+        // Counts the page loads started; only the last one's page is added (UI thread only).
+        private int _pageRequest;
 
         public TablesSettingsMainViewModel(KioskModel model)
         {
@@ -91,17 +93,23 @@ namespace RenvoVel.ViewModel
 
         private ObservableObject ViewModelBuilder(Type type)
         {
-            if (!_viewModelsCollection.ContainsKey(type))
-                _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
-            return _viewModelsCollection[type];
+            // Builds run on pool threads, so the cache is used under its lock.
+            lock (_viewModelsCollection)
+            {
+                if (!_viewModelsCollection.ContainsKey(type))
+                    _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
+                return _viewModelsCollection[type];
+            }
         }
 
         /// <summary>
         /// The page model is built on a worker thread and added through the dispatcher, since
-        /// ViewModels is bound to the UI.
+        /// ViewModels is bound to the UI. Only the page asked for last is added; an earlier one still
+        /// loading is then not added.
         /// </summary>
         private void LoadPage(App.ApplicationPageEnum page)
         {
+            var request = ++_pageRequest;
             var task = System.Threading.Tasks.Task.Run(() =>
             {
                 switch (page)
@@ -120,6 +128,7 @@ namespace RenvoVel.ViewModel
                 if (task1.Result == null) return;
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
                 {
+                    if (request != _pageRequest) return;
                     ((BaseViewModel)task1.Result).OnAdded();
                     ViewModels.Add(task1.Result);
                 }));

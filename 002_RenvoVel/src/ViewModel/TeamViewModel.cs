@@ -21,6 +21,8 @@ namespace RenvoVel.ViewModel
         private string _tabNumber;
         private RelayCommand<string> _setActivePageCommand;
         private ObservableCollection<ObservableObject> _viewModels;
+        // Counts the page loads started; only the last one's page is added (UI thread only).
+        private int _pageRequest;
 
         #region Initialize Things
 
@@ -60,7 +62,8 @@ namespace RenvoVel.ViewModel
         #region Commands binding
 
         /// <summary>
-        /// While a side panel is open the request is ignored and the tab number stays as it was.
+        /// While a side panel is open, or when the page shown refuses the change, the request is
+        /// ignored and the tab number stays as it was.
         /// Any value other than "1" to "3" only shows a system notice with that value, and the tab
         /// number is not changed.
         /// </summary>
@@ -71,6 +74,7 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
+            var request = _pageRequest;
             if (page == "1") ActivePage = App.ApplicationPageEnum.Team_Main;
             else if (page == "2") ActivePage = App.ApplicationPageEnum.Team_Merge;
             else if (page == "3") ActivePage = App.ApplicationPageEnum.Team_Import;
@@ -80,6 +84,8 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
+            // The page shown refused the change, so the tab stays on it.
+            if (request == _pageRequest) return;
             TabNumber = page;
         }
 
@@ -135,20 +141,27 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private ObservableObject ViewModelBuilder(Type type)
         {
-            if (!_viewModelsCollection.ContainsKey(type))
+            // Builds run on pool threads and UnloadPage reads on the UI thread, so the cache is
+            // used under its lock.
+            lock (_viewModelsCollection)
             {
-                _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, this._model);
-            }
+                if (!_viewModelsCollection.ContainsKey(type))
+                {
+                    _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, this._model);
+                }
 
-            return _viewModelsCollection[type];
+                return _viewModelsCollection[type];
+            }
         }
 
         /// <summary>
         /// The page model is built on a worker thread. It is then added through the dispatcher
         /// because ViewModels is bound to the UI. OnAdded runs before the page appears in the list.
+        /// Only the page asked for last is added; an earlier one still loading is then not added.
         /// </summary>
         private void LoadPage(App.ApplicationPageEnum page)
         {
+            var request = ++_pageRequest;
             var task = System.Threading.Tasks.Task.Run(() =>
             {
                 switch (page)
@@ -171,6 +184,7 @@ namespace RenvoVel.ViewModel
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Loaded,
                     new Action(() =>
                     {
+                        if (request != _pageRequest) return;
                         (task1.Result as BaseViewModel).OnAdded();
                         ViewModels.Add(task1.Result);
                     }));
@@ -191,10 +205,13 @@ namespace RenvoVel.ViewModel
 
             viewModel.OnRemoved();
             // Only a page model that is not in the cache gets disposed.
-            if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+            lock (_viewModelsCollection)
             {
-                viewModel.Dispose();
-                viewModel = null;
+                if (!_viewModelsCollection.ContainsKey(viewModel.GetType()))
+                {
+                    viewModel.Dispose();
+                    viewModel = null;
+                }
             }
             ViewModels.Clear();
         }
