@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MvvmFoundation.Wpf;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 using System.Threading.Tasks;
 using System.Windows;
@@ -24,6 +25,7 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private int _step = 12;
         private int? _count = 0, _page = 1, _jumpPage = 1, _maxPage = 1, _fromItem = 1, _untilItem = 1;
+        private int _request;
 
         public Guid? EntityId { get; set; }
         public int? EntityType { get; set; }
@@ -221,6 +223,9 @@ namespace RenvoVel.ViewModel
 
 
             this.IsBusy = true;
+            // Numbers the load, so that one overtaken by a newer load leaves the page and IsBusy
+            // to it.
+            int request = ++_request;
 
             // DoWork returns once this is queued; the query runs in the task started on the UI
             // thread.
@@ -228,19 +233,33 @@ namespace RenvoVel.ViewModel
             {
                 Task.Factory.StartNew(() =>
                 {
-                    // The out argument writes _count without notice, hence the explicit Count
-                    // notification below.
-                    Logs = _model.GetAuditLogs(EntityId, EntityType, out _count, (Page - 1) * _step, _step);
-                    // Ceiling division: 25 entries give 3 pages, 0 give 0.
-                    MaxPage = (_count + _step - 1) / _step;
+                    try
+                    {
+                        int? count;
+                        var logs = _model.GetAuditLogs(EntityId, EntityType, out count, (Page - 1) * _step, _step);
+                        if (request != _request) return;
+                        Logs = logs;
+                        // Written without notice, hence the explicit Count notification below.
+                        _count = count;
+                        // Ceiling division: 25 entries give 3 pages, 0 give 0.
+                        MaxPage = (_count + _step - 1) / _step;
 
-                    FromItem = (Page - 1) * _step + 1;
-                    // With 0 entries this gives FromItem 1 and UntilItem 0.
-                    UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
+                        FromItem = (Page - 1) * _step + 1;
+                        // With 0 entries this gives FromItem 1 and UntilItem 0.
+                        UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
 
-                    RaisePropertyChanged(() => Count);
-
-                    IsBusy = false;
+                        RaisePropertyChanged(() => Count);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.WriteMessage("AuditTrailViewModel.GetAudit()", e);
+                        _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                    }
+                    finally
+                    {
+                        if (request == _request)
+                            IsBusy = false;
+                    }
                 });
             });
 
