@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MvvmFoundation.Wpf;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 using System.Threading.Tasks;
 using System.Windows;
@@ -24,9 +25,10 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private int _step = 12;
         /// <summary>
-        /// _count is filled by the model call's out parameter during each load.
+        /// _count is filled from the model call's out parameter by the latest load.
         /// </summary>
         private int? _count = 0, _page = 1, _jumpPage = 1, _maxPage = 1, _fromItem = 1, _untilItem = 1;
+        private int _request;
 
         public Guid? PartyId { get; set; }
 
@@ -217,6 +219,9 @@ namespace RenvoVel.ViewModel
         private void GetActivities()
         {
             this.IsBusy = true;
+            // Numbers the load, so that one overtaken by a newer load leaves the page and IsBusy
+            // to it.
+            int request = ++_request;
 
             // DoWork returns once this is queued; the query runs in the task started on the UI
             // thread.
@@ -224,19 +229,33 @@ namespace RenvoVel.ViewModel
             {
                 Task.Factory.StartNew(() =>
                 {
-                    // The out argument writes _count without notice, hence the explicit Count
-                    // notification below.
-                    Activities = _model.GetPartyActivities(PartyId, out _count, (Page - 1) * _step, _step);
-                    // Ceiling division: 25 items give (25 + 11) / 12 = 3 pages; 0 items give 0.
-                    MaxPage = (_count + _step - 1) / _step;
-                    
-                    FromItem = (Page - 1) * _step + 1;
-                    // Page 3 of 25 items shows 25 to min(36, 25) = 25.
-                    UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
+                    try
+                    {
+                        int? count;
+                        var activities = _model.GetPartyActivities(PartyId, out count, (Page - 1) * _step, _step);
+                        if (request != _request) return;
+                        Activities = activities;
+                        // Written without notice, hence the explicit Count notification below.
+                        _count = count;
+                        // Ceiling division: 25 items give (25 + 11) / 12 = 3 pages; 0 items give 0.
+                        MaxPage = (_count + _step - 1) / _step;
+                        
+                        FromItem = (Page - 1) * _step + 1;
+                        // Page 3 of 25 items shows 25 to min(36, 25) = 25.
+                        UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
 
-                    RaisePropertyChanged(() => Count);
-
-                    IsBusy = false;
+                        RaisePropertyChanged(() => Count);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.WriteMessage("PartyActivitiesViewModel.GetActivities()", e);
+                        _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                    }
+                    finally
+                    {
+                        if (request == _request)
+                            IsBusy = false;
+                    }
                 });
             });
         }
