@@ -26,6 +26,7 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private int _step = 12;
         private int? _count = 0;
+        private int _request;
         private int? _page = 1;
         private int? _jumpPage = 1;
         private int? _maxPage = 1;
@@ -332,32 +333,46 @@ namespace RenvoVel.ViewModel
         {
             IsBusy = true;
 
-            // Captures the requested page so that only the latest request clears IsBusy.
-            var page = Page;
+            // Numbers the request so that only the latest one writes the grid and clears IsBusy.
+            int request = ++_request;
             // The query runs on a worker task, and the grid properties are raised from that task.
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                 (Action) (() => Task.Factory.StartNew(() =>
                 {
-                    // _count receives the total number of matches. Skip example: page 3 gives
-                    // (3-1)*12 = 24, take 12.
-                    Employees = _model.GetEmployeesForGrid(ref _count, GetFilters(), GetSort(), (_page - 1)*_step,
-                        _step);
+                    try
+                    {
+                        // count receives the total number of matches, starting from the shown one.
+                        // Skip example: page 3 gives (3-1)*12 = 24, take 12.
+                        int? count = _count;
+                        var employees = _model.GetEmployeesForGrid(ref count, GetFilters(), GetSort(), (_page - 1)*_step,
+                            _step);
+                        // A newer request was made meanwhile: its load owns the grid.
+                        if (request != _request) return;
+                        Employees = employees;
+                        _count = count;
 
-                    // Ceiling division: 25 matches gives (25+11)/12 = 3 pages. 0 matches gives
-                    // MaxPage 0.
-                    MaxPage = ((_count + _step - 1)/_step);
-                    // Page 3 of 25 matches shows items 25 to min(36, 25) = 25. With 0 matches it
-                    // shows 1 to 0.
-                    FromItem = (_page - 1)*_step + 1;
-                    UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
-                    // _count was written through ref and bypassed the Count setter, so the change
-                    // is raised here.
-                    RaisePropertyChanged(() => Count);
-
-                    // If the page changed during this load, a newer load owns IsBusy and will
-                    // clear it.
-                    if (page == Page)
-                        IsBusy = false;
+                        // Ceiling division: 25 matches gives (25+11)/12 = 3 pages. 0 matches gives
+                        // MaxPage 0.
+                        MaxPage = ((_count + _step - 1)/_step);
+                        // Page 3 of 25 matches shows items 25 to min(36, 25) = 25. With 0 matches it
+                        // shows 1 to 0.
+                        FromItem = (_page - 1)*_step + 1;
+                        UntilItem = Math.Min((FromItem - 1 + _step).Value, _count.Value);
+                        // _count was written directly and bypassed the Count setter, so the change
+                        // is raised here.
+                        RaisePropertyChanged(() => Count);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.WriteMessage("EmployeesMainViewModel.GetEmployees()", e);
+                        _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                    }
+                    finally
+                    {
+                        // A newer request owns IsBusy and will clear it.
+                        if (request == _request)
+                            IsBusy = false;
+                    }
                 })));
         }
 
