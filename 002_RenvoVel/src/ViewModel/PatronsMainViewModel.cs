@@ -24,6 +24,7 @@ namespace RenvoVel.ViewModel
         private List<PatronDTO> _patrons;
         private List<EmployeeDTO> _promoters;
         private int? _count = 0;
+        private int _request;
         private int? _page = 1;
         private int? _jumpPage = 1;
         private int? _maxPage = 1;
@@ -354,10 +355,10 @@ namespace RenvoVel.ViewModel
         private void GetPatrons()
         {
             IsBusy = true;
-            // Captures the page this load was started for. IsBusy is cleared only if Page is
-            // unchanged when the load finishes. That way an older load finishing late cannot clear
-            // the busy flag of a newer one.
-            var page = Page;
+            // Numbers this load. Only the latest one writes the grid and clears IsBusy. That way
+            // an older load finishing late can neither overwrite the rows nor clear the busy flag
+            // of a newer one.
+            int request = ++_request;
 
             // The model call runs on a pool thread so the dispatcher stays responsive. The setters
             // below therefore raise PropertyChanged off the UI thread.
@@ -365,25 +366,39 @@ namespace RenvoVel.ViewModel
             {
                 Task.Factory.StartNew(() =>
                 {
-                    // Skip is (Page-1)*12, so page 3 skips 24 and takes 12. _count is filled
-                    // through ref. MaxPage is a ceiling division: 25 patrons give (25+11)/12 = 3
-                    // pages.
-                    Patrons = _model.GetPatronsForGrid(ref _count, GetFilters(), GetSort(), (Page - 1) * _step, _step);
+                    try
+                    {
+                        // Skip is (Page-1)*12, so page 3 skips 24 and takes 12. count is filled
+                        // through ref. MaxPage is a ceiling division: 25 patrons give (25+11)/12 = 3
+                        // pages.
+                        int? count = _count;
+                        var patrons = _model.GetPatronsForGrid(ref count, GetFilters(), GetSort(), (Page - 1) * _step, _step);
+                        if (request != _request) return;
+                        Patrons = patrons;
+                        _count = count;
 
-                    //Change MaxPage
-                    MaxPage = ((_count + _step - 1) / _step);
+                        //Change MaxPage
+                        MaxPage = ((_count + _step - 1) / _step);
 
-                    //Change From/Until item
-                    FromItem = (Page - 1) * _step + 1;
-                    // Clamped to the total: on page 3 of 25 patrons, FromItem is 25 and UntilItem
-                    // is min(36, 25) = 25. With no patrons, this shows 1 to 0.
-                    UntilItem = Math.Min((int)(_fromItem - 1 + _step), (int)_count);
-                    // Needed because filling _count through ref bypasses the Count setter.
-                    RaisePropertyChanged(() => Count);
-
-                    //Check Busy and Page
-                    if (page == Page)
-                        IsBusy = false;
+                        //Change From/Until item
+                        FromItem = (Page - 1) * _step + 1;
+                        // Clamped to the total: on page 3 of 25 patrons, FromItem is 25 and UntilItem
+                        // is min(36, 25) = 25. With no patrons, this shows 1 to 0.
+                        UntilItem = Math.Min((int)(_fromItem - 1 + _step), (int)_count);
+                        // Needed because writing _count directly bypasses the Count setter.
+                        RaisePropertyChanged(() => Count);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.WriteMessage("PatronsMainViewModel.GetPatrons()", e);
+                        _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                    }
+                    finally
+                    {
+                        //Check Busy and request
+                        if (request == _request)
+                            IsBusy = false;
+                    }
                 });
             }));
         }
