@@ -45,6 +45,7 @@ namespace RenvoVel.ViewModel
     //paging
     private int _step = 12;
     private int? _count = 0;
+    private int _request;
     private int? _page = 1;
     private int? _jumpPage = 1;
     private int? _maxPage = 1;
@@ -78,6 +79,8 @@ namespace RenvoVel.ViewModel
       // thread.
       Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
         Task.Factory.StartNew(() => {
+          // Forgets the date shown before, so that the same date as last time is fetched again.
+          if (_model.Data.Events.SelectedDateEvent != null) { _selectedDateEvent = null; }
           SelectedDateEvent = (DateTime?)_model.Data.Events.SelectedDateEvent;
           // With no date chosen, the screen lists all upcoming nights.
           if (!SelectedDateEvent.HasValue) { GetFutureParties(); }
@@ -182,33 +185,51 @@ namespace RenvoVel.ViewModel
     #endregion
     #region Methods
     private void GetParties() {
-      // Set on the calling thread before the work is queued, and cleared only once the page and
-      // its counters have been updated.
+      // Set on the calling thread before the work is queued, and cleared by the latest request
+      // once the page and its counters have been updated (or its fetch failed).
       IsBusy = true;
+      // Numbers the request: a fetch overtaken by a newer request leaves the grid to it.
+      int request = ++_request;
       Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
       {
         Task.Factory.StartNew(() =>
         {
-          if (_isFutureMode == true) {
-            // Rows to skip are (page - 1) * 12, so page 3 starts after 24 rows.
-            Parties = _model.GetFuturePartiesForGrid(ref _count, GetFilters(), GetSort(), ((_page - 1) * _step), _step);
+          try {
+            int? count = _count;
+            Guid? eventId = _eventId;
+            List<PartyDTO> parties;
+            if (_isFutureMode == true) {
+              // Rows to skip are (page - 1) * 12, so page 3 starts after 24 rows.
+              parties = _model.GetFuturePartiesForGrid(ref count, GetFilters(), GetSort(), ((_page - 1) * _step), _step);
+            }
+            else {
+              // eventId is passed by ref so the call can fill in the event it resolved for the
+              // chosen date; ShowDetailsCommand later loads the event from it.
+              parties = _model.GetPartiesForGrid(ref eventId, ref count, SelectedDateEvent, GetFilters(), GetSort(), ((_page - 1) * _step), _step);
+            }
+            if (request != _request) { return; }
+            Parties = parties; _eventId = eventId; _count = count;
+            // Ceiling division of the row count by the 12-row step: 25 rows give MaxPage 3, and page
+            // 3 shows FromItem 25 to UntilItem min(36, 25) = 25.
+            MaxPage = (_count + _step - 1) / _step; FromItem = (_page - 1) * _step + 1; UntilItem = Math.Min((FromItem + _step - 1).Value, _count.Value);
+            RaisePropertyChanged(() => Count);
           }
-          else {
-            // _eventId is passed by ref so the call can fill in the event it resolved for the
-            // chosen date; ShowDetailsCommand later loads the event from it.
-            Parties = _model.GetPartiesForGrid(ref _eventId, ref _count, SelectedDateEvent, GetFilters(), GetSort(), ((_page - 1) * _step), _step);
+          catch (Exception e) {
+            Logger.WriteMessage("EventPartiesViewModel.GetParties()", e);
+            _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
           }
-          // Ceiling division of the row count by the 12-row step: 25 rows give MaxPage 3, and page
-          // 3 shows FromItem 25 to UntilItem min(36, 25) = 25.
-          MaxPage = (_count + _step - 1) / _step; FromItem = (_page - 1) * _step + 1; UntilItem = Math.Min((FromItem + _step - 1).Value, _count.Value);
-          RaisePropertyChanged(() => Count);
-          IsBusy = false;
+          finally {
+            if (request == _request) { IsBusy = false; }
+          }
         });
       }));
     }
     private void GetFutureParties() {
       _isFutureMode = true;
       Page = 1;
+      // The rows span many nights, so the event of a date chosen before is dropped.
+      _eventId = null;
+      _venueEvent = null;
       // The setter fetches only when a date is set, so clearing it here starts no fetch; the next
       // line does the single fetch.
       SelectedDateEvent = null;
@@ -279,8 +300,11 @@ namespace RenvoVel.ViewModel
       {
         _venueEvent = _model.GetEvent(_eventId.Value);
       }
+      // A row of all upcoming parties belongs to its own night; the row carries no event id, so
+      // the event is found through the party.
+      var venueEvent = _isFutureMode == true && party != null ? _model.GetEvent(_model.GetParty(party.Id).EventId.Value) : _venueEvent;
       //passed slider params
-      var SliderParams = JObject.FromObject(new { VenueEvent = _venueEvent });
+      var SliderParams = JObject.FromObject(new { VenueEvent = venueEvent });
       App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int)SliderTypes.PartyDetails, EntityId = partyId, SliderParams = SliderParams });
     }));
     #endregion
