@@ -170,16 +170,31 @@ namespace RenvoVel.ViewModel
                 {
                     Task.Run(() =>
                     {
-                        SelectedMonth = CalendarDTO.GetDates(year, month);
-                        dynamic info = _model.GetCalendarInfo(SelectedMonth.DateObj);
-                        CalendarDTO.SetInfo(year, month, info);
-
-                        // A load that finishes after a newer one has started leaves IsBusy set.
-                        // For example, if call 1 finishes while call 2 is still running, 1 != 2,
-                        // so IsBusy stays true until call 2 finishes.
-                        if (myThread == thread)
+                        try
                         {
-                            IsBusy = false;
+                            // Each load works on its own month; only the most recent one shows it.
+                            var monthDTO = CalendarDTO.GetDates(year, month);
+                            if (myThread == thread)
+                            {
+                                SelectedMonth = monthDTO;
+                            }
+                            dynamic info = _model.GetCalendarInfo(monthDTO.DateObj);
+                            CalendarDTO.SetInfo(year, month, info);
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.WriteMessage("EventsCalendarViewModel.SetMonthInfo()", e);
+                            _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                        }
+                        finally
+                        {
+                            // A load that finishes after a newer one has started leaves IsBusy set.
+                            // For example, if call 1 finishes while call 2 is still running, 1 != 2,
+                            // so IsBusy stays true until call 2 finishes.
+                            if (myThread == thread)
+                            {
+                                IsBusy = false;
+                            }
                         }
                     });
                 }));
