@@ -133,6 +133,7 @@ namespace RenvoVel.ViewModel
         private List<PatronDTO> _patrons;
    
         private int _searchCount;
+        private int _request;
      
 
 
@@ -153,6 +154,9 @@ namespace RenvoVel.ViewModel
 
         private void SearchPatron()
         {
+            // Numbers the search, so that one overtaken by a newer search or a reset drops its
+            // result.
+            int request = ++_request;
             // Null means reset, not empty input: two empty strings pass here and, with no filter
             // applied, match every patron.
             if (SearchName == null && SearchPhone == null)
@@ -190,7 +194,12 @@ namespace RenvoVel.ViewModel
                 // Counted before Take so SearchTotal reports all matches, not only the capped
                 // list.
                 int totalCount = query.Count();
-                Patrons = query.Take(patronCountLimit).ToList(); // Take the Maximum records from query result
+                var patrons = query.Take(patronCountLimit).ToList(); // Take the Maximum records from query result
+                if (request != _request)
+                {
+                    return;
+                }
+                Patrons = patrons;
                 SearchTotal = totalCount;
                 // 1200 matches give SearchTotal 1200 and SearchCount 500; 30 matches give 30 for
                 // both.
