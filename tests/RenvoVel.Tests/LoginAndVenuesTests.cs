@@ -2,10 +2,12 @@ using System;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.Server;
+using RenvoVel.ViewModel;
 using Xunit;
 
 namespace RenvoVel.Tests
@@ -81,6 +83,39 @@ namespace RenvoVel.Tests
             unknown.VenueOpenApiUrl = venue.VenueOpenApiUrl;
             bool? switched = model.SwitchVenue(unknown, false);
             Assert.NotEqual(true, switched);
+        }
+
+        [Fact]
+        public void J2_CreateVenue_ServerUnreachable_FormFreedForRetry()
+        {
+            var model = fixture.NewDevice();
+            var vm = new VenuesViewModel(model)
+            {
+                ShowCreateVenue = true,
+                NewVenueName = "Retry " + Guid.NewGuid().ToString("N").Substring(0, 6),
+                NewVenueOwnerName = "Owner",
+                NewVenueDataCenter = "Dev000",
+                NewVenueCulture = "en-us",
+                NewVenueTimeZone = "Asia/Jerusalem"
+            };
+
+            var gateway = KioskServer.VenueGatewayUrl;
+            KioskServer.VenueGatewayUrl = "http://127.0.0.1:1/";
+            try
+            {
+                vm.CreateNewVenueCommand.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => vm.IsBusyCreate == false, 10000));
+            }
+            finally
+            {
+                KioskServer.VenueGatewayUrl = gateway;
+            }
+            Assert.True(vm.ShowCreateVenue);
+
+            vm.CreateNewVenueCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => vm.IsBusyCreate == false, 10000));
+            Assert.False(vm.ShowCreateVenue);
+            Assert.Contains(vm.Venues, v => v.VenueName == vm.NewVenueName);
         }
 
         [Fact]

@@ -210,7 +210,7 @@ namespace RenvoVel.ViewModel
                     // Any major or minor version behind the venue's client version forces an
                     // update; a difference only in build or revision, or a newer app, just offers
                     // an optional update.
-                    if (appVersion.Major < venueVersion.Major || appVersion.Minor < venueVersion.Minor)
+                    if (appVersion.Major < venueVersion.Major || appVersion.Major == venueVersion.Major && appVersion.Minor < venueVersion.Minor)
                         DialogService.ShowMessageYesNo(ResourcesHelper.Get("Dict_MSG_MustUpdateClient"), MustUpdateClient);
                     else
                         DialogService.ShowMessageYesNo(ResourcesHelper.Get("Dict_MSG_UpdateClient"), UpdateClient);
@@ -240,22 +240,30 @@ namespace RenvoVel.ViewModel
                 NewVenueOwnerName
             }));
             task.ContinueWith(task1 => {
-                dynamic iVenueResult = task1.Result;
-                // A missing PrivateCode is treated as "GeneralError", so the error text still
-                // resolves to a "Dict_Err_" resource key.
-                string venueResult = (string) iVenueResult.PrivateCode ?? "GeneralError";
+                try {
+                    dynamic iVenueResult = task1.Result;
+                    // A missing PrivateCode is treated as "GeneralError", so the error text still
+                    // resolves to a "Dict_Err_" resource key.
+                    string venueResult = (string) iVenueResult.PrivateCode ?? "GeneralError";
 
-                if (venueResult == "VenueCreated") {
-                    Venues = _model.Venues();
-                    // Toggling, rather than assigning false, closes the form here because
-                    // VenueForm opened it by toggling as well.
-                    ShowCreateVenue = !ShowCreateVenue;
+                    if (venueResult == "VenueCreated") {
+                        Venues = _model.Venues();
+                        // Toggling, rather than assigning false, closes the form here because
+                        // VenueForm opened it by toggling as well.
+                        ShowCreateVenue = !ShowCreateVenue;
+                    }
+                    else {
+                        string msg = ResourcesHelper.Get("Dict_Err_" + venueResult);
+                        DialogService.ShowMessage(msg);
+                    }
                 }
-                else {
-                    string msg = ResourcesHelper.Get("Dict_Err_" + venueResult);
-                    DialogService.ShowMessage(msg);
+                catch (Exception e) {
+                    Logger.WriteMessage("VenuesViewModel.CreateNewVenue()", e);
+                    _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
                 }
-                IsBusyCreate = false;
+                finally {
+                    IsBusyCreate = false;
+                }
             });
         }
 
