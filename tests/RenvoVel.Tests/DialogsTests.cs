@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
+using RenvoVel.Helpers.Controls;
 using RenvoVel.Model;
 using RenvoVel.Server;
 using Xunit;
@@ -62,6 +64,35 @@ namespace RenvoVel.Tests
             Assert.Equal(model.Data.LiveLoggedEmployee.Id, notification.CheckedById);
             Assert.Equal(model.Data.LiveLoggedEmployee.Name, notification.CheckedByName);
             Assert.NotNull(notification.CheckedDateTime);
+        }
+
+        [Fact]
+        public void J10_SystemNotification_CheckFailsOffline_StaysToggleable()
+        {
+            var model = fixture.OpenVenue("ToDoOffline");
+            model.SyncAndSaveData<EmployeeDTO>(true);
+            dynamic todo = KioskServer.Post("ToDoLists", JObject.FromObject(new { Subject = "Call back", Body = "Table 9" }));
+            model.SyncAndSaveData<SystemNotificationDTO>();
+            var notification = model.Data.SystemNotifications.Single(x => x.Id == (Guid)todo.Id);
+            model.Data.LiveLoggedEmployee = model.GetEmployees(64).Single();
+            var vm = new SystemNotificationsViewModel(model, null);
+
+            var gateway = KioskServer.Client.BaseAddress.ToString();
+            KioskServer.RedirectServer("http://127.0.0.1:1/");
+            try
+            {
+                vm.HandleNotificationCommand.Execute(notification);
+                Assert.True(SpinWait.SpinUntil(() => !notification.IsHandled, 10000));
+            }
+            finally
+            {
+                KioskServer.RedirectServer(gateway);
+            }
+            Assert.False(notification.IsChecked);
+
+            vm.HandleNotificationCommand.Execute(notification);
+            Assert.True(SpinWait.SpinUntil(() => !notification.IsHandled, 10000));
+            Assert.Equal(model.Data.LiveLoggedEmployee.Id, notification.CheckedById);
         }
 
         [Fact]

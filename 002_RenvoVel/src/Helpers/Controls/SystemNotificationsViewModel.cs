@@ -192,27 +192,38 @@ namespace RenvoVel.Helpers.Controls
 
                     Task.Run(() =>
                     {
-                        Guid? id = null;
-                        string name = null;
-                        JObject jObj = new JObject();
-
-                        // Toggles: an unchecked notification is checked by the logged employee, a
-                        // checked one is cleared by sending a null CheckedById.
-                        if (!n.IsChecked)
+                        try
                         {
-                            id = _model.Data.LiveLoggedEmployee.Id;
-                            name = _model.Data.LiveLoggedEmployee.Name;
+                            Guid? id = null;
+                            string name = null;
+                            JObject jObj = new JObject();
+
+                            // Toggles: an unchecked notification is checked by the logged employee, a
+                            // checked one is cleared by sending a null CheckedById.
+                            if (!n.IsChecked)
+                            {
+                                id = _model.Data.LiveLoggedEmployee.Id;
+                                name = _model.Data.LiveLoggedEmployee.Name;
+                            }
+
+                            jObj.Add("CheckedById", id);
+
+                            _model.PutSystemNotification(n.Id, jObj);
+
+                            n.CheckedById = id;
+                            n.CheckedByName = name;
                         }
-
-                        jObj.Add("CheckedById", id);
-
-                        _model.PutSystemNotification(n.Id, jObj);
-
-                        n.CheckedById = id;
-                        n.CheckedByName = name;
-
-                        // Not reset if PutSystemNotification throws, leaving the item blocked.
-                        n.IsHandled = false;
+                        catch (Exception e)
+                        {
+                            Logger.WriteMessage("SystemNotificationsViewModel.HandleNotificationCommand", e);
+                            _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                        }
+                        finally
+                        {
+                            // Reset also when PutSystemNotification throws, so the item can be
+                            // toggled again.
+                            n.IsHandled = false;
+                        }
                     });
                 }));
             }
