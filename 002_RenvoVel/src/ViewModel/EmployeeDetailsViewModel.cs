@@ -355,6 +355,7 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private void RaiseProperties()
         {
+            RaisePropertyChanged(() => Header);
             RaisePropertyChanged(() => Name);
             RaisePropertyChanged(() => Gender);
             RaisePropertyChanged(() => PhoneNumber);
@@ -380,22 +381,34 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private void SaveEmployee()
         {
-            var employeeJObjectModel = employee.ToServerModel(orgEmployee);
+            try
+            {
+                var employeeJObjectModel = employee.ToServerModel(orgEmployee);
 
-            if (employee.IsNew == true)
-            {
-                _model.PostEmployee(employeeJObjectModel);
+                if (employee.IsNew == true)
+                {
+                    _model.PostEmployee(employeeJObjectModel);
+                }
+                else
+                {
+                    _model.PutEmployee(employee.Id, employeeJObjectModel);
+                }
+                // CloseSlider touches the UI, so it is queued on the dispatcher. It is queued only
+                // after the Post or Put call has returned.
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    _model.CloseSlider("Update Employees");
+                }));
             }
-            else
+            catch (Exception e)
             {
-                _model.PutEmployee(employee.Id, employeeJObjectModel);
+                Logger.WriteMessage("EmployeeDetailsViewModel.SaveEmployee()", e);
+                _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
             }
-            // CloseSlider touches the UI, so it is queued on the dispatcher. It is queued only
-            // after the Post or Put call has returned.
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            finally
             {
-                _model.CloseSlider("Update Employees");
-            }));
+                IsBusy = false;
+            }
         }
 
         private void SetPicture()
@@ -422,8 +435,8 @@ namespace RenvoVel.ViewModel
             if (!IsValid()) return;
             if (!EqualityHelper.EmployeeEqualityComparer.Instance.Equals(employee, orgEmployee))
             {
-                // Ignores repeat clicks while a save is still running. IsBusy stays set until the
-                // next Init.
+                // Ignores repeat clicks while a save is still running. IsBusy is cleared when the
+                // save ends, so a failed save can be tried again.
                 if (!WorkerSaveEmployee.IsBusy)
                 {
                     IsBusy = true;

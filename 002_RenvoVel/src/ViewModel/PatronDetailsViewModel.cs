@@ -499,6 +499,7 @@ namespace RenvoVel.ViewModel
         }
         private void RaiseProperties()
         {
+            RaisePropertyChanged(() => Header);
             RaisePropertyChanged(() => Name);
             RaisePropertyChanged(() => NickName);
             RaisePropertyChanged(() => Gender);
@@ -662,56 +663,68 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private void SavePatron()
         {
-            if (_wizard != null)
+            try
             {
-                App.Messenger.NotifyColleagues("Live Slider", new LiveWizardDTO
+                if (_wizard != null)
                 {
-                    Type = _wizard,
-                    Value = patron
-                });
-            }
-            else
-            {
-                Guid? id = null;
-                // The server payload is built against orgPatron, the loaded copy.
-                var tJdata = patron.ToServerModel(orgPatron);
-                if (patron.IsNew == true)
-                {
-                    dynamic pres = _model.PostPatron(tJdata);
-                    // A new patron's notes need the id returned by the post.
-                    id = pres.Id;
+                    App.Messenger.NotifyColleagues("Live Slider", new LiveWizardDTO
+                    {
+                        Type = _wizard,
+                        Value = patron
+                    });
                 }
                 else
                 {
-                    _model.PutPatron(patron.Id, tJdata);
-                    id = patron.Id;
-                }
-                // The placeholder is skipped, along with notes equal to one in the original list.
-                // Only added, changed or deleted notes reach the server.
-                foreach (var comment in PatronNotes.Where(x => x.IsLast != true).Except(orgPatron.PatronNotes, EqualityHelper.PatronNotesEqualityComparer.Instance))
-                {
-                    // Only text, order and pinned state are sent for a note.
-                    JObject mitzi = JObject.FromObject(new { comment.Text, comment.Order, comment.IsPinned });
-                    if (comment.IsNew == true)
+                    Guid? id = null;
+                    // The server payload is built against orgPatron, the loaded copy.
+                    var tJdata = patron.ToServerModel(orgPatron);
+                    if (patron.IsNew == true)
                     {
-                        // IsNew is checked before IsDeleted. A new note is removed instead of
-                        // flagged, so a note is never both.
-                        _model.PostPatronNote(id.Value, mitzi);
-                    }
-                    else if (comment.IsDeleted == true)
-                    {
-                        _model.DeletePatronNote(id.Value, comment.Id);
+                        dynamic pres = _model.PostPatron(tJdata);
+                        // A new patron's notes need the id returned by the post.
+                        id = pres.Id;
                     }
                     else
                     {
-                        _model.PutPatronNote(id.Value, comment.Id, mitzi);
+                        _model.PutPatron(patron.Id, tJdata);
+                        id = patron.Id;
+                    }
+                    // The placeholder is skipped, along with notes equal to one in the original list.
+                    // Only added, changed or deleted notes reach the server.
+                    foreach (var comment in PatronNotes.Where(x => x.IsLast != true).Except(orgPatron.PatronNotes, EqualityHelper.PatronNotesEqualityComparer.Instance))
+                    {
+                        // Only text, order and pinned state are sent for a note.
+                        JObject mitzi = JObject.FromObject(new { comment.Text, comment.Order, comment.IsPinned });
+                        if (comment.IsNew == true)
+                        {
+                            // IsNew is checked before IsDeleted. A new note is removed instead of
+                            // flagged, so a note is never both.
+                            _model.PostPatronNote(id.Value, mitzi);
+                        }
+                        else if (comment.IsDeleted == true)
+                        {
+                            _model.DeletePatronNote(id.Value, comment.Id);
+                        }
+                        else
+                        {
+                            _model.PutPatronNote(id.Value, comment.Id, mitzi);
+                        }
                     }
                 }
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                {
+                    _model.CloseSlider("Update Patrons");
+                }));
             }
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+            catch (Exception e)
             {
-                _model.CloseSlider("Update Patrons");
-            }));
+                Logger.WriteMessage("PatronDetailsViewModel.SavePatron()", e);
+                _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
         private bool IsValid(bool showMsg = true)
         {

@@ -522,16 +522,27 @@ namespace RenvoVel.ViewModel
             JObject p = obj.Entity;
             bool edit = obj.IsEdit;
 
-            _model.Merge(fromId, intoId, p, (int)PatronTabs.Edit);
+            try
+            {
+                _model.Merge(fromId, intoId, p, (int)PatronTabs.Edit);
 
-            // Both sides and the proposal are cleared only after the server call returns, and
-            // IsBusy is lowered last.
-            FromPatron = null;
-            IntoPatron = null;
-            MergePatron = null;
-            ClearPatronSearch("from,into");
-
-            IsBusy = false;
+                // Both sides and the proposal are cleared only after the server call returns, so
+                // a failed merge keeps them for another try; IsBusy is lowered last.
+                FromPatron = null;
+                IntoPatron = null;
+                MergePatron = null;
+                ClearPatronSearch("from,into");
+            }
+            catch (Exception e)
+            {
+                Logger.WriteMessage("PatronsMergeViewModel.MergePatrons()", e);
+                _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
 
             // With "edit", the merged record is opened under the target's id.
             if (edit)

@@ -246,7 +246,10 @@ namespace RenvoVel.ViewModel
 								}
 								Thread.Sleep(1000);
 							}
-						} catch { } finally {
+						} catch (Exception e) {
+							Logger.WriteMessage("RecurringPartyViewModel.CreateRecurringCommand", e);
+							_model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+						} finally {
 							// Update after party created
 							Init(new
 							{
