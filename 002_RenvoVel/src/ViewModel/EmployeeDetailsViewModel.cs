@@ -509,12 +509,12 @@ namespace RenvoVel.ViewModel
         private void ConfigureValidationRules()
         {
             Validator.AddRequiredRule(() => Name, string.Format(ResourcesHelper.Get("Dict_Valid_IsRequired"), ResourcesHelper.Get("Dict_Name")));
-            // Email is optional, but when present the last label must be 2 to 4 letters, so a
-            // six-letter ending fails. The local part allows only letters, digits, underscores,
-            // hyphens and inner dots, so a plus sign is rejected.
+            // Email is optional, but when present the last label must be at least 2 letters. The
+            // local part allows only letters, digits, underscores, hyphens and inner dots, so a
+            // plus sign is rejected.
             Validator.AddRule(() => Email, () => string.IsNullOrEmpty(Email)
                 ? RuleResult.Valid()
-                : RuleResult.Assert(Regex.IsMatch(Email, @"^[_a-zA-Z0-9-]+(\.[_a-zA-Z0-9-]+)*@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*(\.[a-zA-Z]{2,4})$"),
+                : RuleResult.Assert(Regex.IsMatch(Email, @"^[_a-zA-Z0-9-]+(\.[_a-zA-Z0-9-]+)*@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*(\.[a-zA-Z]{2,})$"),
                     ResourcesHelper.Get("Dict_Valid_Email")));
             // The comparison is strict, so today's date is rejected as a birth date. Only past
             // dates pass.

@@ -629,7 +629,7 @@ namespace RenvoVel.ViewModel
             Validator.AddRule(() => Email, () =>
             {
                 if (!String.IsNullOrEmpty(Email))
-                    return RuleResult.Assert(System.Text.RegularExpressions.Regex.IsMatch(Email, @"^[_a-zA-Z0-9-]+(\.[_a-zA-Z0-9-]+)*@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*(\.[a-zA-Z]{2,4})$"), ResourcesHelper.Get("Dict_Valid_Email"));
+                    return RuleResult.Assert(System.Text.RegularExpressions.Regex.IsMatch(Email, @"^[_a-zA-Z0-9-]+(\.[_a-zA-Z0-9-]+)*@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*(\.[a-zA-Z]{2,})$"), ResourcesHelper.Get("Dict_Valid_Email"));
                 else
                     return RuleResult.Valid();
             });

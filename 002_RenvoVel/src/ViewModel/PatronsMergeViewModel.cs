@@ -760,7 +760,7 @@ namespace RenvoVel.ViewModel
 
             Validator.AddRule(() => Email, () =>
             {
-                return !string.IsNullOrEmpty(Email) ? RuleResult.Assert(Regex.IsMatch(Email, @"^[_a-zA-Z0-9-]+(\.[_a-zA-Z0-9-]+)*@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*(\.[a-zA-Z]{2,4})$"), ResourcesHelper.Get("Dict_Valid_Email")) : RuleResult.Valid();
+                return !string.IsNullOrEmpty(Email) ? RuleResult.Assert(Regex.IsMatch(Email, @"^[_a-zA-Z0-9-]+(\.[_a-zA-Z0-9-]+)*@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*(\.[a-zA-Z]{2,})$"), ResourcesHelper.Get("Dict_Valid_Email")) : RuleResult.Valid();
             });
 
             // A missing date of birth is allowed. A filled one must be strictly before today, so
