@@ -96,6 +96,22 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
+        public void J10_EmployeeLogin_PinWithLeadingZero_IsExpectedAsFourDigits()
+        {
+            var model = fixture.OpenVenue("Pin");
+            model.SyncAndSaveData<EmployeeDTO>(true);
+            var owner = model.GetEmployees(64).Single();
+            // The PIN 0123 as the server stores it, a number.
+            model.PutEmployee(owner.Id, JObject.FromObject(new { PinCode = 123 }));
+            model.SyncAndSaveData<EmployeeDTO>(true);
+
+            // The employee login dialog's list, as its view model builds it; the keypad gives the
+            // four digits typed.
+            var login = model.GetEmployees(64).Select(x => new EmployeeLoginViewModel.EmployeeLoginDTO(x)).Single();
+            Assert.Equal("0123", login.Code);
+        }
+
+        [Fact]
         public void J10_KeepAlive_IsRecordedOncePerDevice()
         {
             var model = fixture.NewVenue("KeepAlive");

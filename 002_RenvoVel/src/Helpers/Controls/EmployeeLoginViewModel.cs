@@ -265,8 +265,9 @@ namespace RenvoVel.Helpers.Controls
             {
                 this.Id = d.Id;
                 this.Name = d.Name;
-                // A PIN such as 0123 stored as a number becomes "123" here.
-                this.Code = d.PinCode.GetValueOrDefault().ToString();
+                // The PIN is stored as a number, so it is written back as four digits: 123 is the
+                // keypad code "0123".
+                this.Code = d.PinCode?.ToString("D4") ?? "0";
             }
 
             public Guid Id { get; set; }
