@@ -235,7 +235,7 @@ namespace RenvoVel.Helpers.Controls
         {
             get
             {
-                return RecipientsCount > 0 && !string.IsNullOrWhiteSpace(TextMsg);
+                return RecipientsCount > 0 && !string.IsNullOrWhiteSpace(TextMsg) && _selectedMessage != null;
             }
         }
 
@@ -323,13 +323,13 @@ namespace RenvoVel.Helpers.Controls
             Recipients = recipients;
 
             // Picking a status re-ticks recipients to match it, and the first branch then clears
-            // guests who already hold an approval. With no status passed, _selectedStatus is null
-            // by the next line, so both a Type and a matching Status must be given.
+            // guests who already hold an approval. Without a Type, or a Status in the list, the
+            // message or status stays null and nothing is unticked.
             SelectedStatus = Statuses.FirstOrDefault(x => x.Id == (int?)obj.Status);
 
             // Only for approval messages sent to status 1: guests whose ApprovedStatusId is set
             // are unticked so they are not asked to approve again.
-            if (_selectedMessage.Id == 1 && _selectedStatus.Id == 1)
+            if (_selectedMessage?.Id == 1 && _selectedStatus?.Id == 1)
             {
                 foreach (var recipient in Recipients.Where(x => x.SendSms == true && x.ApprovedStatusId.HasValue))
                 {
@@ -471,7 +471,8 @@ namespace RenvoVel.Helpers.Controls
                 return _clickedSendCommand ?? (_clickedSendCommand = new RelayCommand(() =>
                 {
                     // The button binding may not block the command, so CanSend is checked again
-                    // here: at least one ticked recipient and text that is not blank.
+                    // here: at least one ticked recipient, text that is not blank and a message
+                    // chosen.
                     if (!CanSend)
                     {
                         return;
