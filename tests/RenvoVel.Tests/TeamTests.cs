@@ -8,6 +8,7 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
+using RenvoVel.ViewModel;
 using Xunit;
 
 namespace RenvoVel.Tests
@@ -185,6 +186,24 @@ namespace RenvoVel.Tests
             Assert.Equal(Role(model, "Manager"), read.Role);
             Assert.Equal('Y', read.Permissions[3]);
             Assert.Equal("Hila", read.Name);
+        }
+
+        [Fact]
+        public void J7e_PermissionsSlider_ShortStoredString_OpensWithItsRights()
+        {
+            var model = VenueWithRoles();
+            var id = PostEmployee(model, "Tal", Role(model, "Waiter"), true);
+            // A permission string stored shorter than the full permission length.
+            model.PutEmployee(id, JObject.FromObject(new { Permissions = "NYR" }));
+
+            // EmployeeDetailsViewModel hands the stored string to the permissions slider's Init.
+            var permissions = new EmployeePermissionsViewModel(model);
+            permissions.Init(JObject.FromObject(new { Permissions = model.GetEmployee(id).Permissions }));
+
+            var rights = permissions.EmployeePermissions.SelectMany(x => x.SubPermissions).ToDictionary(x => x.Position.Value, x => x.Value);
+            Assert.Equal("Y", rights[1]);
+            Assert.Equal("R", rights[2]);
+            Assert.Equal("N", rights[3]);
         }
 
         [Fact]

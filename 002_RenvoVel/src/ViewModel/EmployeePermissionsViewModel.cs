@@ -115,9 +115,9 @@ namespace RenvoVel.ViewModel
 
             // The copy starts from orgPermissions so positions with no sub-permission keep their
             // stored character; only positions backed by a sub-permission are overwritten. Each
-            // Value is taken by its first character only, and a Position at or past the string's
-            // length throws.
-            StringBuilder sb = new StringBuilder(orgPermissions);
+            // Value is taken by its first character only. A short stored string is padded with "N"
+            // to the full permission length, as SetPermissions reads the missing positions.
+            StringBuilder sb = new StringBuilder(orgPermissions.PadRight(PermissionTypes.PermissionsLength, 'N'));
             foreach(var per in EmployeePermissions.SelectMany(x => x.SubPermissions)) {
                 sb[per.Position.Value] = per.Value[0];
             };
@@ -286,12 +286,12 @@ namespace RenvoVel.ViewModel
                     if (SelectedRole == null)
                         return;
 
-                    // The baseline is padded to 130 characters so GetPermissionsString can write
-                    // every position up to 129 after a role reset. This also replaces the
-                    // baseline, so OnClosing and Apply then compare against all "N".
+                    // The baseline is padded to 130 characters with "N" so GetPermissionsString
+                    // can write every position up to 129 after a role reset; its stored characters
+                    // are kept.
                     if (orgPermissions.Length < 130)
                     {
-                        orgPermissions = "".PadRight(130, 'N');
+                        orgPermissions = orgPermissions.PadRight(130, 'N');
                     }
                     // Role template values hold no character for position 0; the leading "N"
                     // shifts them so the first template character lands on position 1. Example: a
@@ -309,8 +309,7 @@ namespace RenvoVel.ViewModel
             {
                 return _undoChangesCommand ?? (_undoChangesCommand = new RelayCommand(() =>
                 {
-                    // Undo restores the baseline from Init, or the all-"N" baseline if a role
-                    // reset replaced a short one.
+                    // Undo restores the baseline from Init.
                     SetPermissions(orgPermissions);
                 }));
             }
