@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.Server;
+using RenvoVel.ViewModel;
 using Xunit;
 
 namespace RenvoVel.Tests
@@ -196,6 +197,26 @@ namespace RenvoVel.Tests
             Assert.Equal("Dawn", ev.GetShift(TimeSpan.FromHours(5)).Name);
             Assert.Equal(TimeSpan.FromHours(1.5), ev.GetDuration(new DateTimeOffset(2024, 3, 2, 5, 0, 0, TimeSpan.Zero), 4));
             Assert.Equal("Night", ev.GetShift(TimeSpan.FromHours(1)).Name);
+        }
+
+        [Fact]
+        public void J6c_NewEventOfADay_TakesTheWorkplanWhoseDaysHoldIt()
+        {
+            var model = Venue("RangeWorkplan");
+            // The Tuesday plan made to cover Tuesday and Wednesday, as the workplans settings save
+            // it; no plan's days are Tuesday alone now.
+            var tuesday = model.Data.Workplans.Single(x => x.DaysOfWeek == 4);
+            model.PutWorkplan(tuesday.Id, JObject.FromObject(new { DaysOfWeek = 4 | 8, Title = "Midweek" }));
+            model.SyncAndSaveData<WorkplanDTO>(true);
+
+            // EventDetailsViewModel for a new event, as the calendar opens it on an empty Tuesday.
+            var day = Enumerable.Range(1, 7).Select(Day).Single(x => x.DayOfWeek == DayOfWeek.Tuesday);
+            var details = new EventDetailsViewModel(model);
+            details.Init(null, JObject.FromObject(new { Date = day }));
+
+            Assert.Equal("Midweek", details.Event.Title);
+            Assert.Equal(20, details.Event.EventStartDateTime.Value.Hour);
+            Assert.Equal("Evening", details.EventShifts.Single().Name);
         }
 
         [Fact]
