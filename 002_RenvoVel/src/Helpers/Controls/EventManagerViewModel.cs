@@ -196,18 +196,18 @@ namespace RenvoVel.Helpers.Controls
             {
                 _areas = Areas.Where(x => x.IsSelected == true).Select(x => (Guid?)x.Id);
             }
-            bool? _isReservation = null;
+            IEnumerable<bool> _isReservation = null;
             if (PatronTypes.Any(x => x.IsSelected != true))
             {
                 // With two patron types, one deselected leaves the other's flag. If both are
-                // deselected, FirstOrDefault gives false, so only walk-ins are shown.
-                _isReservation = PatronTypes.Where(x => x.IsSelected == true).Select(x => x.IsReservation).FirstOrDefault();
+                // deselected, no flag is left, so no party is shown.
+                _isReservation = PatronTypes.Where(x => x.IsSelected == true).Select(x => x.IsReservation);
             }
             // A null _areas or _isReservation means every option is selected, so nothing is
             // filtered. A party passes the area filter if any of its tables is in a selected area.
             // Parties with no tables pass only when no area filter is set.
             var source = Parties.Where(x => (_areas == null || x.Tables.Select(pt => pt.TableAreaId).Any(t => _areas.Contains(t))) && 
-                                            (!_isReservation.HasValue || (_isReservation == true && x.IsReservation == true) || (_isReservation == false && x.IsReservation != true)))
+                                            (_isReservation == null || _isReservation.Contains(x.IsReservation == true)))
                 .GroupBy(x => x.ExpectedDateTime).Select(x => new { Date = x.Key, Parties = x.Select(p => new { Status = p.PartyStatusId, Size = p.Size ?? 0 })});
 
             var shifts = Shifts.Where(x => x.IsSelected == true)
@@ -221,6 +221,14 @@ namespace RenvoVel.Helpers.Controls
                 // that End stays after Start.
                 if (end <= start)
                 {
+                    end = end.Add(TimeSpan.FromDays(1));
+                }
+                // As the slots below, a shift starting before the event's start time of day runs
+                // after midnight, so it moves a day with them. For example, a 00:00–04:00 shift of
+                // an event from 20:00 becomes 24:00 to 28:00.
+                if (_eventStart.TimeOfDay > start)
+                {
+                    start = start.Add(TimeSpan.FromDays(1));
                     end = end.Add(TimeSpan.FromDays(1));
                 }
                 var row = new StatisticRowDTO(a.Name)
