@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
+using RenvoVel.ViewModel;
 using Xunit;
 
 namespace RenvoVel.Tests
@@ -41,6 +43,25 @@ namespace RenvoVel.Tests
 
             model.DeleteMetadata(MetadataSections.OccasionTypes, item.ToJObject());
             Assert.Empty((List<MetadataModel>)model.GetMetadata(MetadataSections.OccasionTypes));
+        }
+
+        [Fact]
+        public void J4a_AddMetaSlider_OrderNotANumber_AddsNothing()
+        {
+            var model = fixture.OpenVenue("AddMeta");
+            // SettingsVenueViewModel hands the slider its copies of the sections.
+            var sections = new ObservableCollection<MetadataDTO>(model.Data.Metadata.MetadataList.Select(x => x.DeepCopy()));
+            var section = sections.First();
+            var count = section.MetadataItems.Count;
+            var slider = new SliderAddMetaViewModel(model) { Metadata = sections };
+            slider.SelectedMetadata = section;
+            slider.ItemName = "Patio";
+            slider.ItemId = "first";
+
+            slider.AddNewMetaCommand.Execute(null);
+
+            Assert.Equal(count, section.MetadataItems.Count);
+            Assert.Equal(model.Data.Metadata.MetadataList.Count, sections.Count);
         }
 
         [Fact]

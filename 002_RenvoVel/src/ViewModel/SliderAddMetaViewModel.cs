@@ -138,7 +138,7 @@ namespace RenvoVel.ViewModel
                         return;
                     }
                     // ItemId -1 and IsSystem false mark a user-added item. An empty ItemId gives
-                    // order 0; non-numeric text makes int.Parse throw.
+                    // order 0; non-numeric text fails the ItemId rule validated above.
                     var item = new MetadataItemDTO()
                     {
                         IsSystem = false,
@@ -172,7 +172,9 @@ namespace RenvoVel.ViewModel
 
         private void ConfigureValidationRules()
         {
-            
+            // The order box (ItemId) takes a whole number or nothing.
+            Validator.AddRule(() => ItemId,
+                () => RuleResult.Assert(String.IsNullOrEmpty(ItemId) || int.TryParse(ItemId, out _), ResourcesHelper.Get("Dict_Valid_InvalidInput")));
         }
     }
 }
