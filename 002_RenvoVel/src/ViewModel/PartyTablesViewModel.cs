@@ -108,9 +108,10 @@ namespace RenvoVel.ViewModel
 
         public override void OnClosing()
         {
-            // This compares the loaded booking with the current selection by TableId, ignoring
-            // order. Any difference asks for confirmation before closing.
-            if (!IsValid(false) || !SerializerHelper.SequenceEqualUnordered(partyTables, SelectedTables, EqualityHelper.PartyTableEqualityComparer.Instance, x => x.TableId))
+            // This compares the loaded booking's rows not flagged deleted with the current
+            // selection by TableId, ignoring order. Any difference asks for confirmation before
+            // closing.
+            if (!IsValid(false) || !SerializerHelper.SequenceEqualUnordered(partyTables.Where(x => !(x.IsDeleted ?? false)), SelectedTables, EqualityHelper.PartyTableEqualityComparer.Instance, x => x.TableId))
             {
                 DialogService.ShowMessageYesNo(ResourcesHelper.Get("Dict_MSG_DiscardChanges"), DiscardChanges);
             }
@@ -176,8 +177,9 @@ namespace RenvoVel.ViewModel
             if (!IsValid())
                 return;
 
-            // If nothing differs, only a toast is shown and the slider stays open.
-            if (!SerializerHelper.SequenceEqualUnordered(partyTables, SelectedTables, EqualityHelper.PartyTableEqualityComparer.Instance, x => x.TableId))
+            // If nothing differs (rows loaded flagged deleted are not selected), only a toast is
+            // shown and the slider stays open.
+            if (!SerializerHelper.SequenceEqualUnordered(partyTables.Where(x => !(x.IsDeleted ?? false)), SelectedTables, EqualityHelper.PartyTableEqualityComparer.Instance, x => x.TableId))
                 ApplyTables();
             else
                 _model.AddToast(ResourcesHelper.Get("Dict_NoChangesWereFound"), ToastsTypes.SystemToast);
