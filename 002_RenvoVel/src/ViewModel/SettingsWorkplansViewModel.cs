@@ -351,10 +351,12 @@ namespace RenvoVel.ViewModel
             {
                 return _removeShiftCommand ?? (_removeShiftCommand = new RelayCommand(() =>
                 {
-                    // A workplan always keeps at least one shift.
+                    // A workplan always keeps at least one shift. The removed shift is then
+                    // deselected, so no later edit goes to it.
                     if (SelectedShift != null && SelectedShift.Workplan.WorkplanShifts.Count > 1)
                     {
                         SelectedShift.Workplan.WorkplanShifts.Remove(SelectedShift);
+                        SelectShift(SelectedShift);
                     }
                     
                 }));
@@ -392,7 +394,10 @@ namespace RenvoVel.ViewModel
                 return _addSeatCommand ?? (_addSeatCommand = new RelayCommand<object>(action =>
                 {
                      // The parameter is either a range to remove or the string "add"; the shift's
-                     // JSON is rewritten in every case.
+                     // JSON is rewritten in every case. Without a selected shift there are no
+                     // ranges to change.
+                     if (SelectedShift == null)
+                        return;
                      if(action is SeatRangeDTO)
                      {
                         SeatDuration.Remove((SeatRangeDTO)action);
