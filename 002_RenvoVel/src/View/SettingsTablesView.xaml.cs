@@ -107,7 +107,7 @@ namespace RenvoVel.View
             Point mousePos = new Point(origPt.X + scrollViewer.HorizontalOffset, origPt.Y + scrollViewer.VerticalOffset);
 
             // Normalising to min corner plus size lets the box be dragged in any direction; the
-            // margin is moved to the cursor only on the side where it passed the start point.
+            // margin is put at that min corner on every move.
             double x = Math.Min(mousePos.X, rectangleStartPoint.X);
             double y = Math.Min(mousePos.Y, rectangleStartPoint.Y);
             double w = Math.Max(mousePos.X, rectangleStartPoint.X) - x;
@@ -118,10 +118,7 @@ namespace RenvoVel.View
             brdSelect.Width = Math.Max(0, w - 1);
             brdSelect.Height = Math.Max(0, h - 1);
 
-            if (mousePos.X < rectangleStartPoint.X)
-                brdSelect.Margin = new Thickness(mousePos.X, brdSelect.Margin.Top, 0, 0);
-            if (mousePos.Y < rectangleStartPoint.Y)
-                brdSelect.Margin = new Thickness(brdSelect.Margin.Left, mousePos.Y, 0, 0);
+            brdSelect.Margin = new Thickness(x, y, 0, 0);
 
         }
 
@@ -139,7 +136,7 @@ namespace RenvoVel.View
 
             // The box size is divided by the zoom ratio r = sldZoom.Value / sldZoom.Maximum; with
             // the slider at 2 of 5, r = 0.4, so a 100-pixel box becomes 250 canvas units.
-            Rect rectangle = new Rect(origPt.X, origPt.Y, origPt.X + brdSelect.Width / r, origPt.Y + brdSelect.Height / r);
+            Rect rectangle = new Rect(origPt.X, origPt.Y, brdSelect.Width / r, brdSelect.Height / r);
 
             con.SelectTablesInArea(rectangle.Top, rectangle.Left, rectangle.Height, rectangle.Width);
 

@@ -180,17 +180,9 @@ namespace RenvoVel.View
 
             brdSelect.Width = Math.Max(0, w - 1);
             brdSelect.Height = Math.Max(0, h - 1);
-            // When dragging left or up, the margin follows the pointer so the box grows in that
-            // direction.
-            if (pos.X < rectangleStartPoint.X)
-            {
-                brdSelect.Margin = new Thickness(pos.X, brdSelect.Margin.Top, 0, 0);
-            }
-
-            if (pos.Y < rectangleStartPoint.Y)
-            {
-                brdSelect.Margin = new Thickness(brdSelect.Margin.Left, pos.Y, 0, 0);
-            }
+            // The margin is put at the min corner, so the box grows left or up when dragged that
+            // way and comes back to the start point when dragged back.
+            brdSelect.Margin = new Thickness(x, y, 0, 0);
         }
 
         private void cnvMap_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -207,7 +199,7 @@ namespace RenvoVel.View
             var scaleTop = sldZoom.Value * scaleTransform.ScaleX;
             var scaleLeft = sldZoom.Value * scaleTransform.ScaleY;
             var area = new Rect(topLeft.X, topLeft.Y,
-                                                topLeft.X + (brdSelect.Width / scaleTop), topLeft.Y + (brdSelect.Height / scaleLeft));
+                                                brdSelect.Width / scaleTop, brdSelect.Height / scaleLeft);
             // Holding Ctrl adds to the current selection. Without it, the selection is replaced.
             bool ctrlDown = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
             if (!ctrlDown)
