@@ -339,10 +339,12 @@ namespace RenvoVel.View {
                 cnvMap.Background = GetDrawingBrush(top, left);
 
                 // The Tags are set before the slider value, so the ValueChanged this raises finds
-                // the slider equal to TOP.Tag and does not zoom again.
+                // the slider equal to TOP.Tag and does not zoom again. A step asked by the slider
+                // itself leaves its value where the user drags it.
                 scrollViewerLEFT.Tag = left;
                 scrollViewerTOP.Tag = top;
-                this.sldZoomScheduler.Value = top;
+                if (updateSlider)
+                    this.sldZoomScheduler.Value = top;
             }
         }
 
