@@ -326,11 +326,10 @@ namespace RenvoVel.ViewModel
                 _wizardType == "2" ||
                 _wizardType == "8")
             {
-                // This needs _party to be set and ExpectedDateTime to hold a value, because the
-                // cast to DateTimeOffset requires both. A null Size shows as 0. TrimStart drops
-                // the leading comma and space that remain when the format starts with the party
-                // title and that title is empty.
-                SubTitle = string.Format(ResourcesHelper.Get("Dict_LiveSubTitle"), _party.Title,(_party.Size ?? 0), ((DateTimeOffset)_party.ExpectedDateTime).ToString(ResourcesHelper.Get("Dict_Date_DateTime1"))).TrimStart(',', ' ');
+                // This needs _party to be set; a null ExpectedDateTime shows as empty and a null
+                // Size as 0. TrimStart drops the leading comma and space that remain when the
+                // format starts with the party title and that title is empty.
+                SubTitle = string.Format(ResourcesHelper.Get("Dict_LiveSubTitle"), _party.Title,(_party.Size ?? 0), _party.ExpectedDateTime?.ToString(ResourcesHelper.Get("Dict_Date_DateTime1"))).TrimStart(',', ' ');
             }
             else
             {

@@ -40,9 +40,8 @@ namespace RenvoVel.ViewModel
             else if (_wizardType == "6")
             {
                 WizardItems = DateList;
-                // ExpectedDateTime is read with .Value, so this step needs a party with a date
-                // set.
-                _wizardSelectedItem = DateList.FirstOrDefault(x => x.Date == _party.ExpectedDateTime.Value.Date);
+                // A party with no date set yet starts with no date selected.
+                _wizardSelectedItem = DateList.FirstOrDefault(x => x.Date == _party.ExpectedDateTime?.Date);
             }
             else if (_wizardType == "12" ||
                      _wizardType == "102")

@@ -28,9 +28,8 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
-            // An empty selection ends the call without changes, except for type "2", which goes on
-            // and casts the null selection as a WizardAttribute.
-            if (_wizardSelectedItem == null && _wizardType != "2")
+            // An empty selection ends the call without changes, for every type.
+            if (_wizardSelectedItem == null)
             {
                 if (setVisible && _wizardType != "11")
                 {

@@ -31,8 +31,8 @@ namespace RenvoVel.ViewModel
                 else
                 {
                     // Only the date changes and the current time of day is kept: picking a new day
-                    // with 21:30 set gives that day at 21:30.
-                    partyjson.ExpectedDateTime = ((WizardDate)_wizardSelectedItem).Date.Add(_party.ExpectedDateTime.Value.TimeOfDay);
+                    // with 21:30 set gives that day at 21:30, and with no time set yet at 00:00.
+                    partyjson.ExpectedDateTime = ((WizardDate)_wizardSelectedItem).Date.Add(_party.ExpectedDateTime.GetValueOrDefault().TimeOfDay);
                 }
             }
             else if (_wizardType == "7")

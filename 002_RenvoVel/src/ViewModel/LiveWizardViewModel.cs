@@ -525,6 +525,8 @@ namespace RenvoVel.ViewModel
             _statusFilterList = null;
             _lockedTablesList = null;
             _flagList = null;
+            _occasionList = null;
+            _stageList = null;
             _noteTemplateList = null;
 
             // Reading each getter forces its lazy build now rather than on first display.
@@ -534,6 +536,8 @@ namespace RenvoVel.ViewModel
             _ = StatusFilterList;
             _ = LockedTablesList;
             _ = FlagList;
+            _ = OccasionList;
+            _ = StageList;
             _ = NoteTemplateList;
         }
 
