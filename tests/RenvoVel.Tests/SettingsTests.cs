@@ -195,5 +195,20 @@ namespace RenvoVel.Tests
             Assert.Equal("Evening", read.WorkplanShifts.Single().Name);
             Assert.Equal(2, read.DaysOfWeek);
         }
+
+        [Fact]
+        public void J4e_ShiftSliderStartHourChanged_EndHourStaysSelected()
+        {
+            var model = fixture.OpenVenue("ShiftSlider");
+            var shift = model.Data.Workplans.Single(x => x.DaysOfWeek == 2).WorkplanShifts[0];
+
+            // SettingsWorkplansViewModel.EditShiftCommand opens the slider on the shift; a new start
+            // hour rebuilds the end list, whose combo box binds its selection by item.
+            var slider = new RenvoVel.ViewModel.SliderShiftViewModel(model);
+            slider.Init(shift);
+            slider.SelectedStartHour = (JObject)slider.StartHours.Single(x => (int)x["Id"] == 76);
+
+            Assert.Same(slider.EndHours.Single(x => (string)x["Hour"] == shift.EndTime), slider.SelectedEndHour);
+        }
     }
 }

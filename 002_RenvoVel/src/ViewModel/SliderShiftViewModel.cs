@@ -114,9 +114,12 @@ namespace RenvoVel.ViewModel
                 _selectedStartHour = value;
                 RaisePropertyChanged(() => SelectedStartHour);
                 // The end-hour list is rebuilt on every change of start hour, so the end choices
-                // always follow the new start.
+                // always follow the new start. Its items are copies, so the selected end is then
+                // pointed at the new item of the same hour.
+                string endHour = (string)_selectedEndHour?["Hour"];
                 _endHours = new JArray(_startHours.Skip((int)_selectedStartHour["Id"] + 1).Union(_startHours.Take((int)_selectedStartHour["Id"] + 1)));
                 RaisePropertyChanged(() => EndHours);
+                SelectedEndHour = (JObject)_endHours.FirstOrDefault(x => (string)x["Hour"] == endHour);
             }
         }
         public JObject SelectedEndHour
