@@ -217,6 +217,8 @@ namespace RenvoVel.Tests
             Assert.Equal("Midweek", details.Event.Title);
             Assert.Equal(20, details.Event.EventStartDateTime.Value.Hour);
             Assert.Equal("Evening", details.EventShifts.Single().Name);
+            // The live page's event of that day comes from the same plan.
+            Assert.Equal("Evening", model.GetEvent(day).EventShifts.Single().Name);
         }
 
         [Fact]

@@ -158,11 +158,10 @@ namespace RenvoVel.Model
             if (eventDto != null)
                 return eventDto;
 
-            // DaysOfWeek is compared as a single-day bit mask: Sunday is 1, Monday 2, Saturday 64.
-            // A workplan covering several days sums its bits and never equals one power of two
-            // here, so FirstOrDefault can yield null.
+            // DaysOfWeek is a bit mask: Sunday is 1, Monday 2, Saturday 64. The day's own
+            // workplan comes first, else the first whose days hold it, as in EventDetailsViewModel.
             double dow = Math.Pow(2, (int)time.DayOfWeek);
-            var workplan = Data.Workplans.FirstOrDefault(x => x.DaysOfWeek == dow);
+            var workplan = Data.Workplans.Where(x => (x.DaysOfWeek & (int)dow) == dow).OrderBy(x => x.DaysOfWeek != dow).FirstOrDefault();
             eventDto = new EventDTO();
             CreateEventFromWorkplan(eventDto, workplan, time);
             eventDto.IsNew = true;
