@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using RenvoVel.Helpers;
 using RenvoVel.Model;
@@ -28,7 +29,7 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
-        public void J5a_PromoterFilter_ReturnsPatronsWithTheirPromoter()
+        public async Task J5a_PromoterFilter_ReturnsPatronsWithTheirPromoter()
         {
             var model = fixture.NewVenue("Promoters");
             dynamic zed = model.PostEmployee(JObject.FromObject(new { Name = "Zed" }));
@@ -45,7 +46,7 @@ namespace RenvoVel.Tests
             Assert.Equal(new[] { "Guest A", "Guest B" }, page.Select(p => p.Name));
             Assert.All(page, p => Assert.Equal(promoter.Id, p.Promoter.Id));
             Assert.All(page, p => Assert.Equal("Zed", p.Promoter.Name));
-            Assert.Equal(new[] { "Guest A", "Guest B" }, model.GetPatrons(0, string.Format("PromoterId eq {0}", promoter.Id), 0, 12).Result.Select(p => p.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Guest A", "Guest B" }, (await model.GetPatrons(0, string.Format("PromoterId eq {0}", promoter.Id), 0, 12)).Select(p => p.Name).OrderBy(n => n));
         }
 
         [Fact]
