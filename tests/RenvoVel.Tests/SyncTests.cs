@@ -69,7 +69,7 @@ namespace RenvoVel.Tests
         }
 
         [Fact]
-        public void TimerRun_SessionTheServerRejects_EndsTheRun_NextRunUploadsAfresh()
+        public async Task TimerRun_SessionTheServerRejects_EndsTheRun_NextRunUploadsAfresh()
         {
             using (var model = fixture.NewVenue("Rejected"))
             {
@@ -78,7 +78,8 @@ namespace RenvoVel.Tests
                 // An import session left open by an earlier run that the server no longer knows.
                 typeof(KioskModel).GetField("syncDataImportId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "lost-session");
 
-                Assert.True(Task.Run(() => model.SyncDataTimerTick()).Wait(TimeSpan.FromSeconds(20)));
+                var tick = Task.Run(() => model.SyncDataTimerTick());
+                Assert.Same(tick, await Task.WhenAny(tick, Task.Delay(TimeSpan.FromSeconds(20))));
                 Assert.False((bool)model.Data.Globals.IsSync);
                 model.SyncDataTimerTick();
 
