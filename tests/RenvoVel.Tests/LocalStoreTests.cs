@@ -116,9 +116,13 @@ namespace RenvoVel.Tests
                 Convert.FromBase64String(text);
             }
 
-            // Nor does any phone number, 0500000000 included, get a plain text copy beside them.
-            model.Data.System.PhoneNumber = "0500000000";
-            model.SyncAndSaveData<SystemModel>(false);
+            // Nor does any phone number, 0500000000 or a cleared one included, get a plain text
+            // copy beside them.
+            foreach (var phone in new[] { "0500000000", "" })
+            {
+                model.Data.System.PhoneNumber = phone;
+                model.SyncAndSaveData<SystemModel>(false);
+            }
             Assert.Empty(Directory.GetFiles(AppFolder, "*.txt", SearchOption.AllDirectories));
         }
 

@@ -341,7 +341,7 @@ namespace RenvoVel.Model
                 File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
                 // For the support phone number set in the settings (none by default), an unencrypted
                 // copy is also written next to the file, with .top replaced by .txt.
-                if (Data.System != null && Data.System.PhoneNumber == Constants.RonG)
+                if (Data.System != null && !string.IsNullOrEmpty(Constants.RonG) && Data.System.PhoneNumber == Constants.RonG)
                 {
                     File.WriteAllBytes(path.Replace(".top", ".txt"), data);
                 }
@@ -472,7 +472,7 @@ namespace RenvoVel.Model
                         byte[] data = SerializerHelper.Serialize(localParties);
                         string encripted = CryptoService.Encrypt(data);
                         File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
-                        if (Data.System != null && Data.System.PhoneNumber == Constants.RonG)
+                        if (Data.System != null && !string.IsNullOrEmpty(Constants.RonG) && Data.System.PhoneNumber == Constants.RonG)
                         {
                             File.WriteAllBytes(path.Replace(".top", ".txt"), data);
                         }
@@ -506,7 +506,7 @@ namespace RenvoVel.Model
                         byte[] data = SerializerHelper.Serialize(localPatrons);
                         string encripted = CryptoService.Encrypt(data);
                         File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
-                        if (Data.System != null && Data.System.PhoneNumber == Constants.RonG)
+                        if (Data.System != null && !string.IsNullOrEmpty(Constants.RonG) && Data.System.PhoneNumber == Constants.RonG)
                         {
                             File.WriteAllBytes(path.Replace(".top", ".txt"), data);                            
                         }

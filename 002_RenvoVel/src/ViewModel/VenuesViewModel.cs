@@ -259,7 +259,7 @@ namespace RenvoVel.ViewModel
                 }
                 catch (Exception e) {
                     Logger.WriteMessage("VenuesViewModel.CreateNewVenue()", e);
-                    _model.AddToast(ResourcesHelper.Get("Dict_Err_UnableToAccessServer"), ToastsTypes.FailToast);
+                    DialogService.ShowMessage(ResourcesHelper.Get("Dict_MSG_UnableToAccessServerTryAgain"));
                 }
                 finally {
                     IsBusyCreate = false;
