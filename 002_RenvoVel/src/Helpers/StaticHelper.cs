@@ -8,7 +8,7 @@ namespace RenvoVel.Helpers
     {
         // The phone number of a support device that also writes a plain copy of each local file;
         // none unless the PlainCopyPhoneNumber setting names one.
-        internal static string RonG = ConfigurationManager.AppSettings["PlainCopyPhoneNumber"] ?? string.Empty;
+        internal static string PlainCopyPhoneNumber = ConfigurationManager.AppSettings["PlainCopyPhoneNumber"] ?? string.Empty;
     }
 
     /// <summary>

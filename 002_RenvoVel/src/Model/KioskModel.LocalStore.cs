@@ -333,15 +333,15 @@ namespace RenvoVel.Model
             // The file type comes from T, not from the runtime type of content, so T must match
             // the type that LoadFromFile reads back.
             byte[] data = SerializerHelper.Serialize<T>(content);
-            string encripted = CryptoService.Encrypt(data);
+            string encrypted = CryptoService.Encrypt(data);
             // Writes share Locker with loads and deletes, so a reader never sees a half-written
             // file from this method.
             lock (Locker)
             {
-                File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
+                File.WriteAllText(path, encrypted, System.Text.Encoding.UTF8);
                 // For the support phone number set in the settings (none by default), an unencrypted
                 // copy is also written next to the file, with .top replaced by .txt.
-                if (Data.System != null && !string.IsNullOrEmpty(Constants.RonG) && Data.System.PhoneNumber == Constants.RonG)
+                if (Data.System != null && !string.IsNullOrEmpty(Constants.PlainCopyPhoneNumber) && Data.System.PhoneNumber == Constants.PlainCopyPhoneNumber)
                 {
                     File.WriteAllBytes(path.Replace(".top", ".txt"), data);
                 }
@@ -362,10 +362,10 @@ namespace RenvoVel.Model
                 {
                     try
                     {
-                        var encripted = File.ReadAllText(path, System.Text.Encoding.UTF8);
-                        var data = Convert.FromBase64String(encripted);
-                        var decripted = CryptoService.Decypt(data);
-                        item = SerializerHelper.Deserialize<T>(decripted);
+                        var encrypted = File.ReadAllText(path, System.Text.Encoding.UTF8);
+                        var data = Convert.FromBase64String(encrypted);
+                        var decrypted = CryptoService.Decypt(data);
+                        item = SerializerHelper.Deserialize<T>(decrypted);
                     }
                     catch (Exception e)
                     {
@@ -402,8 +402,8 @@ namespace RenvoVel.Model
         /// </summary>
         private void SaveToFile(string filePath, string content)
         {
-            string encripted = CryptoService.Encrypt(content);
-            File.WriteAllText(filePath, encripted, System.Text.Encoding.UTF8);
+            string encrypted = CryptoService.Encrypt(content);
+            File.WriteAllText(filePath, encrypted, System.Text.Encoding.UTF8);
         }
         private string LoadFromFile(string filePath)
         {
@@ -411,8 +411,8 @@ namespace RenvoVel.Model
             {
                 return null;
             }
-            string encripted = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
-            var res = CryptoService.Decypt(encripted);
+            string encrypted = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
+            var res = CryptoService.Decypt(encrypted);
             return res;
         }
         internal void DeleteLocalFolder(bool allVenues = true)
@@ -470,9 +470,9 @@ namespace RenvoVel.Model
                             return;
                         }
                         byte[] data = SerializerHelper.Serialize(localParties);
-                        string encripted = CryptoService.Encrypt(data);
-                        File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
-                        if (Data.System != null && !string.IsNullOrEmpty(Constants.RonG) && Data.System.PhoneNumber == Constants.RonG)
+                        string encrypted = CryptoService.Encrypt(data);
+                        File.WriteAllText(path, encrypted, System.Text.Encoding.UTF8);
+                        if (Data.System != null && !string.IsNullOrEmpty(Constants.PlainCopyPhoneNumber) && Data.System.PhoneNumber == Constants.PlainCopyPhoneNumber)
                         {
                             File.WriteAllBytes(path.Replace(".top", ".txt"), data);
                         }
@@ -504,9 +504,9 @@ namespace RenvoVel.Model
                             return;
                         }
                         byte[] data = SerializerHelper.Serialize(localPatrons);
-                        string encripted = CryptoService.Encrypt(data);
-                        File.WriteAllText(path, encripted, System.Text.Encoding.UTF8);
-                        if (Data.System != null && !string.IsNullOrEmpty(Constants.RonG) && Data.System.PhoneNumber == Constants.RonG)
+                        string encrypted = CryptoService.Encrypt(data);
+                        File.WriteAllText(path, encrypted, System.Text.Encoding.UTF8);
+                        if (Data.System != null && !string.IsNullOrEmpty(Constants.PlainCopyPhoneNumber) && Data.System.PhoneNumber == Constants.PlainCopyPhoneNumber)
                         {
                             File.WriteAllBytes(path.Replace(".top", ".txt"), data);                            
                         }
@@ -530,8 +530,8 @@ namespace RenvoVel.Model
                     {
                         var content = string.Empty;
                         content = File.ReadAllText(path);
-                        var decripted = CryptoService.Decypt(Convert.FromBase64String(content));
-                        localPatrons = SerializerHelper.Deserialize<List<PatronDTO>>(decripted);
+                        var decrypted = CryptoService.Decypt(Convert.FromBase64String(content));
+                        localPatrons = SerializerHelper.Deserialize<List<PatronDTO>>(decrypted);
                     }
                     if (localPatrons == null)
                     {
@@ -573,8 +573,8 @@ namespace RenvoVel.Model
                     {
                         var content = string.Empty;
                         content = File.ReadAllText(path);
-                        var decripted = CryptoService.Decypt(Convert.FromBase64String(content));
-                        localParties = SerializerHelper.Deserialize<List<PartyDTO>>(decripted);
+                        var decrypted = CryptoService.Decypt(Convert.FromBase64String(content));
+                        localParties = SerializerHelper.Deserialize<List<PartyDTO>>(decrypted);
                     }
                     if (localParties == null)
                     {

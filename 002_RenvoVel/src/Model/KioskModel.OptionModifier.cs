@@ -63,12 +63,12 @@ namespace RenvoVel.Model
                 {
                     var memberTranslations = new List<MemberTranslationDTO>();
                     dynamic rawMemberTranslations = (JArray)memberType["MemberTranslations"];
-                    foreach (var memberTanslation in rawMemberTranslations)
+                    foreach (var memberTranslation in rawMemberTranslations)
                     {
                         memberTranslations.Add(new MemberTranslationDTO()
                         {
-                            LanguageCode = memberTanslation["LanguageCode"],
-                            Name = memberTanslation["Name"]
+                            LanguageCode = memberTranslation["LanguageCode"],
+                            Name = memberTranslation["Name"]
                         });
                     }
 

@@ -33,12 +33,12 @@ namespace RenvoVel.Model
         {
             // $count=true makes the server return the @odata.count value that is read below. A
             // null skip or take is formatted as an empty value.
-            string reguest = string.Format("{0}?$skip={2}&$top={3}&$count=true&$expand=PatronNotes,AccountHistory,Summary{1}",
+            string request = string.Format("{0}?$skip={2}&$top={3}&$count=true&$expand=PatronNotes,AccountHistory,Summary{1}",
                 PatronsUrl,
                 filter != null ? "&$filter=" + EncodeUrl(filter) : string.Empty,
                 skip,
                 take);
-            dynamic result = await KioskServer.GetAsync(reguest);
+            dynamic result = await KioskServer.GetAsync(request);
             JArray jArray = ToJArray(result);
             int? count = (int)result["@odata.count"];
 
@@ -62,19 +62,19 @@ namespace RenvoVel.Model
         internal object PostKeepAlive()
         {
             var deviceId = string.Empty;
-            var batteryInformatioin = string.Empty;
+            var batteryInformation = string.Empty;
             var osInformation = string.Empty;
             try
             {
                 deviceId = HardwareInfo.GetProcessorId() + HardwareInfo.GetBIOSserNo() + HardwareInfo.GetBoardProductId();
-                batteryInformatioin = HardwareInfo.GetBattery();
+                batteryInformation = HardwareInfo.GetBattery();
                 osInformation = HardwareInfo.GetOSInformation();
 
             }
             catch (Exception)
             {
                 deviceId = Guid.Empty.ToString();
-                batteryInformatioin = null;
+                batteryInformation = null;
                 osInformation = null;
             }
             // The id is stored globally before posting, so other code sees the same id that this
@@ -85,7 +85,7 @@ namespace RenvoVel.Model
                 Type = 2,
                 DeviceId = deviceId,
                 LiveSalesman = Data.LiveLoggedEmployee != null ? Data.LiveLoggedEmployee.Name : Data.System.PhoneNumber,
-                BatteryInformation = batteryInformatioin,
+                BatteryInformation = batteryInformation,
                 AppVersion = Data.Globals.AppVersion,
                 OsInformation = osInformation
             });

@@ -47,7 +47,7 @@ namespace RenvoVel.Model
             // The total comes from "@odata.count", which the server returns because the query asks
             // for $count=true; paging relies on it, not on the page size.
             count = (int)partyActivities["@odata.count"];
-            var partyActivityInterf = new List<PartyActivityDTO>();
+            var activities = new List<PartyActivityDTO>();
             PartyActivityDTO newItem;
             foreach (var pa in pasArray.ToObject<List<PartyActivityModel>>(this.jsonSerializer))
             {
@@ -60,10 +60,10 @@ namespace RenvoVel.Model
                     newItem.ActivityName = this.Data.Metadata.PartyActivities.Where(x => x.Id == pa.ActivityId).Select(x => x.Name).FirstOrDefault();
                 }
 
-                partyActivityInterf.Add(newItem);
+                activities.Add(newItem);
             }
 
-            return partyActivityInterf;
+            return activities;
         }
 
         #endregion Common methods

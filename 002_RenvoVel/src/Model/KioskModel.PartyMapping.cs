@@ -133,14 +133,14 @@ namespace RenvoVel.Model
 
                 if (patron == null && dto.Patrons != null)
                 {
-                    var i = dto.Patrons.FirstOrDefault(x => x.PatronId == model.ContactPatronId);
-                    if (i != null)
+                    var partyPatron = dto.Patrons.FirstOrDefault(x => x.PatronId == model.ContactPatronId);
+                    if (partyPatron != null)
                     {
                         // A party patron row is copied into a new PatronDTO. Its PatronId becomes
                         // the Id, because that row's own Id is not the patron's id.
                         patron = new PatronDTO();
-                        SerializerHelper.Map(i, patron);
-                        patron.Id = i.PatronId.Value;
+                        SerializerHelper.Map(partyPatron, patron);
+                        patron.Id = partyPatron.PatronId.Value;
                     }
                 }
 

@@ -125,7 +125,7 @@ namespace RenvoVel.Model
 
 		#endregion
 
-		#region TablAreaEditor
+		#region TableAreaEditor
 
 		internal object GetTableAreas()
 		{

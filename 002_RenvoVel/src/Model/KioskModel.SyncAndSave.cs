@@ -33,10 +33,10 @@ namespace RenvoVel.Model
             {
                 // Max of an empty list is null, and GetOrders then starts from yesterday.
                 // The newest local ModifiedDateTime becomes the starting point for the server query.
-                var opdateOrders = GetOrders(Data.Orders.Max(x => x.ModifiedDateTime));
+                var updatedOrders = GetOrders(Data.Orders.Max(x => x.ModifiedDateTime));
 
-                if (opdateOrders.Any())
-                    UpdateLocalListDTO(Data.Orders, opdateOrders);
+                if (updatedOrders.Any())
+                    UpdateLocalListDTO(Data.Orders, updatedOrders);
             } 
             else if (fileType == FileTypes.SystemNotification)
             {
@@ -203,27 +203,27 @@ namespace RenvoVel.Model
                 // Each item's ModifiedDateTime is read dynamically, and a null one counts as
                 // DateTimeOffset.MinValue. On an empty list FirstOrDefault gives null, so the first
                 // sync asks for everything, the same as a forced sync.
-                var maxDateList = localList.Select(x => (((dynamic)x).ModifiedDateTime == null) ? DateTimeOffset.MinValue : ((dynamic)x).ModifiedDateTime).OrderByDescending(x => x).FirstOrDefault();
+                var maxDate = localList.Select(x => (((dynamic)x).ModifiedDateTime == null) ? DateTimeOffset.MinValue : ((dynamic)x).ModifiedDateTime).OrderByDescending(x => x).FirstOrDefault();
 
                 // A forced sync passes a null date so that every entity is fetched again. Items
                 // are matched by Id, so this refreshes existing ones and adds missing ones but
                 // removes nothing locally.
                 if (force)
-                    maxDateList = null;
+                    maxDate = null;
 
-                jsonEntities = SyncData(GetFileType<T>(), maxDateList);
+                jsonEntities = SyncData(GetFileType<T>(), maxDate);
 
                 foreach (var json in jsonEntities)
                 {
-                    var srcList = localList.FirstOrDefault(x => ((dynamic)x).Id == json.Id);
+                    var localItem = localList.FirstOrDefault(x => ((dynamic)x).Id == json.Id);
 
-                    if (srcList == null)
+                    if (localItem == null)
                     {
                         localList.Add(json);
                         continue;
                     }
 
-                    SerializerHelper.Map(json, srcList);
+                    SerializerHelper.Map(json, localItem);
                 }
 
             }
@@ -258,17 +258,17 @@ namespace RenvoVel.Model
 
                     if (typeof(T) == typeof(OrderDTO))
                     {
-                        var src = local as OrderDTO;
-                        var updt = update as OrderDTO;
+                        var localOrder = local as OrderDTO;
+                        var updateOrder = update as OrderDTO;
 
                         // A handled order is un-handled only when the server moves it to a
                         // different stage. IsHandled is then left out of the mapping below, so
                         // this local flag is never overwritten by the server copy.
-                        if (src.IsHandled == true && src.IsHandled != null)
+                        if (localOrder.IsHandled == true && localOrder.IsHandled != null)
                         {
-                            if (src.StageId != updt.StageId)
+                            if (localOrder.StageId != updateOrder.StageId)
                             {
-                                src.IsHandled = null;
+                                localOrder.IsHandled = null;
                             }
                         }                        
 

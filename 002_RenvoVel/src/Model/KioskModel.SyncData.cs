@@ -210,24 +210,24 @@ namespace RenvoVel.Model
 
             // Pages are collected as raw JSON and deserialized only after every page has arrived.
             // If any request fails, nothing is converted or saved.
-            var k = array.ToObject<List<K>>(jsonSerializer);
+            var models = array.ToObject<List<K>>(jsonSerializer);
 
-            if (k.Any())
+            if (models.Any())
             {
-                foreach (var dto in k)
+                foreach (var model in models)
                 {
                     T jsonDto = new T();
 
                     // Each returned DTO is created from the server model and tagged as an incoming
                     // action.
-                    SetDtoFromModel<T, K>(fileType, jsonDto, dto, (int)SyncActionTypes.Comming);
+                    SetDtoFromModel<T, K>(fileType, jsonDto, model, (int)SyncActionTypes.Comming);
 
                     list.Add(jsonDto);
                 }
 
                 // Local storage is updated only when the server returned at least one record. An
                 // empty result leaves the stored list untouched.
-                SaveUpdateListModel(k, fileType, today);
+                SaveUpdateListModel(models, fileType, today);
             }
 
             return list;

@@ -187,11 +187,11 @@ namespace RenvoVel.Model
             query = string.Format("{0}({1})/Parties", EventsUrl, eventId);
             jsonResult = KioskServer.Get(query);
             var tmpParties = ((JArray)ToJArray(jsonResult)).ToObject<List<PartyModel>>(jsonSerializer);
-            foreach (var item1 in tmpParties)
+            foreach (var partyModel in tmpParties)
             {
-                var item2 = new PartyDTO();
-                SetPartyDtoFromModel(item2, item1);
-                Data.LiveParties.Add(item2);
+                var partyDto = new PartyDTO();
+                SetPartyDtoFromModel(partyDto, partyModel);
+                Data.LiveParties.Add(partyDto);
             }
         }
     }

@@ -119,11 +119,11 @@ namespace RenvoVel.Server
                 // the client is not removed here.
                 Token = null;
                 response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
-                dynamic red = response.Content.ReadAsAsync<Object>().Result;
+                dynamic errorBody = response.Content.ReadAsAsync<Object>().Result;
 
                 // The error text is taken from the error_description field of the body; an empty
                 // body gives none.
-                return JObject.FromObject(new { Status = "Error", Error = red?["error_description"] });
+                return JObject.FromObject(new { Status = "Error", Error = errorBody?["error_description"] });
             }
         }
 
@@ -138,9 +138,9 @@ namespace RenvoVel.Server
                 Client.DefaultRequestHeaders.Add("Accept", "application/json;odata=verbose;charset=utf-8");
             }
 
-            var conten = new { Email = userName, ConfirmEmail = userName, Password = password, ConfirmPassword = password };
+            var content = new { Email = userName, ConfirmEmail = userName, Password = password, ConfirmPassword = password };
 
-            var JSON = JObject.FromObject(conten);
+            var JSON = JObject.FromObject(content);
 
             HttpResponseMessage response = Client.PostAsJsonAsync("api/Account/Register", JSON).Result;
             if (response.IsSuccessStatusCode)
@@ -150,12 +150,12 @@ namespace RenvoVel.Server
             else
             {
                 response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
-                dynamic red = response.Content.ReadAsAsync<Object>().Result;
+                dynamic errorBody = response.Content.ReadAsAsync<Object>().Result;
 
                 // The message is the text between the first '[' and the following ']' of the
                 // serialized modelState. For example, {"x":["Bad email"]} yields "Bad email". A
                 // body without modelState is the message whole.
-                return JObject.FromObject(new { Status = "Error", Error = red?["modelState"] != null ? red.modelState.ToString().Split('[', ']')[1] : red?.ToString() });
+                return JObject.FromObject(new { Status = "Error", Error = errorBody?["modelState"] != null ? errorBody.modelState.ToString().Split('[', ']')[1] : errorBody?.ToString() });
             }
         }
 
