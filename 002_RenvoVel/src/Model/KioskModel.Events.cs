@@ -56,17 +56,13 @@ namespace RenvoVel.Model
 
         internal Object PostEvent(JObject content)
         {
-            Object obj = null;
-            obj = KioskServer.Post(EventsUrl, content);
-            return obj;
+            return KioskServer.Post(EventsUrl, content);
         }
 
         internal Object PutEvent(Guid id,JObject content)
         {
-            Object obj = null;
             var url = string.Format(EventsUrl + "({0})", id);
-            obj = KioskServer.Put(url, content);
-            return obj;
+            return KioskServer.Put(url, content);
         }
 
         
@@ -98,7 +94,7 @@ namespace RenvoVel.Model
                          from a in j.DefaultIfEmpty()
                          select new StatusCountDTO()
                          {
-                             Status = (PartyStatusDTO)m,
+                             Status = m,
                              StatusId = m.Id,
                              Count = a != null ? a.Count : 0
                          };
@@ -217,17 +213,13 @@ namespace RenvoVel.Model
 
         internal Object PostParty(JObject content)
         {
-            Object obj = null;
-            obj = KioskServer.Post(PartiesUrl, content);
-            return obj;
+            return KioskServer.Post(PartiesUrl, content);
         }
 
         internal Object PutParty(Guid id, JObject content)
         {
-            Object obj = null;
             var url = string.Format(PartiesUrl + "({0})", id);
-            obj = KioskServer.Put(url, content);
-            return obj;
+            return KioskServer.Put(url, content);
         }
 
         #endregion

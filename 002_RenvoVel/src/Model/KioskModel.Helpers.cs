@@ -150,8 +150,7 @@ namespace RenvoVel.Model
         {
             DateTimeOffset now = DateTimeOffset.Now;
             // Drops only the milliseconds; seconds are kept.
-            DateTimeOffset ignoreSeconds = new DateTimeOffset(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, now.Offset);
-            return ignoreSeconds;
+            return new DateTimeOffset(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, now.Offset);
         }
 
         internal DateTimeOffset Today(int? addDays = null)

@@ -26,8 +26,7 @@ namespace RenvoVel.Model
                 AddToast(ResourcesHelper.Get("Dict_Err_Error"), ToastsTypes.FailToast);
                 return null;
             }
-            var ArrayRes = Response.value;
-            return ArrayRes;
+            return Response.value;
         }
     }
 }

@@ -412,8 +412,7 @@ namespace RenvoVel.Model
                 return null;
             }
             string encrypted = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
-            var res = CryptoService.Decypt(encrypted);
-            return res;
+            return CryptoService.Decypt(encrypted);
         }
         internal void DeleteLocalFolder(bool allVenues = true)
         {
@@ -615,13 +614,11 @@ namespace RenvoVel.Model
         }
         internal object RegisterDevice(string phoneNumber)
         {
-            var content = KioskServer.RegisterDevice(phoneNumber);
-            return content;
+            return KioskServer.RegisterDevice(phoneNumber);
         }
         internal object VerifyDevice(string phoneNumber, string code)
         {
-            var content = KioskServer.VerifyDevice(phoneNumber, code);
-            return content;
+            return KioskServer.VerifyDevice(phoneNumber, code);
         }
 
         internal object Login()
@@ -635,8 +632,7 @@ namespace RenvoVel.Model
 
         internal object Register(string userName, string password)
         {
-            var content = KioskServer.Register(userName, password);
-            return content;
+            return KioskServer.Register(userName, password);
         }
 
         internal List<VenueModel> Venues()

@@ -90,10 +90,10 @@ namespace RenvoVel.Model
                 OsInformation = osInformation
             });
 
-            var task = KioskServer.Post("api/VenueDevices/KeepAlive", content);
+            var result = KioskServer.Post("api/VenueDevices/KeepAlive", content);
             // The timestamp is taken right after Post returns, without looking at its result.
             Data.Globals.LastKeepAlive = Now();
-            return task;
+            return result;
         }
 
         internal List<OrderDTO> GetOrders(DateTimeOffset? modifiedDateTime)
@@ -129,15 +129,13 @@ namespace RenvoVel.Model
             });
             var url = string.Format("{0}/{1}", OrdersUrl, "OrderInvoice");
 
-            var tables = KioskServer.Post(url, content);
-            return tables;
+            return KioskServer.Post(url, content);
         }
 
         internal object OrderXZ(Guid partyId)
         {
             var url = string.Format("{0}/{1}", OrdersUrl, "xz");
-            var tables = KioskServer.Post(url, new JObject());
-            return tables;
+            return KioskServer.Post(url, new JObject());
         }
 
         internal void SetOrderDtoFromModel(OrderDTO dto, OrderModel model)

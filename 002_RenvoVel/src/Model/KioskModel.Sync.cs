@@ -54,7 +54,7 @@ namespace RenvoVel.Model
                                 {
                                     // SyncFiles maps a record Id to its file path; a failed delete
                                     // is logged and does not stop the remaining items.
-                                    File.Delete((string)SyncFiles[(Guid)item.Id]);
+                                    File.Delete(SyncFiles[(Guid)item.Id]);
                                 }
                                 catch (Exception ex)
                                 {

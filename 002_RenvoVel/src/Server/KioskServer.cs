@@ -185,8 +185,7 @@ namespace RenvoVel.Server
 
         internal static object GetByteArray(string url)
         {
-            byte[] response = Task.Run(async () => await Client.GetByteArrayAsync(url)).Result;
-            return response;
+            return Task.Run(async () => await Client.GetByteArrayAsync(url)).Result;
         }
 
         internal static async Task<object> GetAsync(string url)
