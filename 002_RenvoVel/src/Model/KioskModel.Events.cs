@@ -102,10 +102,10 @@ namespace RenvoVel.Model
                 // status that is shown for that group.
                 item.CalendarStatuses = new List<CalendarStatusesDTO>()
                          {
-                             GroupStatuses(ss, 8),
-                             GroupStatuses(ss, 2,1,11),
-                             GroupStatuses(ss, 5),
-                             GroupStatuses(ss, 7,6)
+                             GroupStatuses(ss, PartyStatuses.Standby),
+                             GroupStatuses(ss, PartyStatuses.Reserved, PartyStatuses.Invited, PartyStatuses.WithoutTable),
+                             GroupStatuses(ss, PartyStatuses.Done),
+                             GroupStatuses(ss, PartyStatuses.Canceled, PartyStatuses.NoShow)
                          };
             }
             return model;

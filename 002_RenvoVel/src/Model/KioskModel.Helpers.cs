@@ -40,7 +40,7 @@ namespace RenvoVel.Model
             // The offset is taken for the given instant, so daylight saving in the venue zone is
             // respected. The metadata value must be a Windows time zone id; a null or unknown id
             // throws from FindSystemTimeZoneById.
-            TimeSpan venueUtc = TimeZoneInfo.FindSystemTimeZoneById(GetMetadataValue("0", 2L)).GetUtcOffset((DateTimeOffset)dateTime);
+            TimeSpan venueUtc = TimeZoneInfo.FindSystemTimeZoneById(GetMetadataValue(MetadataSections.VenueSettings, MetadataItemsId.TimeZone)).GetUtcOffset((DateTimeOffset)dateTime);
 
             // ignoreOffset keeps the wall-clock time and relabels it with the venue offset, so
             // 12:00+00:00 becomes 12:00+02:00. Otherwise the same instant is shifted, so
@@ -77,7 +77,7 @@ namespace RenvoVel.Model
         {
             string format = ResourcesHelper.Get(dateFormat);
             if (culture == null)
-                culture = GetMetadataValue("0", 1L);
+                culture = GetMetadataValue(MetadataSections.VenueSettings, MetadataItemsId.Culture);
 
             CultureInfo cultureInfo = new System.Globalization.CultureInfo(culture);
             // Value throws if dateTime is null, so callers must pass a date. This also applies to
@@ -88,7 +88,7 @@ namespace RenvoVel.Model
         internal string ToParsePartyMessage(string text, string culture, DateTimeOffset? expectedDateTime, DateTimeOffset? expectedDurationDateTime, string name, int? size, string area, string phoneNumber)
         {
             if (culture == null)
-                culture = GetMetadataValue("0", 1L);
+                culture = GetMetadataValue(MetadataSections.VenueSettings, MetadataItemsId.Culture);
 
             // Every entry is formatted before any replacement runs, so both dates must be present
             // even if the template never uses them. A missing size leaves its placeholder in the

@@ -17,15 +17,15 @@ namespace RenvoVel.Model
             // Reset first so an error return reports zero rows rather than a stale caller value.
             count = 0;
 
-            if (entityType == 1)
+            if (entityType == SliderTypes.PartyDetails)
             {
                 url = string.Format("{0}({1})/AuditLog", PartiesUrl, entityId);
             }
-            else if (entityType == 5)
+            else if (entityType == SliderTypes.EmployeeDetails)
             {
                 url = string.Format("{0}({1})/AuditLog", EmployeesUrl, entityId);
             }
-            else if (entityType == 2)
+            else if (entityType == SliderTypes.PatronDetails)
             {
                 url = string.Format("{0}({1})/AuditLog", PatronsUrl, entityId);
             }

@@ -92,7 +92,7 @@ namespace RenvoVel.Model
                     // The backgrounds come from a JSON object keyed by each area's Order as text.
                     // With no value it falls back to an empty object, so every area gets the white
                     // default.
-                    var background = GetMetadataValue("100", 34) ?? "{}";
+                    var background = GetMetadataValue(MetadataSections.TopHostSettings, 34) ?? "{}";
                     var obj = JObject.Parse(background);
 
                     foreach (var area in Data.TableAreas)

@@ -91,11 +91,11 @@ namespace RenvoVel.Model
 
             // Only entity types 5 and 2 get a URL; any other value, or null, leaves the URL empty
             // and still posts.
-            if (entityType == 5 && entityType != null)
+            if (entityType == SliderTypes.EmployeeDetails && entityType != null)
             {
                 url = string.Format("{0}/Service.Merge", EmployeesUrl);
             }
-            else if (entityType == 2 && entityType != null)
+            else if (entityType == SliderTypes.PatronDetails && entityType != null)
             {
                 url = string.Format("{0}/Service.Merge", PatronsUrl);
             }
