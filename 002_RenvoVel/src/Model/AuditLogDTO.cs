@@ -19,12 +19,12 @@ namespace RenvoVel.Model
             {
                 // Tries the audit-specific label first, then the general one, and falls back to
                 // the raw column name when neither exists.
-                var ret = ResourcesHelper.Get("Dict_Audit_" + ColumnName);
+                var label = ResourcesHelper.Get("Dict_Audit_" + ColumnName);
                 
-                if (ret == null)
-                    ret = ResourcesHelper.Get("Dict_" + ColumnName);
+                if (label == null)
+                    label = ResourcesHelper.Get("Dict_" + ColumnName);
                 
-                return ret ?? ColumnName;
+                return label ?? ColumnName;
             }
         }
     }

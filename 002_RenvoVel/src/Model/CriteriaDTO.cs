@@ -32,13 +32,13 @@ namespace RenvoVel.Model
             if (!size.HasValue) return false;
 
             var isize = size.Value;
-            var sdate = date.Value.ToString("yyyyMMdd");
+            var dateKey = date.Value.ToString("yyyyMMdd");
             // Each weekday is one bit: Sunday 1, Monday 2, up to Saturday 64.
-            var iweek = (int)Math.Pow(2, (int)date.Value.DayOfWeek);
+            var weekdayBit = (int)Math.Pow(2, (int)date.Value.DayOfWeek);
 
             if (!IsSizeMatches(isize)) return false;
 
-            if (IsDateMatches(sdate))
+            if (IsDateMatches(dateKey))
             {
                 if (expired.HasValue)
                 {
@@ -47,7 +47,7 @@ namespace RenvoVel.Model
                 Score = 1000;
                 return true;
             }
-            else if (IsWeekdayMatches(iweek))
+            else if (IsWeekdayMatches(weekdayBit))
             {
                 if (expired.HasValue)
                 {
@@ -63,12 +63,12 @@ namespace RenvoVel.Model
         {
             // Size is a comma list such as "2,4,6"; a non-number throws.
             var sizes = Size.Split(',');
-            var islist = sizes.Select(x => int.Parse(x)).ToList();
-            var ret = islist.Contains(size);
+            var listedSizes = sizes.Select(x => int.Parse(x)).ToList();
+            var ret = listedSizes.Contains(size);
 
             if (ret) return true;
             // With no threshold, sizes above the last listed one also match: 8 matches "2,4,6".
-            if (NoThreshold ?? false && NoThreshold != null) return (islist.LastOrDefault() < size);
+            if (NoThreshold ?? false && NoThreshold != null) return (listedSizes.LastOrDefault() < size);
 
             return ret;
         }
@@ -81,8 +81,8 @@ namespace RenvoVel.Model
         private bool IsWeekdayMatches(int weekday)
         {
             // Weekday is a bit mask, so 62 covers Monday to Friday.
-            var wday = ((this.Weekday & weekday) ?? 0);
-            return wday > 0 && wday != null;
+            var matchedDays = ((this.Weekday & weekday) ?? 0);
+            return matchedDays > 0 && matchedDays != null;
         }
     }
 }

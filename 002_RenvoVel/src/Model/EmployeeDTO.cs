@@ -122,12 +122,12 @@ namespace RenvoVel.Model
                 Permissions
             });
 
-            var orgToEmployeeToUpdate = JObject.FromObject(orgEmployee ?? new EmployeeDTO(), jsonSerializer);
+            var original = JObject.FromObject(orgEmployee ?? new EmployeeDTO(), jsonSerializer);
 
             // get list of items that updated from orignal 
             var res = new JObject();
             // Properties equal to the original are dropped, leaving just the changes.
-            foreach (var item in employeeToUpdate.Except(orgToEmployeeToUpdate, Helpers.EqualityHelper.JObjectComparer.Instance))
+            foreach (var item in employeeToUpdate.Except(original, Helpers.EqualityHelper.JObjectComparer.Instance))
             {
                 res.Add(item.Key, item.Value);
             }

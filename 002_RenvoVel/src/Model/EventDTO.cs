@@ -61,16 +61,16 @@ namespace RenvoVel.Model
 
             // The original is cut down to the same shift fields as the update so that the shift
             // arrays compare like for like.
-            var orgToEventToUpdate = JObject.FromObject(orgEvent ?? new EventDTO(), jsonSerializer);
-            if (orgToEventToUpdate["EventShifts"].HasValues)
-                orgToEventToUpdate["EventShifts"] =
-                   JArray.FromObject(((JArray)orgToEventToUpdate["EventShifts"]).Select(x => new { Name = x["Name"], EndTime = x["EndTime"], StartTime = x["StartTime"], SeatDuration = x["SeatDuration"], KitchenCapacity = x["KitchenCapacity"], ShiftCapacity = x["ShiftCapacity"] }));
+            var original = JObject.FromObject(orgEvent ?? new EventDTO(), jsonSerializer);
+            if (original["EventShifts"].HasValues)
+                original["EventShifts"] =
+                   JArray.FromObject(((JArray)original["EventShifts"]).Select(x => new { Name = x["Name"], EndTime = x["EndTime"], StartTime = x["StartTime"], SeatDuration = x["SeatDuration"], KitchenCapacity = x["KitchenCapacity"], ShiftCapacity = x["ShiftCapacity"] }));
 
             // get list of items that updated from orignal 
             var res = new JObject();
             // Except keeps each property of the update that has no equal property in the original,
             // so unchanged fields drop out.
-            foreach (var item in eventToUpdate.Except(orgToEventToUpdate, Helpers.EqualityHelper.JObjectComparer.Instance))
+            foreach (var item in eventToUpdate.Except(original, Helpers.EqualityHelper.JObjectComparer.Instance))
             {
                 res.Add(item.Key, item.Value);
             }
@@ -165,15 +165,15 @@ namespace RenvoVel.Model
         /// </summary>
         internal EventShiftDTO GetShift(TimeSpan time)
         {
-            foreach (var a in EventShifts.OrderBy(x => x.Order))
+            foreach (var shift in EventShifts.OrderBy(x => x.Order))
             {
-                var start = TimeSpan.Parse(a.StartTime);
-                var end = TimeSpan.Parse(a.EndTime);
+                var start = TimeSpan.Parse(shift.StartTime);
+                var end = TimeSpan.Parse(shift.EndTime);
                 // As in GetDuration, a time before the shift start counts as the next day for
                 // this shift only.
                 var shiftTime = start > time ? time.Add(TimeSpan.FromDays(1)) : time;
                 if (end <= start) end = end.Add(TimeSpan.FromDays(1));
-                if (start <= shiftTime && shiftTime < end) return a;
+                if (start <= shiftTime && shiftTime < end) return shift;
             }
             return null;
         }

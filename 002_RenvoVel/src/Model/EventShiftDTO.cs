@@ -83,8 +83,8 @@ namespace RenvoVel.Model
                 {
                     // SeatDuration is a JSON array of objects with From, To and Value, where Value
                     // is a number of hours.
-                    var tmp = JArray.Parse(SeatDuration);
-                    var str = tmp.Select(x =>
+                    var rows = JArray.Parse(SeatDuration);
+                    var lines = rows.Select(x =>
                          {
                              // Value is in hours, so 2.5 becomes a span of 2 hours and 30 minutes.
                              var span = TimeSpan.FromHours((double)x["Value"]);
@@ -93,7 +93,7 @@ namespace RenvoVel.Model
                              return string.Format(ResourcesHelper.Get("Dict_Date_Hour3"), (int)span.TotalHours, span.Minutes.ToString().PadLeft(2, '0')) + "   " + x["From"].ToString().PadLeft(2, '0') + "-" + x["To"].ToString().PadLeft(2, '0');
                          });
 
-                    return string.Join(Environment.NewLine, str);
+                    return string.Join(Environment.NewLine, lines);
                 }
                 catch
                 {
@@ -134,13 +134,13 @@ namespace RenvoVel.Model
 
         public override bool Equals(object obj)
         {
-            EventShiftDTO p = obj as EventShiftDTO;
-            if ((object)p == null)
+            EventShiftDTO other = obj as EventShiftDTO;
+            if ((object)other == null)
             {
                 return false;
             }
             // Identity is EventShiftId only, so two shifts whose ids are both null compare equal.
-            return EventShiftId == p.EventShiftId;
+            return EventShiftId == other.EventShiftId;
         }
 
         public override int GetHashCode()

@@ -581,13 +581,13 @@ namespace RenvoVel.Model
                 IsSelected = party.Tables.Where(x => x.IsDeleted != true).Select(x => x.TableId).Intersect(ComposedTables).Count() == ComposedTables.Count();
                 if (IsSelected == true)
                 {
-                    foreach (var d in Seats)
+                    foreach (var seat in Seats)
                     {
                         // Marks the slots whose start-inclusive, end-exclusive range holds the
                         // party's expected time.
-                        if (d.Expected != null && d.Expected <= party.ExpectedDateTime && d.Duration != null && party.ExpectedDateTime < d.Duration)
+                        if (seat.Expected != null && seat.Expected <= party.ExpectedDateTime && seat.Duration != null && party.ExpectedDateTime < seat.Duration)
                         {
-                            d.IsSelected = true;
+                            seat.IsSelected = true;
                         }
                     }
                 }
@@ -608,10 +608,10 @@ namespace RenvoVel.Model
         private void DrawDisplaySeats()
         {
             int j = 0;
-            foreach (SeatDTO i in Seats.Where(x => x.Hide != true).Take(DisplaySeatsCount).ToList())
+            foreach (SeatDTO seat in Seats.Where(x => x.Hide != true).Take(DisplaySeatsCount).ToList())
             {
                 SeatDTO ds = DisplaySeats.ElementAt(j);
-                Helpers.SerializerHelper.Map(i, ds);
+                Helpers.SerializerHelper.Map(seat, ds);
                 j++;
             }
             for (; j < 3; j++)

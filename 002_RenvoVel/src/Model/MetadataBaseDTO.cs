@@ -12,14 +12,14 @@ namespace RenvoVel.Model
 
         public override bool Equals(object obj)
         {
-            MetadataBaseDTO p = obj as MetadataBaseDTO;
-            if ((object)p == null)
+            MetadataBaseDTO other = obj as MetadataBaseDTO;
+            if ((object)other == null)
             {
                 return false;
             }
             // Equality rests on Id alone, so Name, Value and Order are ignored and two items with
             // null Id are equal.
-            return Id == p.Id;
+            return Id == other.Id;
         }
 
         public override int GetHashCode()

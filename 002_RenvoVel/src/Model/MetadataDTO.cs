@@ -25,11 +25,11 @@ namespace RenvoVel.Model
         {
             // The copy comes from SerializerHelper.Map, so it holds only what that mapping carries
             // over.
-            var obj = new MetadataDTO();
+            var copy = new MetadataDTO();
 
-            SerializerHelper.Map(this, obj);
+            SerializerHelper.Map(this, copy);
 
-            return obj;
+            return copy;
         }
 
         public List<NotificationDTO> ToNotificationDTO()

@@ -181,14 +181,14 @@ namespace RenvoVel.Model
         /// </summary>
         internal NotificationDTO DeepCopy()
         {
-            NotificationDTO obj = new NotificationDTO();
-            SerializerHelper.Map(this, obj);
-            obj.ActionSend = Copier.Clone(ActionSend);
-            obj.ActionReplyApprove = Copier.Clone(ActionReplyApprove);
-            obj.ActionReplyDecline = Copier.Clone(ActionReplyDecline);
-            obj.ActionReplyContact = Copier.Clone(ActionReplyContact);
-            obj.ActionReplyInvalid = Copier.Clone(ActionReplyInvalid);
-            return obj;
+            NotificationDTO copy = new NotificationDTO();
+            SerializerHelper.Map(this, copy);
+            copy.ActionSend = Copier.Clone(ActionSend);
+            copy.ActionReplyApprove = Copier.Clone(ActionReplyApprove);
+            copy.ActionReplyDecline = Copier.Clone(ActionReplyDecline);
+            copy.ActionReplyContact = Copier.Clone(ActionReplyContact);
+            copy.ActionReplyInvalid = Copier.Clone(ActionReplyInvalid);
+            return copy;
         }
 
 

@@ -570,7 +570,7 @@ namespace RenvoVel.Model
         {
             // Snapshot of the current state. Deleted patrons and tables stay in the arrays with
             // status -1 so the server sees the removal.
-            var newnew = JObject.FromObject(new
+            var current = JObject.FromObject(new
             {
                 Title,
                 PartyStatusId,
@@ -609,17 +609,17 @@ namespace RenvoVel.Model
 
             // The original is serialized with jsonSerializer, so its property names and shape must
             // match the anonymous object above for the key-by-key comparison to pair up.
-            var org = new JObject(JObject.FromObject(orgParty ?? new PartyDTO(), jsonSerializer));
+            var original = new JObject(JObject.FromObject(orgParty ?? new PartyDTO(), jsonSerializer));
 
             // The original carries PartyAttributes, while the new snapshot uses VenueAttributes
             // holding only ids. This adds the matching key so attribute changes compare like for
             // like.
-            org.Add("VenueAttributes",JArray.FromObject(((JArray)org["PartyAttributes"]).Select(x => x["Id"])));
+            original.Add("VenueAttributes",JArray.FromObject(((JArray)original["PartyAttributes"]).Select(x => x["Id"])));
             // Only rows not deleted in the original are kept. Each row is reduced to the same
             // fields as the new snapshot so unchanged rows compare equal.
-            if (org["Patrons"].HasValues)
+            if (original["Patrons"].HasValues)
             {
-                org["Patrons"] = JArray.FromObject(((JArray)org["Patrons"]).Where(x => (bool?)x["IsDeleted"] != true).Select(x => new
+                original["Patrons"] = JArray.FromObject(((JArray)original["Patrons"]).Where(x => (bool?)x["IsDeleted"] != true).Select(x => new
                 {
                     PatronId = x["PatronId"],
                     PartyPatronStatusId = (bool?)x["IsDeleted"] == true ? (JToken)(-1) : x["PartyPatronStatusId"],
@@ -628,9 +628,9 @@ namespace RenvoVel.Model
             }
             // Same reduction for tables. A missing PartyTableStatusId defaults to 1, matching the
             // default in the new snapshot.
-            if (org["Tables"].HasValues)
+            if (original["Tables"].HasValues)
             {
-                org["Tables"] = JArray.FromObject(((JArray)org["Tables"]).Where(x => (bool?)x["IsDeleted"] != true).Select(x => new
+                original["Tables"] = JArray.FromObject(((JArray)original["Tables"]).Where(x => (bool?)x["IsDeleted"] != true).Select(x => new
                 {
                     TableId = x["TableId"],
                     PartyTableStatusId = (bool?)x["IsDeleted"] == true ? (JToken)(-1) : (x["PartyTableStatusId"] ?? (JToken)1)
@@ -643,7 +643,7 @@ namespace RenvoVel.Model
             var isTable = false;
             // Keys present in the new snapshot whose value differs from the original. Keys that
             // exist only in the original, such as PartyAttributes, are never emitted.
-            foreach (var p in newnew.Except(org, EqualityHelper.JObjectComparer.Instance))
+            foreach (var p in current.Except(original, EqualityHelper.JObjectComparer.Instance))
             {
                 ret.Add(p.Key, p.Value);
                 isPatron |= p.Key == "Patrons";
@@ -654,16 +654,16 @@ namespace RenvoVel.Model
             // original appears here with status -1.
             if (isPatron)
             {
-                var tmpl = newnew["Patrons"].ToObject<List<PartyPatronDTO>>().Except(org["Patrons"].ToObject<List<PartyPatronDTO>>(), EqualityHelper.PartyPatronEqualityComparer.Instance);
-                ret["Patrons"] = JArray.FromObject(tmpl.Select(x => new { x.PatronId, x.PartyPatronStatusId, x.Name }));
+                var changedPatrons = current["Patrons"].ToObject<List<PartyPatronDTO>>().Except(original["Patrons"].ToObject<List<PartyPatronDTO>>(), EqualityHelper.PartyPatronEqualityComparer.Instance);
+                ret["Patrons"] = JArray.FromObject(changedPatrons.Select(x => new { x.PatronId, x.PartyPatronStatusId, x.Name }));
             }
 
             // Same narrowing for tables. For example, with original tables A and B and current A,
             // B (deleted) and C, only B with -1 and C with its status are sent.
             if (isTable)
             {
-                var tmpl = newnew["Tables"].ToObject<List<PartyTableDTO>>().Except(org["Tables"].ToObject<List<PartyTableDTO>>(), EqualityHelper.PartyTableEqualityComparer.Instance);
-                ret["Tables"] = JArray.FromObject(tmpl.Select(x => new {x.TableId, x.PartyTableStatusId}));
+                var changedTables = current["Tables"].ToObject<List<PartyTableDTO>>().Except(original["Tables"].ToObject<List<PartyTableDTO>>(), EqualityHelper.PartyTableEqualityComparer.Instance);
+                ret["Tables"] = JArray.FromObject(changedTables.Select(x => new {x.TableId, x.PartyTableStatusId}));
             }
             return ret;
         }

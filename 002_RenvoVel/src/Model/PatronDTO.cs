@@ -11,7 +11,7 @@ namespace RenvoVel.Model {
     /// objects raise change notifications.
     /// </summary>
     public class PatronDTO : BaseDTO {
-        private EmployeeDTO _promoterId;
+        private EmployeeDTO _promoter;
         private string _name;
         private string _phoneNumber;
         private string _comments;
@@ -120,14 +120,14 @@ namespace RenvoVel.Model {
         /// alone does not change Promoter.
         /// </summary>
         public EmployeeDTO Promoter {
-            get => _promoterId;
+            get => _promoter;
             set {
-                _promoterId = value;
+                _promoter = value;
                 RaisePropertyChanged("Promoter");
-                if(_promoterId == null) {
+                if(_promoter == null) {
                     PromoterId = null;
                 } else {
-                    PromoterId = _promoterId.Id;
+                    PromoterId = _promoter.Id;
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace RenvoVel.Model {
         /// </summary>
         internal JObject ToServerModel(PatronDTO orgPatron = null) {
             // Add a field here for it to be sent; property names become the JSON keys.
-            var temp = new {
+            var fields = new {
                 Name,
                 PhoneNumber,
                 Gender,
@@ -208,7 +208,7 @@ namespace RenvoVel.Model {
                 State,
                 ZipCode
             };
-            var current = JObject.FromObject(temp);
+            var current = JObject.FromObject(fields);
             var original = JObject.FromObject(orgPatron ?? new PatronDTO(), jsonSerializer);
 
             var result = new JObject();

@@ -16,7 +16,7 @@ namespace RenvoVel.Model
         private int? _count;
         private TimeSpan? _duration;
         #endregion
-        #region Propeties
+        #region Properties
         public Guid? ReportId { get; set; }
 
         public string ReportName { get; set; }

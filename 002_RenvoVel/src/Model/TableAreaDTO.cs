@@ -30,11 +30,11 @@ namespace RenvoVel.Model
         /// </summary>
         public override bool Equals(object obj)
         {
-            var r = obj as TableAreaDTO;
-            if (r == null)
+            var other = obj as TableAreaDTO;
+            if (other == null)
                 return false;
 
-            return this.Id == r.Id;
+            return this.Id == other.Id;
         }
 
         public override int GetHashCode()
@@ -45,9 +45,9 @@ namespace RenvoVel.Model
         }
         internal TableAreaDTO DeepCopy()
         {
-            var ret = new TableAreaDTO();
-            SerializerHelper.Map(this, ret);
-            return ret;
+            var copy = new TableAreaDTO();
+            SerializerHelper.Map(this, copy);
+            return copy;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace RenvoVel.Model
         {
             // Tables is copied into a new list, so editing the clone's list leaves the original
             // untouched; a null Tables stays null. IsSelected is not copied.
-            var partyAttributeDto = new VenueAttributeDTO
+            var clone = new VenueAttributeDTO
             {
                 Id = Id,
                 ModifiedDateTime = ModifiedDateTime,
@@ -49,7 +49,7 @@ namespace RenvoVel.Model
                 Style = Style,
                 Tables = Tables != null ? new List<Guid?>(Tables) : null
             };
-            return partyAttributeDto;
+            return clone;
         }
 
         public PartyAttributeDTO ToPartyAttribute()

@@ -59,13 +59,13 @@ namespace RenvoVel.Model
 
             // The original's shifts are cut down to the same fields, so the arrays compare like
             // for like.
-            var orgToWorkplanToUpdate = JObject.FromObject(orgWorkplan ?? new WorkplanDTO(), jsonSerializer);
-            if (orgToWorkplanToUpdate["WorkplanShifts"].HasValues)
-                orgToWorkplanToUpdate["WorkplanShifts"] =
-                   JArray.FromObject(((JArray)orgToWorkplanToUpdate["WorkplanShifts"]).Select(x => new { Name = x["Name"], EndTime = x["EndTime"], StartTime = x["StartTime"], SeatDuration = x["SeatDuration"], KitchenCapacity = x["KitchenCapacity"], ShiftCapacity = x["ShiftCapacity"] }));
+            var original = JObject.FromObject(orgWorkplan ?? new WorkplanDTO(), jsonSerializer);
+            if (original["WorkplanShifts"].HasValues)
+                original["WorkplanShifts"] =
+                   JArray.FromObject(((JArray)original["WorkplanShifts"]).Select(x => new { Name = x["Name"], EndTime = x["EndTime"], StartTime = x["StartTime"], SeatDuration = x["SeatDuration"], KitchenCapacity = x["KitchenCapacity"], ShiftCapacity = x["ShiftCapacity"] }));
 
             var res = new JObject();
-            foreach (var item in workplanToUpdate.Except(orgToWorkplanToUpdate, EqualityHelper.JObjectComparer.Instance))
+            foreach (var item in workplanToUpdate.Except(original, EqualityHelper.JObjectComparer.Instance))
             {
                 res.Add(item.Key, item.Value);
             }
