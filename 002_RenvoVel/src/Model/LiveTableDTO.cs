@@ -439,7 +439,7 @@ namespace RenvoVel.Model
                         }
                         if (isNow)
                         {
-                            return (x.PartyStatusId == 4);
+                            return (x.PartyStatusId == Helpers.PartyStatuses.Seated);
                         }
                         return false;
                     }
@@ -483,7 +483,7 @@ namespace RenvoVel.Model
                         DateTime expected;
                         // Seated or later parties (status 4 and up) use their real seat and leave
                         // times when set; earlier ones use the planned times.
-                        if (pr.SeatDateTime != null && pr.PartyStatusId >= 4)
+                        if (pr.SeatDateTime != null && pr.PartyStatusId >= Helpers.PartyStatuses.Seated)
                         {
                             expected = pr.SeatDateTime.Value.DateTime;
                         }
@@ -493,7 +493,7 @@ namespace RenvoVel.Model
                         }
 
                         DateTime leave;
-                        if (pr.LeaveDateTime != null && pr.PartyStatusId >= 4)
+                        if (pr.LeaveDateTime != null && pr.PartyStatusId >= Helpers.PartyStatuses.Seated)
                         {
                             leave = pr.LeaveDateTime.Value.DateTime;
                         }
@@ -516,13 +516,13 @@ namespace RenvoVel.Model
                         if (sd.Party != null)
                         {
                             sd.ShowContextMenu = true;
-                            sd.PartyNextStatus = (pr.PartyStatusId == 1
-                                || pr.PartyStatusId == 2) 
+                            sd.PartyNextStatus = (pr.PartyStatusId == Helpers.PartyStatuses.Invited
+                                || pr.PartyStatusId == Helpers.PartyStatuses.Reserved) 
                                     ? Helpers.ResourcesHelper.Get("Dict_PartyStatusSeated") 
-                                        : pr.PartyStatusId == 4 ? Helpers.ResourcesHelper.Get("Dict_PartyStatusDone") : null;
+                                        : pr.PartyStatusId == Helpers.PartyStatuses.Seated ? Helpers.ResourcesHelper.Get("Dict_PartyStatusDone") : null;
                         }
 
-                        if (pr.PartyStatusId == 4)
+                        if (pr.PartyStatusId == Helpers.PartyStatuses.Seated)
                         {
                             if(pr.SeatDateTime != null)
                             {

@@ -55,23 +55,23 @@ namespace RenvoVel.Model
                 // MessageGroup follows a fixed priority: bit 2 wins over 128, and 128 over 256. A
                 // TypeId of 130 (2 + 128) gets group 2. If none of the three bits is set,
                 // MessageGroup is not assigned here.
-                if ((notificationDTO.TypeId & 2) == 2)
+                if ((notificationDTO.TypeId & NotificationTypes.Reservation) == NotificationTypes.Reservation)
                 {
-                    notificationDTO.MessageGroup = 2;
+                    notificationDTO.MessageGroup = NotificationTypes.Reservation;
                 }
-                else if ((notificationDTO.TypeId & 128) == 128)
+                else if ((notificationDTO.TypeId & NotificationTypes.WaitingList) == NotificationTypes.WaitingList)
                 {
-                    notificationDTO.MessageGroup = 128;
+                    notificationDTO.MessageGroup = NotificationTypes.WaitingList;
                 }
-                else if ((notificationDTO.TypeId & 256) == 256)
+                else if ((notificationDTO.TypeId & NotificationTypes.ArrivedList) == NotificationTypes.ArrivedList)
                 {
-                    notificationDTO.MessageGroup = 256;
+                    notificationDTO.MessageGroup = NotificationTypes.ArrivedList;
                 }
 
                 // SMS and email are independent flags, so one TypeId can turn on both. For
                 // example, 12 (4 + 8) sets IsSms and IsEmail.
-                notificationDTO.IsSms = ((notificationDTO.TypeId & 4) > 0);
-                notificationDTO.IsEmail = ((notificationDTO.TypeId & 8) > 0);
+                notificationDTO.IsSms = ((notificationDTO.TypeId & NotificationTypes.Notification) > 0);
+                notificationDTO.IsEmail = ((notificationDTO.TypeId & NotificationTypes.Email) > 0);
 
                 notificationDTO.Template = itemValue.NotificationTemplate;
                 notificationDTO.ApprovalTemplate = itemValue.ApprovalNotificationTemplate;

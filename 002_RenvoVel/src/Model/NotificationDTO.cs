@@ -202,7 +202,7 @@ namespace RenvoVel.Model
             dynamic request = new Newtonsoft.Json.Linq.JObject();
             // Bit 1 means the default type. It stays set only while no approve, decline or contact
             // reply is added, because each of those clears it.
-            int notificationType = 1; //Default All type
+            int notificationType = NotificationTypes.Plain; //Default All type
 
             //Notification template to be sent
             request.NotificationTypeId = 0;
@@ -268,8 +268,8 @@ namespace RenvoVel.Model
                     actionReply.Approve = replyApproveAction;
                     // Approve adds bit 16 and clears the default bit 1. For example, 1 | 16 & ~1
                     // gives 16.
-                    notificationType = notificationType | 16;
-                    notificationType = notificationType & ~1;
+                    notificationType = notificationType | NotificationTypes.Approval;
+                    notificationType = notificationType & ~NotificationTypes.Plain;
                 }
             }
 
@@ -302,8 +302,8 @@ namespace RenvoVel.Model
                     actionReply.Decline = replyDeclineAction;
                     // Decline adds bit 32 and clears bit 1. With approve also set, the value
                     // becomes 16 | 32 = 48.
-                    notificationType = notificationType | 32;
-                    notificationType = notificationType & ~1;
+                    notificationType = notificationType | NotificationTypes.Decline;
+                    notificationType = notificationType & ~NotificationTypes.Plain;
                 }
             }
 
@@ -330,8 +330,8 @@ namespace RenvoVel.Model
                 {
                     actionReply.Contact = replyAction;
                     // Contact adds bit 64 and clears bit 1.
-                    notificationType = notificationType | 64;
-                    notificationType = notificationType & ~1;
+                    notificationType = notificationType | NotificationTypes.Contact;
+                    notificationType = notificationType & ~NotificationTypes.Plain;
                 }
             }
 
@@ -374,11 +374,11 @@ namespace RenvoVel.Model
             // false, and then no channel bit is added.
             if (IsSms == true)
             {
-                notificationType = notificationType | 4;
+                notificationType = notificationType | NotificationTypes.Notification;
             }
             else if (IsEmail == true)
             {
-                notificationType = notificationType | 8;
+                notificationType = notificationType | NotificationTypes.Email;
                 // For e-mail, the body sent is EmailDescription, which replaces the Template
                 // assigned earlier even if it is null.
                 request.NotificationTemplate = EmailDescription;

@@ -509,7 +509,7 @@ namespace RenvoVel.Model
             {
                 // A party with PartyStatusId 2 shows no approval icon, whatever the approval flags
                 // are.
-                if (PartyStatusId == 2)
+                if (PartyStatusId == PartyStatuses.Reserved)
                     return null;
                 // ApprovedStatusId is a bit mask, and several rejections can be set at once. The
                 // first match in this order decides the icon: bar, then hostess, then mobile or
