@@ -360,8 +360,7 @@ namespace RenvoVel.Model
             get
             {
                 // Only the last order in the list is shown.
-                OrderDTO order = ShowOrders && Orders != null ? Orders.LastOrDefault() : null;
-                return order;
+                return ShowOrders && Orders != null ? Orders.LastOrDefault() : null;
             }
         }
 

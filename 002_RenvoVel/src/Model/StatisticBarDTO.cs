@@ -36,8 +36,7 @@ namespace RenvoVel.Model
                 // Scales Size into the range from 35 to MaxHeight using integer division. For
                 // example, Size 5, MaxSize 10 and MaxHeight 135 give 5*100/10+35 = 85. A Size
                 // above MaxSize goes past MaxHeight.
-                var ret = (((Size*(MaxHeight - _minHeight))/MaxSize)) + _minHeight;
-                return ret;
+                return (((Size*(MaxHeight - _minHeight))/MaxSize)) + _minHeight;
             }
         }
         public int CapacityHeight
@@ -47,8 +46,7 @@ namespace RenvoVel.Model
                 // Returns 0 whenever Size is 0, even if Capacity is not, so an empty bar shows no
                 // capacity mark.
                 if (Size == 0 || MaxSize == 0) return 0;
-                var ret =(((Capacity * (MaxHeight - _minHeight)) / MaxSize)) + _minHeight;
-                return ret;
+                return (((Capacity * (MaxHeight - _minHeight)) / MaxSize)) + _minHeight;
             }
         }
         public bool IsCurrent
