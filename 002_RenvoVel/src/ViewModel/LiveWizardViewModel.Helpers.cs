@@ -22,7 +22,7 @@ namespace RenvoVel.ViewModel
                 Size = _party.Size,
             });
 
-            if (_wizardType == "6")
+            if (_wizardType == WizardTypes.Date)
             {
                 if (obj != null)
                 {
@@ -35,7 +35,7 @@ namespace RenvoVel.ViewModel
                     partyjson.ExpectedDateTime = ((WizardDate)_wizardSelectedItem).Date.Add(_party.ExpectedDateTime.GetValueOrDefault().TimeOfDay);
                 }
             }
-            else if (_wizardType == "7")
+            else if (_wizardType == WizardTypes.Time)
             {
                 if (obj != null)
                 {
@@ -46,11 +46,11 @@ namespace RenvoVel.ViewModel
                     partyjson.ExpectedDateTime = ((WizardTime)_wizardSelectedItem).Time;
                 }
             }
-            else if (_wizardType == "5")
+            else if (_wizardType == WizardTypes.Duration)
             {
                 partyjson.ExpectedDurationDateTime = ((WizardDuration)_wizardSelectedItem).Duration;
             }
-            else if (_wizardType == "1")
+            else if (_wizardType == WizardTypes.Size)
             {
                 partyjson.Size = ((WizardSize)_wizardSelectedItem).Size;
             }
@@ -78,11 +78,11 @@ namespace RenvoVel.ViewModel
 
         void SetTbxText()
         {
-            if (_wizardType == "16")
+            if (_wizardType == WizardTypes.Spending)
             {
                 TbxText = ConverterHelper.ToString(_party.Spending);
             }
-            else if (_wizardType == "18")
+            else if (_wizardType == WizardTypes.MinimumSpending)
             {
                 // A stored minimum of -1 is shown to staff as "0".
                 if (_party.MinimumSpending == -1 && _party.MinimumSpending != null)
@@ -90,11 +90,11 @@ namespace RenvoVel.ViewModel
                 else
                     TbxText = ConverterHelper.ToString(_party.MinimumSpending);
             }
-            else if (_wizardType == "17")
+            else if (_wizardType == WizardTypes.MinimumBottles)
             {
                 TbxText = ConverterHelper.ToString(_party.MinimumBottles);
             }
-            else if (_wizardType == "10")
+            else if (_wizardType == WizardTypes.Notes)
             {
                 TbxText = _party.Notes;
             }
@@ -124,11 +124,11 @@ namespace RenvoVel.ViewModel
 
             double? temp = TbxText.ToDouble();
 
-            if (_wizardType == "16")
+            if (_wizardType == WizardTypes.Spending)
             {
                 _party.Spending = temp;
             }
-            else if (_wizardType == "18")
+            else if (_wizardType == WizardTypes.MinimumSpending)
             {
                 // Entering -1 sets NoMinimum and leaves MinimumSpending as it was.
                 if (temp == -1 && temp != null)
@@ -140,7 +140,7 @@ namespace RenvoVel.ViewModel
                     _party.MinimumSpending = temp;
                 }
             }
-            else if (_wizardType == "17")
+            else if (_wizardType == WizardTypes.MinimumBottles)
             {
                 // The cast drops any fraction, so 2.7 bottles becomes 2.
                 _party.MinimumBottles = (int?)temp;
@@ -152,7 +152,7 @@ namespace RenvoVel.ViewModel
 
         void SetSearchPatrons()
         {
-            if (_wizardType == "19" || _wizardType == "0")
+            if (_wizardType == WizardTypes.AddPatron || _wizardType == WizardTypes.AddContact)
             {
                 TbxPatronName = string.Empty;
                 TbxPatronPhone = string.Empty;
@@ -203,7 +203,7 @@ namespace RenvoVel.ViewModel
             _timeList = null;
             _durationList = null;
 
-            if (_wizardType == "7")
+            if (_wizardType == WizardTypes.Time)
             {
                 _timeList = null;
                 WizardItems = TimeList;
@@ -211,7 +211,7 @@ namespace RenvoVel.ViewModel
                 // has none.
                 _wizardSelectedItem = TimeList.FirstOrDefault(x => x.Time == _party.ExpectedDateTime);
             }
-            else if (_wizardType == "5")
+            else if (_wizardType == WizardTypes.Duration)
             {
                 _durationList = null;
                 WizardItems = DurationList;

@@ -2,6 +2,7 @@
 
 using System;
 using System.Linq;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 
 #endregion
@@ -19,7 +20,7 @@ namespace RenvoVel.ViewModel
             // Cleared first so the bound list is replaced even when the same collection is
             // assigned again below.
             WizardItems = null;
-            if (_wizardType == "1")
+            if (_wizardType == WizardTypes.Size)
             {
                 // A party larger than MinSizeList switches to the MaxSizeList range so its size
                 // can appear in the list; otherwise the short list is rebuilt only when its count
@@ -37,20 +38,20 @@ namespace RenvoVel.ViewModel
                 WizardItems = SizeList;
                 _wizardSelectedItem = SizeList.FirstOrDefault(x => x.Size == _party.Size);
             }
-            else if (_wizardType == "6")
+            else if (_wizardType == WizardTypes.Date)
             {
                 WizardItems = DateList;
                 // A party with no date set yet starts with no date selected.
                 _wizardSelectedItem = DateList.FirstOrDefault(x => x.Date == _party.ExpectedDateTime?.Date);
             }
-            else if (_wizardType == "12" ||
-                     _wizardType == "102")
+            else if (_wizardType == WizardTypes.Status ||
+                     _wizardType == WizardTypes.StatusSave)
             {
                 WizardItems = StatusList;
                 _wizardSelectedItem = StatusList.FirstOrDefault(x => x.Status.Id == _party.PartyStatus.Id);
             }
-            else if (_wizardType == "7" ||
-                     _wizardType == "5")
+            else if (_wizardType == WizardTypes.Time ||
+                     _wizardType == WizardTypes.Duration)
             {
                 // Steps "7" and "5" set neither WizardItems nor the selection here, leaving both
                 // to these calls.
@@ -58,67 +59,67 @@ namespace RenvoVel.ViewModel
                 SetCapacityList();
                 BlockBySize();
             }
-            else if (_wizardType == "4")
+            else if (_wizardType == WizardTypes.LockedTables)
             {
                 WizardItems = LockedTablesList;
                 _wizardSelectedItem = LockedTablesList.FirstOrDefault(x => x.Option == _party.IsLockedTables);
             }
-            else if (_wizardType == "15" ||
-                     _wizardType == "103")
+            else if (_wizardType == WizardTypes.Flag ||
+                     _wizardType == WizardTypes.FlagSave)
             {
                 WizardItems = FlagList;
                 _wizardSelectedItem = FlagList.FirstOrDefault(x => x.Flag.Id == _party.Flag);
             }
-            else if (_wizardType == "9")
+            else if (_wizardType == WizardTypes.Referrer)
             {
                 WizardItems = ReferrerList;
                 _wizardSelectedItem = ReferrerList.FirstOrDefault(x => x.Referrer.Id == _party.ReferredById);
             }
-            else if (_wizardType == "13")
+            else if (_wizardType == WizardTypes.Occasion)
             {
                 WizardItems = OccasionList;
                 _wizardSelectedItem = OccasionList.FirstOrDefault(x => x.Occasion.Id == _party.OccasionId);
             }
-            else if (_wizardType == "14")
+            else if (_wizardType == WizardTypes.Stage)
             {
                 WizardItems = StageList;
                 _wizardSelectedItem = StageList.FirstOrDefault(x => x.Stage.Id == _party.PartyStageId);
             }
-            else if (_wizardType == "10")
+            else if (_wizardType == WizardTypes.Notes)
             {
                 WizardItems = NoteTemplateList;
                 _wizardSelectedItem = null;
             }
-            else if (_wizardType == "11")
+            else if (_wizardType == WizardTypes.RemovePatrons)
             {
                 // Nulling the cached lists forces RemovedPatrons and AttributeList to rebuild from
                 // the current party.
                 _removedPatrons = null;
                 WizardItems = RemovedPatrons;
             }
-            else if (_wizardType == "3")
+            else if (_wizardType == WizardTypes.Tables)
             {
                 IsRecommendations = true;
                 WizardItems = null;
                 _wizardSelectedItem = null;
             }
-            else if (_wizardType == "100")
+            else if (_wizardType == WizardTypes.StatusFilter)
             {
                 WizardItems = StatusFilterList;
                 // dynamic compares the id with whatever type selected holds at runtime.
                 _wizardSelectedItem = StatusFilterList.FirstOrDefault(x => x.Status.Id == (dynamic) selected);
             }
-            else if (_wizardType == "101")
+            else if (_wizardType == WizardTypes.FlagFilter)
             {
                 WizardItems = FlagList;
                 _wizardSelectedItem = FlagList.FirstOrDefault(x => x.Flag.Id == (dynamic) selected);
             }
-            else if (_wizardType == "0")
+            else if (_wizardType == WizardTypes.AddContact)
             {
                 WizardItems = null;
                 _wizardSelectedItem = null;
             }
-            else if (_wizardType == "2")
+            else if (_wizardType == WizardTypes.Attributes)
             {
                 _attributeList = null;
                 WizardItems = AttributeList;
@@ -134,7 +135,7 @@ namespace RenvoVel.ViewModel
 	            }
 	            _party.RaiseProperties();
             }
-            else if (_wizardType == "8")
+            else if (_wizardType == WizardTypes.BookedBy)
             {
                 WizardItems = BookedByList;
                 _wizardSelectedItem = BookedByList.FirstOrDefault(x => x.BookedBy.Id == _party.BookedById);
@@ -151,7 +152,7 @@ namespace RenvoVel.ViewModel
 	        }
             RaisePropertyChanged(() => WizardSelectedItem);
             // The "7" step scrolls to the marked item; every other step starts at the top.
-            if (_wizardType == "7")
+            if (_wizardType == WizardTypes.Time)
             {
                 ScrollToSelection = true;
             }

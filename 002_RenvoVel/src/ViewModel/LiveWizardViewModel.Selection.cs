@@ -21,7 +21,7 @@ namespace RenvoVel.ViewModel
         {
             // Types "6", "7", "1" and "5" never write to _party here; with an entry selected they
             // only forward obj and setNull to NotifySelection and leave visibility untouched.
-            if (_wizardSelectedItem != null && (_wizardType == "6" || _wizardType == "7" || _wizardType == "1" || _wizardType == "5"))
+            if (_wizardSelectedItem != null && (_wizardType == WizardTypes.Date || _wizardType == WizardTypes.Time || _wizardType == WizardTypes.Size || _wizardType == WizardTypes.Duration))
             {
                 NotifySelection(obj, setNull);
 
@@ -31,7 +31,7 @@ namespace RenvoVel.ViewModel
             // An empty selection ends the call without changes, for every type.
             if (_wizardSelectedItem == null)
             {
-                if (setVisible && _wizardType != "11")
+                if (setVisible && _wizardType != WizardTypes.RemovePatrons)
                 {
                     SetIsVisible(false);
                 }
@@ -39,16 +39,16 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
-            if (_wizardType == "12")
+            if (_wizardType == WizardTypes.Status)
             {
                 _party.PartyStatus = ((WizardStatus)_wizardSelectedItem).Status;
             }
-            else if (_wizardType == "4")
+            else if (_wizardType == WizardTypes.LockedTables)
             {
                 _party.IsLockedTables = ((WizardLockedTables)_wizardSelectedItem).Option;
 
             }
-            else if (_wizardType == "15")
+            else if (_wizardType == WizardTypes.Flag)
             {
                 if (setNull)
                 {
@@ -59,7 +59,7 @@ namespace RenvoVel.ViewModel
                     _party.PartyFlag = ((WizardFlag)_wizardSelectedItem).Flag;
                 }
             }
-            else if (_wizardType == "9")
+            else if (_wizardType == WizardTypes.Referrer)
             {
                 if (setNull)
                 {
@@ -71,7 +71,7 @@ namespace RenvoVel.ViewModel
                 }
             }
 
-            else if (_wizardType == "13")
+            else if (_wizardType == WizardTypes.Occasion)
             {
                 if (setNull)
                 {
@@ -83,7 +83,7 @@ namespace RenvoVel.ViewModel
                 }
             }
 
-            else if (_wizardType == "14")
+            else if (_wizardType == WizardTypes.Stage)
             {
                 if (setNull)
                 {
@@ -95,7 +95,7 @@ namespace RenvoVel.ViewModel
                 }
             }
 
-            else if (_wizardType == "10")
+            else if (_wizardType == WizardTypes.Notes)
             {
                 string selected = ((WizardNoteTemplate)_wizardSelectedItem).NoteTemplate.Value;
 
@@ -123,7 +123,7 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
-            else if (_wizardType == "19")
+            else if (_wizardType == WizardTypes.AddPatron)
             {
                 var patron = (PatronDTO)_wizardSelectedItem;
 
@@ -157,7 +157,7 @@ namespace RenvoVel.ViewModel
                     AddPartyPatron(patron);
                 }
             }
-            else if (_wizardType == "100")
+            else if (_wizardType == WizardTypes.StatusFilter)
             {
                 // dynamic lets one path read Status or Flag from whatever type the selection has;
                 // a missing member fails at run time, not at compile time.
@@ -177,7 +177,7 @@ namespace RenvoVel.ViewModel
                     Value = selected
                 });
             }
-            else if (_wizardType == "101")
+            else if (_wizardType == WizardTypes.FlagFilter)
             {
                 dynamic selected = null;
 
@@ -193,7 +193,7 @@ namespace RenvoVel.ViewModel
                     Value = selected
                 });
             }
-            else if (_wizardType == "102")
+            else if (_wizardType == WizardTypes.StatusSave)
             {
                 dynamic selected = null;
 
@@ -209,7 +209,7 @@ namespace RenvoVel.ViewModel
                     Value = selected
                 });
             }
-            else if (_wizardType == "103")
+            else if (_wizardType == WizardTypes.FlagSave)
             {
                 dynamic selected = null;
 
@@ -225,7 +225,7 @@ namespace RenvoVel.ViewModel
                     Value = selected
                 });
             }
-            else if (_wizardType == "0")
+            else if (_wizardType == WizardTypes.AddContact)
             {
                 var patron = (PatronDTO)_wizardSelectedItem;
 
@@ -283,7 +283,7 @@ namespace RenvoVel.ViewModel
                 }
 
             }
-            else if (_wizardType == "2")
+            else if (_wizardType == WizardTypes.Attributes)
             {
                 var item = (WizardAttribute)_wizardSelectedItem;
 
@@ -319,12 +319,12 @@ namespace RenvoVel.ViewModel
                 return;
             }
 
-            else if (_wizardType == "8")
+            else if (_wizardType == WizardTypes.BookedBy)
             {
                 _party.BookedBy = ((WizardBookedBy)_wizardSelectedItem).BookedBy;
             }
 
-            if (setVisible && _wizardType != "11")
+            if (setVisible && _wizardType != WizardTypes.RemovePatrons)
             {
                 SetIsVisible(false);
             }

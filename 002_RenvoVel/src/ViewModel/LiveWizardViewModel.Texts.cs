@@ -32,7 +32,7 @@ namespace RenvoVel.ViewModel
                         // HandledWizardSelection stays true only while a "7" remains at or after
                         // the current step. Once it turns false, nothing here sets it back to true
                         // for the rest of the chain.
-                        HandledWizardSelection = _wizardArr.Skip((int)_wizardArrIndex).Any(x => (string)x == "7");
+                        HandledWizardSelection = _wizardArr.Skip((int)_wizardArrIndex).Any(x => (string)x == WizardTypes.Time);
                     }
                 }
                 else
@@ -48,7 +48,7 @@ namespace RenvoVel.ViewModel
                 type = "" + _wizardArr[0];
 
                 // Checks the whole chain from the start, so this is true if any step is a "7".
-                HandledWizardSelection = _wizardArr.Any(x => (string)x == "7");
+                HandledWizardSelection = _wizardArr.Any(x => (string)x == WizardTypes.Time);
             }
             else
             {
@@ -57,7 +57,7 @@ namespace RenvoVel.ViewModel
 
             // WizardType still holds the previous step here. Leaving a "3" step for any other type
             // clears IsRecommendations.
-            if (WizardType == "3" && type != "3")
+            if (WizardType == WizardTypes.Tables && type != WizardTypes.Tables)
             {
                 IsRecommendations = false;
             }
@@ -118,33 +118,33 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private void SetRightBtnText()
         {
-            if (_wizardType == "1" ||
-                _wizardType == "6" ||
-                _wizardType == "12" ||
-                _wizardType == "7" ||
-                _wizardType == "5" ||
-                _wizardType == "4" ||
-                _wizardType == "15" ||
-                _wizardType == "9" ||
-                _wizardType == "13" ||
-                _wizardType == "14" ||
-                _wizardType == "16" ||
-                _wizardType == "18" ||
-                _wizardType == "17" ||
-                _wizardType == "10" ||
-                _wizardType == "19" ||
-                _wizardType == "3" ||
-                _wizardType == "100" ||
-                _wizardType == "101" ||
-                _wizardType == "0" ||
-                _wizardType == "102" ||
-                _wizardType == "103" ||
-                _wizardType == "2" ||
-                _wizardType == "8")
+            if (_wizardType == WizardTypes.Size ||
+                _wizardType == WizardTypes.Date ||
+                _wizardType == WizardTypes.Status ||
+                _wizardType == WizardTypes.Time ||
+                _wizardType == WizardTypes.Duration ||
+                _wizardType == WizardTypes.LockedTables ||
+                _wizardType == WizardTypes.Flag ||
+                _wizardType == WizardTypes.Referrer ||
+                _wizardType == WizardTypes.Occasion ||
+                _wizardType == WizardTypes.Stage ||
+                _wizardType == WizardTypes.Spending ||
+                _wizardType == WizardTypes.MinimumSpending ||
+                _wizardType == WizardTypes.MinimumBottles ||
+                _wizardType == WizardTypes.Notes ||
+                _wizardType == WizardTypes.AddPatron ||
+                _wizardType == WizardTypes.Tables ||
+                _wizardType == WizardTypes.StatusFilter ||
+                _wizardType == WizardTypes.FlagFilter ||
+                _wizardType == WizardTypes.AddContact ||
+                _wizardType == WizardTypes.StatusSave ||
+                _wizardType == WizardTypes.FlagSave ||
+                _wizardType == WizardTypes.Attributes ||
+                _wizardType == WizardTypes.BookedBy)
             {
                 RightBtnText = ResourcesHelper.Get("Dict_Cancel");
             }
-            else if (_wizardType == "11")
+            else if (_wizardType == WizardTypes.RemovePatrons)
             {
                 RightBtnText = ResourcesHelper.Get("Dict_Close");
             }
@@ -160,47 +160,47 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private void SetLeftBtnText()
         {
-            if (_wizardType == "6")
+            if (_wizardType == WizardTypes.Date)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_Today");
             }
-            else if (_wizardType == "7")
+            else if (_wizardType == WizardTypes.Time)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_Now");
             }
-            else if (_wizardType == "9" ||
-                     _wizardType == "15" ||
-                     _wizardType == "13" ||
-                     _wizardType == "14" ||
-                     _wizardType == "101" ||
-                     _wizardType == "103")
+            else if (_wizardType == WizardTypes.Referrer ||
+                     _wizardType == WizardTypes.Flag ||
+                     _wizardType == WizardTypes.Occasion ||
+                     _wizardType == WizardTypes.Stage ||
+                     _wizardType == WizardTypes.FlagFilter ||
+                     _wizardType == WizardTypes.FlagSave)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_Clear");
             }
-            else if (_wizardType == "19" ||
-                     _wizardType == "0" ||
-                     _wizardType == "8")
+            else if (_wizardType == WizardTypes.AddPatron ||
+                     _wizardType == WizardTypes.AddContact ||
+                     _wizardType == WizardTypes.BookedBy)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_New");
             }
-            else if (_wizardType == "16" ||
-                     _wizardType == "18" ||
-                     _wizardType == "17" ||
-                     _wizardType == "10" ||
-                     _wizardType == "3" ||
-                     _wizardType == "2")
+            else if (_wizardType == WizardTypes.Spending ||
+                     _wizardType == WizardTypes.MinimumSpending ||
+                     _wizardType == WizardTypes.MinimumBottles ||
+                     _wizardType == WizardTypes.Notes ||
+                     _wizardType == WizardTypes.Tables ||
+                     _wizardType == WizardTypes.Attributes)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_Save");
             }
-            else if (_wizardType == "11")
+            else if (_wizardType == WizardTypes.RemovePatrons)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_Remove");
             }
-            else if (_wizardType == "100")
+            else if (_wizardType == WizardTypes.StatusFilter)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_General");
             }
-            else if (_wizardType == "1")
+            else if (_wizardType == WizardTypes.Size)
             {
                 LeftBtnText = ResourcesHelper.Get("Dict_Add");
             }
@@ -212,84 +212,84 @@ namespace RenvoVel.ViewModel
 
         private void SetTitle()
         {
-            if (_wizardType == "1")
+            if (_wizardType == WizardTypes.Size)
             {
                 Title = ResourcesHelper.Get("Dict_SelectNumberOfGuest");
             }
-            else if (_wizardType == "6")
+            else if (_wizardType == WizardTypes.Date)
             {
                 Title = ResourcesHelper.Get("Dict_SelectPartyDate");
             }
-            else if (_wizardType == "12" ||
-                     _wizardType == "100" || 
-                     _wizardType == "102")
+            else if (_wizardType == WizardTypes.Status ||
+                     _wizardType == WizardTypes.StatusFilter || 
+                     _wizardType == WizardTypes.StatusSave)
             {
                 Title = ResourcesHelper.Get("Dict_SelectStatus");
             }
-            else if (_wizardType == "7")
+            else if (_wizardType == WizardTypes.Time)
             {
                 Title = ResourcesHelper.Get("Dict_SelectPartyTime");
             }
-            else if (_wizardType == "5")
+            else if (_wizardType == WizardTypes.Duration)
             {
                 Title = ResourcesHelper.Get("Dict_SelectEndTime");
             }
-            else if (_wizardType == "4")
+            else if (_wizardType == WizardTypes.LockedTables)
             {
                 Title = ResourcesHelper.Get("Dict_IsTablesLocked");
             }
-            else if (_wizardType == "15" ||
-                     _wizardType == "101" ||
-                     _wizardType == "103")
+            else if (_wizardType == WizardTypes.Flag ||
+                     _wizardType == WizardTypes.FlagFilter ||
+                     _wizardType == WizardTypes.FlagSave)
             {
                 Title = ResourcesHelper.Get("Dict_SelectFlag");
             }
-            else if (_wizardType == "9")
+            else if (_wizardType == WizardTypes.Referrer)
             {
                 Title = ResourcesHelper.Get("Dict_SelectReferrer");
             }
-            else if (_wizardType == "13")
+            else if (_wizardType == WizardTypes.Occasion)
             {
                 Title = ResourcesHelper.Get("Dict_SelectOccasionType");
             }
-            else if (_wizardType == "14")
+            else if (_wizardType == WizardTypes.Stage)
             {
                 Title = ResourcesHelper.Get("Dict_SelectOrderStatus");
             }
-            else if (_wizardType == "16")
+            else if (_wizardType == WizardTypes.Spending)
             {
                 Title = ResourcesHelper.Get("Dict_EnterSpending");
             }
-            else if (_wizardType == "18")
+            else if (_wizardType == WizardTypes.MinimumSpending)
             {
                 Title = ResourcesHelper.Get("Dict_EnterMinimumSpending");
             }
-            else if (_wizardType == "17")
+            else if (_wizardType == WizardTypes.MinimumBottles)
             {
                 Title = ResourcesHelper.Get("Dict_EnterMinimumBottles");
             }
-            else if (_wizardType == "10")
+            else if (_wizardType == WizardTypes.Notes)
             {
                 Title = ResourcesHelper.Get("Dict_EnterPartyNotes");
             }
-            else if (_wizardType == "11")
+            else if (_wizardType == WizardTypes.RemovePatrons)
             {
                 Title = ResourcesHelper.Get("Dict_GuestList");
             }
-            else if (_wizardType == "19" ||
-                     _wizardType == "0")
+            else if (_wizardType == WizardTypes.AddPatron ||
+                     _wizardType == WizardTypes.AddContact)
             {
                 Title = ResourcesHelper.Get("Dict_SearchPatron");
             }
-            else if (_wizardType == "3")
+            else if (_wizardType == WizardTypes.Tables)
             {
                 Title = ResourcesHelper.Get("Dict_SelectTables");
             }
-            else if (_wizardType == "2")
+            else if (_wizardType == WizardTypes.Attributes)
             {
                 Title = ResourcesHelper.Get("Dict_SelectAttribute");
             }
-            else if (_wizardType == "8")
+            else if (_wizardType == WizardTypes.BookedBy)
             {
                 Title = ResourcesHelper.Get("Dict_SelectBookedBy");
             }
@@ -304,27 +304,27 @@ namespace RenvoVel.ViewModel
         /// </summary>
         private void SetSubTitle()
         {
-            if (_wizardType == "1" ||
-                _wizardType == "6" ||
-                _wizardType == "12" ||
-                _wizardType == "7" ||
-                _wizardType == "5" ||
-                _wizardType == "4" ||
-                _wizardType == "15" ||
-                _wizardType == "9" ||
-                _wizardType == "13" ||
-                _wizardType == "14" ||
-                _wizardType == "16" ||
-                _wizardType == "18" ||
-                _wizardType == "17" ||
-                _wizardType == "10" ||
-                _wizardType == "11" ||
-                _wizardType == "19" ||
-                _wizardType == "3" ||
-                _wizardType == "102" ||
-                _wizardType == "103" ||
-                _wizardType == "2" ||
-                _wizardType == "8")
+            if (_wizardType == WizardTypes.Size ||
+                _wizardType == WizardTypes.Date ||
+                _wizardType == WizardTypes.Status ||
+                _wizardType == WizardTypes.Time ||
+                _wizardType == WizardTypes.Duration ||
+                _wizardType == WizardTypes.LockedTables ||
+                _wizardType == WizardTypes.Flag ||
+                _wizardType == WizardTypes.Referrer ||
+                _wizardType == WizardTypes.Occasion ||
+                _wizardType == WizardTypes.Stage ||
+                _wizardType == WizardTypes.Spending ||
+                _wizardType == WizardTypes.MinimumSpending ||
+                _wizardType == WizardTypes.MinimumBottles ||
+                _wizardType == WizardTypes.Notes ||
+                _wizardType == WizardTypes.RemovePatrons ||
+                _wizardType == WizardTypes.AddPatron ||
+                _wizardType == WizardTypes.Tables ||
+                _wizardType == WizardTypes.StatusSave ||
+                _wizardType == WizardTypes.FlagSave ||
+                _wizardType == WizardTypes.Attributes ||
+                _wizardType == WizardTypes.BookedBy)
             {
                 // This needs _party to be set; a null ExpectedDateTime shows as empty and a null
                 // Size as 0. TrimStart drops the leading comma and space that remain when the

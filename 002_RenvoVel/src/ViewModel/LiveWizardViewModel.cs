@@ -544,7 +544,7 @@ namespace RenvoVel.ViewModel
         private void SetFocus()
         {
             // Only wizard types "19" and "0" start with focus on the phone box.
-            if (WizardType == "19" || WizardType == "0")
+            if (WizardType == WizardTypes.AddPatron || WizardType == WizardTypes.AddContact)
             {
                 SetFocusPhone = true;
             }
