@@ -456,7 +456,7 @@ namespace RenvoVel.ViewModel
                             content["EventId"] = partyEvent.Id;
                         }
 
-                        content["InviteTypeId"] = 1;
+                        content["InviteTypeId"] = InviteTypes.GuestList;
                         response = _model.PostParty(content);
                     }
                     else
@@ -464,19 +464,19 @@ namespace RenvoVel.ViewModel
                         response = _model.PutParty(party.Id, content);
                     }
 
-                    var error = response as JObject;
-                    if ((string)error?["Status"] == "Error")
+                    var reply = response as JObject;
+                    if ((string)reply?["Status"] == "Error")
                     {
-                        DialogService.ShowMessage((string)error["Message"]);
+                        DialogService.ShowMessage((string)reply["Message"]);
                         return;
                     }
 
                     if (isNew)
                     {
-                        InvitationSummary(party, error, partyEvent);
+                        InvitationSummary(party, reply, partyEvent);
 
                         // The party is the server's now, under the id it gave.
-                        party.Id = (Guid)error["Id"];
+                        party.Id = (Guid)reply["Id"];
                         party.IsNew = null;
                     }
                 }

@@ -74,7 +74,7 @@ namespace RenvoVel.ViewModel
             }
 
             int type = (int)result["Type"];
-            int group = type == 1 ? 2 : 256;
+            int group = type == 1 ? NotificationTypes.Reservation : NotificationTypes.ArrivedList;
             var templateId = type == 3
                 ? (long?)result["MetadataItemId"]
                 : _model.Data.Metadata.Notifications.Where(x => x.MessageGroup == group).Select(x => x.MetadataItemId).FirstOrDefault();

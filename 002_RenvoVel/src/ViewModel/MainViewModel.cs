@@ -321,7 +321,7 @@ namespace RenvoVel.ViewModel
          // ignored. Each panel view model is a single shared instance, reused on every open.
          App.Messenger.Register<SliderDTO>("Open Slider", x =>
          {
-            if (x.Type == 1)
+            if (x.Type == SliderTypes.PartyDetails)
             {
                // An open panel is left as it is: it is not reloaded, and IsBusy is not touched.
                if (Sliders.Contains(PartyDetailsVM))
@@ -349,7 +349,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(PartyDetailsVM);
                }));
                }
-            else if (x.Type == 2)
+            else if (x.Type == SliderTypes.PatronDetails)
             {
                if (Sliders.Contains(PatronDetailsVM))
                   return;
@@ -364,7 +364,7 @@ namespace RenvoVel.ViewModel
                      // first open and reused after that.
                      if (PatronDetailsVM.Promoters == null)
                      {
-                        PatronDetailsVM.Promoters = _model.GetEmployees(16L);
+                        PatronDetailsVM.Promoters = _model.GetEmployees(EmployeeGroups.Promoter);
                      }
 
                      // Init runs on a thread-pool thread. It runs after Promoters is set, within
@@ -374,7 +374,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(PatronDetailsVM);
                }));
             }
-            else if (x.Type == 3)
+            else if (x.Type == SliderTypes.EventDetails)
             {
                if (Sliders.Contains(EventDetailsVM))
                   return;
@@ -390,7 +390,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(EventDetailsVM);
                }));
             }
-            else if (x.Type == 4)
+            else if (x.Type == SliderTypes.PartyTables)
             {
                if (Sliders.Contains(PartyTablesVM))
                   return;
@@ -407,7 +407,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(PartyTablesVM);
                }));
             }
-            else if (x.Type == 5)
+            else if (x.Type == SliderTypes.EmployeeDetails)
             {
                if(Sliders.Contains(EmployeeDetailsVM))
                   return;
@@ -421,7 +421,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(EmployeeDetailsVM);
                }));
             }
-            else if (x.Type == 6)
+            else if (x.Type == SliderTypes.AuditTrail)
             {
                if(Sliders.Contains(AuditTrailVM))
                   return;
@@ -435,7 +435,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(AuditTrailVM);
                }));
             }
-            else if (x.Type == 7)
+            else if (x.Type == SliderTypes.PartyActivities)
             {
                if(Sliders.Contains(PartyActivitiesVM))
                   return;
@@ -449,7 +449,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(PartyActivitiesVM);
                }));
             }
-            else if (x.Type == 8)
+            else if (x.Type == SliderTypes.EmployeePermissions)
             {
                if(Sliders.Contains(EmployeePermissionsVM))
                   return;
@@ -465,7 +465,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(EmployeePermissionsVM);
                }));
             }
-            else if (x.Type == 9)
+            else if (x.Type == SliderTypes.ReportGenerator)
             {
                if(Sliders.Contains(ReportGeneratorVM))
                   return;
@@ -479,7 +479,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(ReportGeneratorVM);
                }));
             }
-            else if (x.Type == 10)
+            else if (x.Type == SliderTypes.RecurringParty)
             {
                if(Sliders.Contains(RecurringPartyVM))
                   return;
@@ -493,7 +493,7 @@ namespace RenvoVel.ViewModel
                   Sliders.Add(RecurringPartyVM);
                }));
             }
-            else if (x.Type == 11)
+            else if (x.Type == SliderTypes.SearchPatron)
             {
                if(Sliders.Contains(SearchPatronVM))
                   return;
