@@ -122,28 +122,28 @@ namespace RenvoVel.ViewModel
                 }
             }
 
-            double? temp = TbxText.ToDouble();
+            double? number = TbxText.ToDouble();
 
             if (_wizardType == WizardTypes.Spending)
             {
-                _party.Spending = temp;
+                _party.Spending = number;
             }
             else if (_wizardType == WizardTypes.MinimumSpending)
             {
                 // Entering -1 sets NoMinimum and leaves MinimumSpending as it was.
-                if (temp == -1 && temp != null)
+                if (number == -1 && number != null)
                 {
                     _party.NoMinimum = true;
                 }
                 else
                 {
-                    _party.MinimumSpending = temp;
+                    _party.MinimumSpending = number;
                 }
             }
             else if (_wizardType == WizardTypes.MinimumBottles)
             {
                 // The cast drops any fraction, so 2.7 bottles becomes 2.
-                _party.MinimumBottles = (int?)temp;
+                _party.MinimumBottles = (int?)number;
             }
 
             return true;
