@@ -102,11 +102,11 @@ namespace RenvoVel.ViewModel
         private static void EditEvent(DayDTO dayDTO)
         {
             if (!dayDTO.IsInSelectedMonth) return;
-            Guid? evntId = dayDTO.Info?.Id;
+            Guid? eventId = dayDTO.Info?.Id;
             // Only a new event gets a default date; an existing one is opened by its Id with no
             // parameters.
-            JObject jParams = evntId == null ? JObject.FromObject(new { Date = dayDTO.Date }) : null;
-            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int) SliderTypes.EventDetails, EntityId = evntId, SliderParams = jParams });
+            JObject jParams = eventId == null ? JObject.FromObject(new { Date = dayDTO.Date }) : null;
+            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int) SliderTypes.EventDetails, EntityId = eventId, SliderParams = jParams });
         }
 
         #endregion
@@ -153,7 +153,7 @@ namespace RenvoVel.ViewModel
             }
         }
 
-        private int thread;
+        private int _monthRequest;
 
         /// <summary>
         /// private, public methods, commands, eventhandlers.
@@ -164,7 +164,7 @@ namespace RenvoVel.ViewModel
         {
             IsBusy = true;
             // Counts SetMonthInfo calls so that only the most recent load clears IsBusy.
-            int myThread = ++thread;
+            int request = ++_monthRequest;
             System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                 new System.Action(delegate
                 {
@@ -174,7 +174,7 @@ namespace RenvoVel.ViewModel
                         {
                             // Each load works on its own month; only the most recent one shows it.
                             var monthDTO = CalendarDTO.GetDates(year, month);
-                            if (myThread == thread)
+                            if (request == _monthRequest)
                             {
                                 SelectedMonth = monthDTO;
                             }
@@ -191,7 +191,7 @@ namespace RenvoVel.ViewModel
                             // A load that finishes after a newer one has started leaves IsBusy set.
                             // For example, if call 1 finishes while call 2 is still running, 1 != 2,
                             // so IsBusy stays true until call 2 finishes.
-                            if (myThread == thread)
+                            if (request == _monthRequest)
                             {
                                 IsBusy = false;
                             }

@@ -28,7 +28,7 @@ namespace RenvoVel.ViewModel
 
         private List<PartyStatusDTO> _partyStatuses;
         private List<MetadataBaseDTO> _flags;
-        private List<EmployeeDTO> _refferrers;
+        private List<EmployeeDTO> _referrers;
         private List<EmployeeDTO> _tableServers;
         public string _filterPatron = string.Empty;
         private List<PatronDTO> _patronsList;
@@ -476,11 +476,11 @@ namespace RenvoVel.ViewModel
         {
             get
             {
-                return _refferrers;
+                return _referrers;
             }
             set
             {
-                _refferrers = value;
+                _referrers = value;
                 RaisePropertyChanged(() => Referrers);
             }
         }

@@ -412,10 +412,10 @@ namespace RenvoVel.ViewModel
                 {
                     // Assumes patron.AccountHistory is not null. Newest entries come first.
                     Count = patron.AccountHistory.Count();
-                    var respones = patron.AccountHistory.OrderByDescending(x=> x.HistoryDateTime);
+                    var newestFirst = patron.AccountHistory.OrderByDescending(x=> x.HistoryDateTime);
                     // The "?? 0" covers a null page, which makes the skip count null. Example with
                     // page 3 and step 8: skip 16, take 8.
-                    AccountHistory = respones.Skip((_page - 1) * _step ?? 0).Take(_step).ToList<PatronAccountHistoryDTO>();
+                    AccountHistory = newestFirst.Skip((_page - 1) * _step ?? 0).Take(_step).ToList<PatronAccountHistoryDTO>();
                     // Rounds up. Example: 19 items with step 8 gives (19 + 7) / 8 = 3 pages. With
                     // 0 items MaxPage becomes 0.
                     MaxPage = (_count + (_step - 1)) / _step;
@@ -677,16 +677,16 @@ namespace RenvoVel.ViewModel
                 {
                     Guid? id = null;
                     // The server payload is built against orgPatron, the loaded copy.
-                    var tJdata = patron.ToServerModel(orgPatron);
+                    var serverModel = patron.ToServerModel(orgPatron);
                     if (patron.IsNew == true)
                     {
-                        dynamic pres = _model.PostPatron(tJdata);
+                        dynamic pres = _model.PostPatron(serverModel);
                         // A new patron's notes need the id returned by the post.
                         id = pres.Id;
                     }
                     else
                     {
-                        _model.PutPatron(patron.Id, tJdata);
+                        _model.PutPatron(patron.Id, serverModel);
                         id = patron.Id;
                     }
                     // The placeholder is skipped, along with notes equal to one in the original list.
@@ -694,12 +694,12 @@ namespace RenvoVel.ViewModel
                     foreach (var comment in PatronNotes.Where(x => x.IsLast != true).Except(orgPatron.PatronNotes, EqualityHelper.PatronNotesEqualityComparer.Instance))
                     {
                         // Only text, order and pinned state are sent for a note.
-                        JObject mitzi = JObject.FromObject(new { comment.Text, comment.Order, comment.IsPinned });
+                        JObject noteJson = JObject.FromObject(new { comment.Text, comment.Order, comment.IsPinned });
                         if (comment.IsNew == true)
                         {
                             // IsNew is checked before IsDeleted. A new note is removed instead of
                             // flagged, so a note is never both.
-                            _model.PostPatronNote(id.Value, mitzi);
+                            _model.PostPatronNote(id.Value, noteJson);
                         }
                         else if (comment.IsDeleted == true)
                         {
@@ -707,7 +707,7 @@ namespace RenvoVel.ViewModel
                         }
                         else
                         {
-                            _model.PutPatronNote(id.Value, comment.Id, mitzi);
+                            _model.PutPatronNote(id.Value, comment.Id, noteJson);
                         }
                     }
                 }
@@ -835,8 +835,8 @@ namespace RenvoVel.ViewModel
                     // opened, so the wizard flow stays in control.
                     if (SliderMode == (int)PatronSliderMode.Wizard)
                     {
-                        var tJdata = new { sliderType = 6, partyId };
-                        App.Messenger.NotifyColleagues("Notify Live ViewModel", tJdata);
+                        var showPartyMessage = new { sliderType = 6, partyId };
+                        App.Messenger.NotifyColleagues("Notify Live ViewModel", showPartyMessage);
                         return;
                     }
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO

@@ -519,12 +519,12 @@ namespace RenvoVel.ViewModel
             // names must match those written in MergeCommand.
             Guid fromId = obj.FromId;
             Guid intoId = obj.IntoId;
-            JObject p = obj.Entity;
+            JObject entity = obj.Entity;
             bool edit = obj.IsEdit;
 
             try
             {
-                _model.Merge(fromId, intoId, p, (int)PatronTabs.Edit);
+                _model.Merge(fromId, intoId, entity, (int)PatronTabs.Edit);
 
                 // Both sides and the proposal are cleared only after the server call returns, so
                 // a failed merge keeps them for another try; IsBusy is lowered last.
@@ -690,13 +690,13 @@ namespace RenvoVel.ViewModel
 
                         // The edited proposal is converted against the target record, whose Id is
                         // also the one kept for the follow-up edit.
-                        var p = MergePatron.ToServerModel(IntoPatron);
+                        var entity = MergePatron.ToServerModel(IntoPatron);
 
                         var args = JObject.FromObject(new
                         {
                             IntoId = IntoPatron.Id,
                             FromId = FromPatron.Id,
-                            Entity = p,
+                            Entity = entity,
                             IsEdit = obj == "edit"
                         });
 
@@ -772,8 +772,8 @@ namespace RenvoVel.ViewModel
                     return RuleResult.Valid();
                 }
 
-                var date = string.Format(ResourcesHelper.Get("Dict_Valid_DateMustBeEarlierThen"), DateTime.Today.ToString(ResourcesHelper.Get("Dict_Date_DateTime6")));
-                return RuleResult.Assert(DateOfBirth != null && DateOfBirth < DateTime.Today, date);
+                var message = string.Format(ResourcesHelper.Get("Dict_Valid_DateMustBeEarlierThen"), DateTime.Today.ToString(ResourcesHelper.Get("Dict_Date_DateTime6")));
+                return RuleResult.Assert(DateOfBirth != null && DateOfBirth < DateTime.Today, message);
             });
         }
         #endregion
