@@ -61,7 +61,7 @@ namespace RenvoVel.ViewModel
       // Promoters and statuses for the filter lists load in the background, so the lists may be
       // empty at first.
       Task.Factory.StartNew(() => {
-        Promoters = _model.GetEmployees((long)EmployeeGroups.Promoter);
+        Promoters = _model.GetEmployees(EmployeeGroups.Promoter);
         PartyStatuses = _model.Data.Metadata.PartyStatuses;
       });
 
@@ -305,7 +305,7 @@ namespace RenvoVel.ViewModel
       var venueEvent = _isFutureMode == true && party != null ? _model.GetEvent(_model.GetParty(party.Id).EventId.Value) : _venueEvent;
       //passed slider params
       var SliderParams = JObject.FromObject(new { VenueEvent = venueEvent });
-      App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int)SliderTypes.PartyDetails, EntityId = partyId, SliderParams = SliderParams });
+      App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = SliderTypes.PartyDetails, EntityId = partyId, SliderParams = SliderParams });
     }));
     #endregion
     #region Validation

@@ -106,7 +106,7 @@ namespace RenvoVel.ViewModel
             // Only a new event gets a default date; an existing one is opened by its Id with no
             // parameters.
             JObject jParams = eventId == null ? JObject.FromObject(new { Date = dayDTO.Date }) : null;
-            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = (int) SliderTypes.EventDetails, EntityId = eventId, SliderParams = jParams });
+            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = SliderTypes.EventDetails, EntityId = eventId, SliderParams = jParams });
         }
 
         #endregion

@@ -163,8 +163,7 @@ namespace RenvoVel.ViewModel
                     _viewModelsCollection[type] = (ObservableObject)Activator.CreateInstance(type, _model);
                 }
 
-                var viewModel = _viewModelsCollection[type];
-                return viewModel;
+                return _viewModelsCollection[type];
             }
         }
 

@@ -79,8 +79,8 @@ namespace RenvoVel.ViewModel
                     // current selection.
                     Guid? rId = Party.ReferredById;
                     Guid? sId = Party.TableServerId;
-                    Referrers = _model.GetEmployees(16);
-                    TableServers = _model.GetEmployees(4);
+                    Referrers = _model.GetEmployees(EmployeeGroups.Promoter);
+                    TableServers = _model.GetEmployees(EmployeeGroups.TableServer);
                     if (rId.HasValue)
                     {
                         var employee = Referrers.FirstOrDefault(x => x.Id == rId);
@@ -108,8 +108,8 @@ namespace RenvoVel.ViewModel
         /// </summary>
         public void Init(Guid? partyId = null, dynamic sliderParams = null)
         {
-            Referrers = _model.GetEmployees(16);
-            TableServers = _model.GetEmployees(4);
+            Referrers = _model.GetEmployees(EmployeeGroups.Promoter);
+            TableServers = _model.GetEmployees(EmployeeGroups.TableServer);
 
             Party = new PartyDTO();
             orgParty = new PartyDTO();
@@ -146,7 +146,7 @@ namespace RenvoVel.ViewModel
                         .Select(x => (int)x["Id"])
                         .FirstOrDefault();
 
-                    Party.PartyStatus = PartyStatuses.FirstOrDefault(x => x.Id == 1);
+                    Party.PartyStatus = PartyStatuses.FirstOrDefault(x => x.Id == Helpers.PartyStatuses.Invited);
                 }
                 else
                 {
@@ -738,7 +738,7 @@ namespace RenvoVel.ViewModel
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = 2,
+                        Type = SliderTypes.PatronDetails,
                         EntityId = patronId
                     });
                 }));
@@ -784,7 +784,7 @@ namespace RenvoVel.ViewModel
                         {
                             switch (partyPatron.Gender)
                             {
-                                case 2:
+                                case GenderTypes.Female:
                                     partyPatron.PictureImage =
                                     "iVBORw0KGgoAAAANSUhEUgAAAEwAAABMCAYAAADHl1ErAAAAGXRFWHRTb2Z0d2FyZQBBZG9iZSBJbWFnZVJlYWR5ccllPAAAAyJpVFh0WE1MOmNvbS5hZG9iZS54bXAAAAAAADw/eHBhY2tldCBiZWdpbj0i77u/IiBpZD0iVzVNME1wQ2VoaUh6cmVTek5UY3prYzlkIj8+IDx4OnhtcG1ldGEgeG1sbnM6eD0iYWRvYmU6bnM6bWV0YS8iIHg6eG1wdGs9IkFkb2JlIFhNUCBDb3JlIDUuMy1jMDExIDY2LjE0NTY2MSwgMjAxMi8wMi8wNi0xNDo1NjoyNyAgICAgICAgIj4gPHJkZjpSREYgeG1sbnM6cmRmPSJodHRwOi8vd3d3LnczLm9yZy8xOTk5LzAyLzIyLXJkZi1zeW50YXgtbnMjIj4gPHJkZjpEZXNjcmlwdGlvbiByZGY6YWJvdXQ9IiIgeG1sbnM6eG1wPSJodHRwOi8vbnMuYWRvYmUuY29tL3hhcC8xLjAvIiB4bWxuczp4bXBNTT0iaHR0cDovL25zLmFkb2JlLmNvbS94YXAvMS4wL21tLyIgeG1sbnM6c3RSZWY9Imh0dHA6Ly9ucy5hZG9iZS5jb20veGFwLzEuMC9zVHlwZS9SZXNvdXJjZVJlZiMiIHhtcDpDcmVhdG9yVG9vbD0iQWRvYmUgUGhvdG9zaG9wIENTNiAoV2luZG93cykiIHhtcE1NOkluc3RhbmNlSUQ9InhtcC5paWQ6N0E1REM2OEU3RUU5MTFFNDk4QzZGMDdCOEEzN0QyNjIiIHhtcE1NOkRvY3VtZW50SUQ9InhtcC5kaWQ6N0E1REM2OEY3RUU5MTFFNDk4QzZGMDdCOEEzN0QyNjIiPiA8eG1wTU06RGVyaXZlZEZyb20gc3RSZWY6aW5zdGFuY2VJRD0ieG1wLmlpZDo3QTVEQzY4QzdFRTkxMUU0OThDNkYwN0I4QTM3RDI2MiIgc3RSZWY6ZG9jdW1lbnRJRD0ieG1wLmRpZDo3QTVEQzY4RDdFRTkxMUU0OThDNkYwN0I4QTM3RDI2MiIvPiA8L3JkZjpEZXNjcmlwdGlvbj4gPC9yZGY6UkRGPiA8L3g6eG1wbWV0YT4gPD94cGFja2V0IGVuZD0iciI/PhuLh7QAAAl8SUR..."
                                     ;
@@ -852,7 +852,7 @@ namespace RenvoVel.ViewModel
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = 2,
+                        Type = SliderTypes.PatronDetails,
                         EntityId = null,
                         SliderParams = sliderParams
                     });
@@ -893,7 +893,7 @@ namespace RenvoVel.ViewModel
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = 4,
+                        Type = SliderTypes.PartyTables,
                         SliderParams = sliderParams
                     });
                 }));
@@ -929,7 +929,7 @@ namespace RenvoVel.ViewModel
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = 5,
+                        Type = SliderTypes.EmployeeDetails,
                         EntityId = employeeId,
                         SliderParams = sliderParams
                     });
@@ -956,7 +956,7 @@ namespace RenvoVel.ViewModel
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = 6,
+                        Type = SliderTypes.AuditTrail,
                         EntityId = Party.Id,
                         SliderParams = sliderParams
                     });
@@ -977,7 +977,7 @@ namespace RenvoVel.ViewModel
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = 7,
+                        Type = SliderTypes.PartyActivities,
                         EntityId = Party.Id,
                     });
                 }));

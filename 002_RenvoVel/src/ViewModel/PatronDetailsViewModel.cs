@@ -769,7 +769,7 @@ namespace RenvoVel.ViewModel
             {
                 Picture = _model.GetImageFromStorage("patronsimages", patron.Picture, 140, 140);
             }
-            else if(patron.Gender == 2)
+            else if(patron.Gender == GenderTypes.Female)
             {
                 Picture = "iVBORw0KGgoAAAANSUhEUgAAAEwAAABMCAYAAADHl1ErAAAAGXRFWHRTb2Z0d2FyZQBBZG9iZSBJbWFnZVJlYWR5ccllPAAAAyJpVFh0WE1MOmNvbS5hZG9iZS54bXAAAAAAADw/eHBhY2tldCBiZWdpbj0i77u/IiBpZD0iVzVNME1wQ2VoaUh6cmVTek5UY3prYzlkIj8+IDx4OnhtcG1ldGEgeG1sbnM6eD0iYWRvYmU6bnM6bWV0YS8iIHg6eG1wdGs9IkFkb2JlIFhNUCBDb3JlIDUuMy1jMDExIDY2LjE0NTY2MSwgMjAxMi8wMi8wNi0xNDo1NjoyNyAgICAgICAgIj4gPHJkZjpSREYgeG1sbnM6cmRmPSJodHRwOi8vd3d3LnczLm9yZy8xOTk5LzAyLzIyLXJkZi1zeW50YXgtbnMjIj4gPHJkZjpEZXNjcmlwdGlvbiByZGY6YWJvdXQ9IiIgeG1sbnM6eG1wPSJodHRwOi8vbnMuYWRvYmUuY29tL3hhcC8xLjAvIiB4bWxuczp4bXBNTT0iaHR0cDovL25zLmFkb2JlLmNvbS94YXAvMS4wL21tLyIgeG1sbnM6c3RSZWY9Imh0dHA6Ly9ucy5hZG9iZS5jb20veGFwLzEuMC9zVHlwZS9SZXNvdXJjZVJlZiMiIHhtcDpDcmVhdG9yVG9vbD0iQWRvYmUgUGhvdG9zaG9wIENTNiAoV2luZG93cykiIHhtcE1NOkluc3RhbmNlSUQ9InhtcC5paWQ6N0E1REM2OEU3RUU5MTFFNDk4QzZGMDdCOEEzN0QyNjIiIHhtcE1NOkRvY3VtZW50SUQ9InhtcC5kaWQ6N0E1REM2OEY3RUU5MTFFNDk4QzZGMDdCOEEzN0QyNjIiPiA8eG1wTU06RGVyaXZlZEZyb20gc3RSZWY6aW5zdGFuY2VJRD0ieG1wLmlpZDo3QTVEQzY4QzdFRTkxMUU0OThDNkYwN0I4QTM3RDI2MiIgc3RSZWY6ZG9jdW1lbnRJRD0ieG1wLmRpZDo3QTVEQzY4RDdFRTkxMUU0OThDNkYwN0I4QTM3RDI2MiIvPiA8L3JkZjpEZXNjcmlwdGlvbj4gPC9yZGY6UkRGPiA8L3g6eG1wbWV0YT4gPD94cGFja2V0IGVuZD0iciI/PhuLh7QAAAl8SURBVHja3FxbbFTXFd0ev8cz2Iwf2MRPSIIdhCFQEhJSJaQkNBASKY9WylPK4ysRX5FStT99SJH60Y+0Ur7SRlWbfqRpUWgKKnkghUIwOAkGB4MJfj/w2B6PZ8YzHttjd687Z5zxYOM759w7c6dbWjLInnPPXXPOPmvvc/bJev7dMUqD2Rk/YDQxbmc0MqoZDkaJ+AkLMLzi5wDjMqNT/DzHCKa64zkpfNZdjEcYexi7GPk6PuMSgDUz9sf9Lsw4wzjBOMY4+/9AWC3jRcYzYhQZaSD8foFfilH3N8afGX1mvZDNpHa3MT5gdDN+bQJZy1mjeFa3ePadmUAYiPqY8TXjaRO/kNXeCc/+SvTlTisSBkf9tnDEBxhZlH7LEn05K/pWYhXCnmJcYhxK8SKSjJ8+JPr4VDoJK2S8y/g7o4qsb1Wir38UfU/pKlnPOCx8lpLNTk/RlHeEgl43hQITNBsKUGRuhuYjc5Sdm0+5eYVky8mlHP5Z4Cgme3EFFbmqyGbLln3kS4ztjCfEAmE6YdBTHzEqpUkKB8k7fI28Iz007fes+HeR2bCGmPlGRaeZyPKGZiqrYd2bJeUu8UV/yXgsWf2WLGEQnUfilHhSNj3lpdHuizTJRC0szEuPyjkmcbjzHIX841Sz+YeyzaxjfCZIO2EGYQ8y/iXCmqQM0wsv6Bm6SsyUYU7JO9zFUzOH1jfu4oEmNdIcQno8qpc0vU7/bjENpcjq+eYT8gx2GkpWzNBuf/sXtDAvPWLtYtbcbRRhDWJkSU3DgUun2Km7TV3+MMV72z7XvhxJc4h33KBKGNj/J6NcphfurjbtZVJh/vFBjTSFkYZ3/Mdqs2g1wt6WlQ6+0T4a6TqfUqEV8AzTyLVvVEO738sS9iTjFZmnYvXqbz+ZFnU61n9J03YK9rJ496QIQw7qHZmnLbBj7794UsWfKBmmpLu7TbWZd+j7PJwuwn7LqJBb6r+jcHAyrTGQZ/Aq+dxKKbEKwYEuwraL8EFqdI32tFsicBzoOEUzQb9KE+Bghx7C3pINyidYmIaDPksQFpmdod4LJ1RcAzj41WqE3cfYJ+c7IpqMsJJNczCvuPjsT1QJiYS9IdvyBAfTCKqtZpA34/0dsh9HvPWLlQiDyj0otzSx7+ptJ6saRj5mgKQ9IaKdGwh7RdZ3QWUrOlhTDdkN39iAii97NZEwDL1nZFtUGPIps8nr3Soff1ZwtEgYIvU6mZZmQn4eYUOWJ8zPI2w+Miv7ceyv7oon7IBsS+GpScoEm2cf5h8bVGniQDxh+2RbQf49U8wv78dgD8cIcwh1L/fNRSIZQ1jQp3TwBhw5QNhOhvQWDHxYpthcOKTycXC0E4Q1q7QSnvJmDGHYqlO0ZhDWpNKCFdX9Sramola1iSYQVq8W5IYzhrCy2ibVJhpsQmPIL9dpShTqtQLHWsqyZWs75QZMyRoQ5lJpQWHTISWWb19D1U33ajrMAPfhAmF2lRay5M84pMQCE9epuLKBSio3kG+0X7U5OwhzqrRQvK7O0oTBx4Z841R1+05V4QpzgjAlqV5SudHyzh7bbzl5BZRfVKzcFghTUp6FThdPS5ulCZsLR7fdnKW3KEdXeNOAmg+zUaHDZWnCsrJzFldM1egKhCnvWjjLayxNWOwMGqalonlAmHIyy3XLbWTLzrEsYTgMMz9vSJJgAIT1GBGjgTQrWV6hI04rRihgTJKzC4QZkl92lFZbirDS6qW1FDgYo5BxjVkHCLtgRAeLSiosI2ILHCXageJ4mwn6qOf856pNXwBhKEZQnuDwYfbiMksQ5nBVacp+zZLFKItqNt+npIHBVUxWfG1ER60SVzrLajS5U7vlgcWUDqaj4t4pDp4FYorzuGoncSbMCgK2omGrNsJiGrGueQ9V3rqdcguKyDPQqbJpczym9GH/Vh1ZUxNuqt+2lwrXlKYvM8Ghz7qNNx6YLK/fQpt2P6lN0b72L2RTUh/HE4ZCTekDVehAWU2j5sfKau9YVnbgWDgqOsxO5ayo9vn5NVvuJ6drPXV/9Z9k8/t9gqNFwnAe/H3Zjmbn5mkVGTgfNt7XkdhTqtv6AE+LHVRR32wqYYlSYjnSKm/bQVWb7tJkBo6s68wYvy84WlLYgEKrN0m2YIvJGrp8RttFsrPEiMxMU5j/jZdAfRCg+TrfGE26ew0nq6RqI2vB9br+1l5crmFBSyqGohnZlSOVecENUQI5XRQ9qy6XEeBvqrS2iTbsfESbGpiaBUUlmsNdsjabsPEL31TddI9E4iBbiwhWCesOC25uIAz2O/nwqEAjKN9erCXrcFqmbuuDSzqDs6fITRm7KjZrK6FJohnT8K0lejPhD06qSgwclcRJmeo7di/Gc7Fao8GO0wbHi06q2LBNtqJNjx1N1KjLjcWfM/bK+jIsAK7qTYv/h78a7myl2emA4W+zdv1G2aIsXYs/RW8roNUIQ3H5n0iyqGFRyPrGaehKCwUnR81T9OYG/OCgVQ9hsJ9RtI4w6bP6UPyegSvkGfrOlOq1lVI4BptbcEB6CRtnvEbRGumbGk7EjPV+S3MzIZoOeFO6E46koEn5kdcEB7oJg31I0YLyl5f7JbKYY32XyGeCptJr19k3YkXOyS80stn3xLtTsoTBcH0BqiEWAzQcAB65dl4ToOk270g3y5d+KqvbTI61VVocq5gqR/nd6zeVT6vNOIpWdp3hKVc+2PGlEbvHxk5Lliw4Vu6mNk0LNmzfpyUQJWxUvOtNzxPokQ5d/rGBg1fPHJmyGlk3RBscjnW1HtN8apK5OWxcHoxX9CqEwVq4M1g1Q2RxQ+g1fLWVrpw+rEUWOm4vCApF0KKn/WTEKRLiqL4PUAYYhDIii8v//fBmejAgRpbuZH+yah4N/4gxQhliyHuN91+ma+eOJhbSu8W7JLUzIhP+4CaRe8SKklEGHzzacxH/RNndLpK41U42CY86lN0ifMgo4wXhPRbY95LEvTsqhMWcJUTtTxjDGcDVdcZPKVppK30U0YhtHoRPSOT/AS7Dim5M9A0ngj9QbcyofTGviApw89MnFiLrU9GnQ6KPZBXCYobNTtTkYIv5iMgppVz8i2ejDw+JPhlmZp1ROsV4nKIlhS8wnqPoBbdmGi7E/SvjL2TAiaRUExYzpDJ+I4CazB9T9FotLOl5im1jNyX+4tuWVAzfVJ6CaxHA1QZ24Vsa6furlTEasW3uFL+fFUp8QsR6iVcrn6U0XK38PwEGAPg2QWX75YlYAAAAAElFTkSuQmCC";
             }
@@ -794,7 +794,7 @@ namespace RenvoVel.ViewModel
                     var sliderParams = JObject.FromObject(new { From = 2 });
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = (int)SliderTypes.AuditTrail,
+                        Type = SliderTypes.AuditTrail,
                         EntityId = patron.Id,
                         SliderParams = sliderParams
                     });
@@ -814,10 +814,10 @@ namespace RenvoVel.ViewModel
                     }
                     // Uses orgPatron, so the report shows the saved id and name, not unsaved
                     // edits.
-                    var sliderParams = JObject.FromObject(new { ReportId = 3, PatronId = orgPatron.Id, PatronName = orgPatron.Name });
+                    var sliderParams = JObject.FromObject(new { ReportId = ReportTypes.Patron, PatronId = orgPatron.Id, PatronName = orgPatron.Name });
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = (int)SliderTypes.ReportGenerator,
+                        Type = SliderTypes.ReportGenerator,
                         SliderParams = sliderParams
                     });
                 }));
@@ -841,7 +841,7 @@ namespace RenvoVel.ViewModel
                     }
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
-                        Type = (int)SliderTypes.PartyDetails,
+                        Type = SliderTypes.PartyDetails,
                         EntityId = partyId
                     });
                 }));

@@ -65,7 +65,7 @@ namespace RenvoVel.ViewModel
                 {
                     // Loads the promoter list on a pool thread so the patron query below is not
                     // delayed.
-                    Promoters = _model.GetEmployees(16);
+                    Promoters = _model.GetEmployees(EmployeeGroups.Promoter);
                 });
             }));
 
@@ -468,7 +468,7 @@ namespace RenvoVel.ViewModel
                     _showDetailsCommand = new RelayCommand<PatronDTO>((patron) =>
                     {
                         // A null patron still opens the slider, with a null EntityId.
-                        App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = 2, EntityId = patron?.Id });
+                        App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = SliderTypes.PatronDetails, EntityId = patron?.Id });
                     });
                 return _showDetailsCommand;
             }

@@ -96,7 +96,7 @@ namespace RenvoVel.ViewModel
 
             MemberStatuses = _model.Data.Metadata.MemberStatuses;
             Genders = _model.Data.Metadata.Genders;
-            Promoters = _model.GetEmployees(16); // Promoters
+            Promoters = _model.GetEmployees(EmployeeGroups.Promoter); // Promoters
         }
 
         public override void OnAdded()
@@ -547,7 +547,7 @@ namespace RenvoVel.ViewModel
             // With "edit", the merged record is opened under the target's id.
             if (edit)
             {
-                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = (int)SliderTypes.PatronDetails, EntityId = intoId });
+                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = SliderTypes.PatronDetails, EntityId = intoId });
             }
         }
 
@@ -599,7 +599,7 @@ namespace RenvoVel.ViewModel
                                 return;
                             }
 
-                            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = (int)SliderTypes.PatronDetails, EntityId = Patron.Id });
+                            App.Messenger.NotifyColleagues("Open Slider", new SliderDTO() { Type = SliderTypes.PatronDetails, EntityId = Patron.Id });
                         }
                     ));
             }
