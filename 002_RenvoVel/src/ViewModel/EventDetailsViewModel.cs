@@ -188,10 +188,10 @@ namespace RenvoVel.ViewModel {
                     // DaysOfWeek is a bit mask with bit n set for DayOfWeek n, e.g. Sunday gives
                     // 1, Monday 2, Saturday 64. The day's own workplan, whose mask equals that
                     // single day's bit, comes first; else the first workplan whose mask holds it.
-                    int c = (int)Math.Pow(2, (int)day.DayOfWeek);
+                    int dayBit = (int)Math.Pow(2, (int)day.DayOfWeek);
                     var workplan = _model.Data.Workplans
                         .Where(x => x.DaysOfWeek != null && x.DaysOfWeek != 0)
-                        .Where(x => (x.DaysOfWeek & c) == c).OrderBy(x => x.DaysOfWeek != c).FirstOrDefault();
+                        .Where(x => (x.DaysOfWeek & dayBit) == dayBit).OrderBy(x => x.DaysOfWeek != dayBit).FirstOrDefault();
 
                     _event.EventShifts = new List<EventShiftDTO>();
                     SerializerHelper.Map(workplan, _event);
