@@ -36,12 +36,12 @@ namespace RenvoVel.ViewModel
         private string _filterPhone;
         private string _filterEmail;
         private MetadataBaseDTO _filterRole;
-        private bool? _filterTeldeNo;
+        private bool? _filterIsActive;
         private bool? _sortName;
         private bool? _sortPhone;
         private bool? _sortEmail;
         private bool? _sortRole;
-        private bool? _sortTeldeNo;
+        private bool? _sortIsActive;
         private bool? _sortModified;
         private RelayCommand _runFilterCommand;
         private RelayCommand<string> _sortGridCommand;
@@ -193,13 +193,13 @@ namespace RenvoVel.ViewModel
                 RunFilter();
             }
         }
-        public bool? FilterTeldeNo
+        public bool? FilterIsActive
         {
-            get { return _filterTeldeNo; }
+            get { return _filterIsActive; }
             set
             {
-                _filterTeldeNo = value;
-                RaisePropertyChanged(() => FilterTeldeNo);
+                _filterIsActive = value;
+                RaisePropertyChanged(() => FilterIsActive);
                 RunFilter();
             }
         }
@@ -262,15 +262,15 @@ namespace RenvoVel.ViewModel
                 RaisePropertyChanged(() => SortRole);
             }
         }
-        public bool? SortTeldeNo
+        public bool? SortIsActive
         {
-            get { return _sortTeldeNo; }
+            get { return _sortIsActive; }
             set
             {
-                if (_sortTeldeNo == value) return;
+                if (_sortIsActive == value) return;
 
-                _sortTeldeNo = value;
-                RaisePropertyChanged(() => SortTeldeNo);
+                _sortIsActive = value;
+                RaisePropertyChanged(() => SortIsActive);
             }
         }
         public bool? SortModified
@@ -296,7 +296,7 @@ namespace RenvoVel.ViewModel
                     if (index != "1") SortPhone = null;
                     if (index != "2") SortEmail = null;
                     if (index != "3") SortRole = null;
-                    if (index != "4") SortTeldeNo = null;
+                    if (index != "4") SortIsActive = null;
                     if (index != "5") SortModified = null;
 
                     GetEmployees();
@@ -399,11 +399,11 @@ namespace RenvoVel.ViewModel
                 filters.Add(string.Format("EmployeeRole eq {0}", _filterRole.Id));
             }
             // True keeps active employees, false keeps the rest, and null adds no clause.
-            if (_filterTeldeNo ?? false)
+            if (_filterIsActive ?? false)
             {
                 filters.Add("IsActive eq true");
             }
-            else if (!(_filterTeldeNo ?? true))
+            else if (!(_filterIsActive ?? true))
             {
                 filters.Add("IsActive ne true");
             }
@@ -430,8 +430,8 @@ namespace RenvoVel.ViewModel
                 return string.Format("Email{0}", SortEmail ?? false ? " desc" : "");
             if (SortRole != null)
                 return string.Format("EmployeeRole{0}", SortRole ?? false ? " desc" : "");
-            if (SortTeldeNo != null)
-                return string.Format("IsActive{0}", SortTeldeNo ?? false ? " desc" : "");
+            if (SortIsActive != null)
+                return string.Format("IsActive{0}", SortIsActive ?? false ? " desc" : "");
             if (SortModified != null)
                 return string.Format("ModifiedDateTime{0}", SortModified ?? false ? " desc" : "");
             return null;

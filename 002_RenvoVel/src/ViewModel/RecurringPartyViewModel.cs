@@ -27,7 +27,7 @@ namespace RenvoVel.ViewModel
 		DateTime? _fromDate;
 		DateTime? _untilDate;
 		List<RecurringDayDTO> _days;
-		List<PartyDTO> _recurringparties;
+		List<PartyDTO> _recurringParties;
 		bool _isNew;
 		bool _checkHeader;
 
@@ -120,10 +120,10 @@ namespace RenvoVel.ViewModel
 
 		public List<PartyDTO> RecurringParties
 		{
-			get { return _recurringparties; }
+			get { return _recurringParties; }
 			set
 			{
-				_recurringparties = value;
+				_recurringParties = value;
 				base.RaisePropertyChanged(() => this.RecurringParties);
 			}
 		}

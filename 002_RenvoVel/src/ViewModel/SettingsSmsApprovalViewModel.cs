@@ -44,15 +44,15 @@ namespace RenvoVel.ViewModel
             // This fixed moment is the sample date for the preview. %ENDTIME% uses the same moment
             // plus two hours, so the sample runs from 18:00 to 20:00.
             var date = new DateTimeOffset(2016, 12, 31, 18, 0, 0, TimeSpan.Zero);
-            var timeFormat = _model.GetMetadataValue("0", 1);
+            var culture = _model.GetMetadataValue(MetadataSections.VenueSettings, MetadataItemsId.Culture);
             DynamicText = new Dictionary<string, string>
             {
                 {"%VENUENAME%", _model.Data.System.SelectedVenue.VenueName},
-                {"%DATETIME%", _model.ToStringVenueDateTime(date, "Dict_Date_DateTime1", timeFormat)},
-                {"%DATE%", _model.ToStringVenueDateTime(date, "Dict_Date_DateTime2", timeFormat)},
-                {"%TIME%", _model.ToStringVenueDateTime(date, "Dict_Date_Hour", timeFormat)},
+                {"%DATETIME%", _model.ToStringVenueDateTime(date, "Dict_Date_DateTime1", culture)},
+                {"%DATE%", _model.ToStringVenueDateTime(date, "Dict_Date_DateTime2", culture)},
+                {"%TIME%", _model.ToStringVenueDateTime(date, "Dict_Date_Hour", culture)},
                 {"%SIZE%", "10"},
-                {"%ENDTIME%", _model.ToStringVenueDateTime(date.AddHours(2), "Dict_Date_Hour", timeFormat)},
+                {"%ENDTIME%", _model.ToStringVenueDateTime(date.AddHours(2), "Dict_Date_Hour", culture)},
                 {"%APPROVEVALUE%", "1"},
                 {"%DECLINEVALUE%", "2"},
                 {"%CONTACTVALUE%", "3"}

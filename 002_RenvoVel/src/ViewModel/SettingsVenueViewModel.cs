@@ -68,23 +68,23 @@ namespace RenvoVel.ViewModel
         {
             var anyChanges = false;
 
-            var existngMetadata = _model.Data.Metadata.MetadataList;
+            var existingMetadata = _model.Data.Metadata.MetadataList;
             foreach (var metadata in _metadata)
             {
                 // Compare metadata items with data source
                 // If item is new, send POST request
                 if (metadata.Id == Guid.Empty)
                 {
-                    foreach (var newitem in metadata.MetadataItems)
+                    foreach (var newItem in metadata.MetadataItems)
                     {
                         anyChanges = true;
 
                         // Sent POST request
-                        var result = _model.PostMetadata(metadata.MetadataId, newitem.ToJObject());
+                        var result = _model.PostMetadata(metadata.MetadataId, newItem.ToJObject());
                         // A non-empty Id makes the next save diff this entry against stored data
                         // instead of posting its items again.
                         metadata.Id = Guid.NewGuid();
-                        newitem.ItemId = (long?)result.ItemId;
+                        newItem.ItemId = (long?)result.ItemId;
                     }
 
                     // A new entry has no stored counterpart to compare against, so the diff below
@@ -96,7 +96,7 @@ namespace RenvoVel.ViewModel
                 // Except yields edited items that have no equal among the stored items under
                 // MetadataItemsEqualityComparer, so each yielded item is either changed or newly
                 // added.
-                var existingItems = existngMetadata.Where(x => x.MetadataId == metadata.MetadataId).Select(x => x.MetadataItems).FirstOrDefault();
+                var existingItems = existingMetadata.Where(x => x.MetadataId == metadata.MetadataId).Select(x => x.MetadataItems).FirstOrDefault();
                 var changedOrNewItems = metadata.MetadataItems.Except(existingItems, MetadataItemsEqualityComparer.Instance);
 
                 foreach (var item in changedOrNewItems)
@@ -161,12 +161,12 @@ namespace RenvoVel.ViewModel
             {
                 return _addNewMetadataCommand ?? (_addNewMetadataCommand = new RelayCommand(() =>
                 {
-                    var sliderAddmeta = new SliderAddMetaViewModel(_model);
+                    var sliderAddMeta = new SliderAddMetaViewModel(_model);
                     // The slider gets the same collection instance, so entries it adds appear here
                     // and are picked up by the next save.
-                    sliderAddmeta.Metadata = _metadata;
+                    sliderAddMeta.Metadata = _metadata;
 
-                    _model.Data.Main.Sliders.Add(sliderAddmeta);
+                    _model.Data.Main.Sliders.Add(sliderAddMeta);
                 }));
             }
         }

@@ -136,7 +136,7 @@ namespace RenvoVel.ViewModel
         }
         #endregion
 
-        #region MEthods
+        #region Methods
 
         /// <summary>
         /// The type needs a constructor that takes the KioskModel. The instance is created on the

@@ -133,7 +133,7 @@ namespace RenvoVel.ViewModel
 
         #endregion
 
-        #region MEthods
+        #region Methods
 
         /// <summary>
         /// The type needs a constructor that takes the KioskModel. The first call creates the
