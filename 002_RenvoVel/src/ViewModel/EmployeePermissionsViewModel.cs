@@ -289,9 +289,9 @@ namespace RenvoVel.ViewModel
                     // The baseline is padded to 130 characters with "N" so GetPermissionsString
                     // can write every position up to 129 after a role reset; its stored characters
                     // are kept.
-                    if (orgPermissions.Length < 130)
+                    if (orgPermissions.Length < PermissionTypes.PermissionsLength)
                     {
-                        orgPermissions = orgPermissions.PadRight(130, 'N');
+                        orgPermissions = orgPermissions.PadRight(PermissionTypes.PermissionsLength, 'N');
                     }
                     // Role template values hold no character for position 0; the leading "N"
                     // shifts them so the first template character lands on position 1. Example: a

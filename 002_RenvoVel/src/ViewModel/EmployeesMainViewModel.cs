@@ -449,7 +449,7 @@ namespace RenvoVel.ViewModel
                     // EntityId is null when the command is given no employee.
                     App.Messenger.NotifyColleagues("Open Slider",
                         new SliderDTO {
-                            Type = 5,
+                            Type = SliderTypes.EmployeeDetails,
                             EntityId = employee?.Id
                 });
                 }));

@@ -461,7 +461,7 @@ namespace RenvoVel.ViewModel
             if (isEdit)
             {
                 // Opens the target record by intoId once the merge call has returned.
-                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = 5, EntityId = intoId });
+                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = SliderTypes.EmployeeDetails, EntityId = intoId });
             }
         }
 
@@ -472,7 +472,7 @@ namespace RenvoVel.ViewModel
                 return _showDetailsCommand ?? (_showDetailsCommand = new RelayCommand<EmployeeDTO>(employee =>
                 {
                     // Opens the employee's details slider, as the employees grid does.
-                    App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = 5, EntityId = employee?.Id });
+                    App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = SliderTypes.EmployeeDetails, EntityId = employee?.Id });
                 }));
             }
         }

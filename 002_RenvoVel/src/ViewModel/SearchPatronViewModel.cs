@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Windows.Input;
 using MvvmFoundation.Wpf;
 using Newtonsoft.Json.Linq;
+using RenvoVel.Helpers;
 using RenvoVel.Model;
 using RenvoVel.View;
 
@@ -224,7 +225,7 @@ namespace RenvoVel.ViewModel
                 // The cast gives the anonymous member a type; a bare null is not allowed there.
                 JObject sliderParams = JObject.FromObject(new { patronDto = patron, parentSlider = (string)null });
                 // The "Open Slider" key must match the string the receiving colleague registered.
-                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = 2, EntityId = patronId, SliderParams = sliderParams });
+                App.Messenger.NotifyColleagues("Open Slider", new SliderDTO { Type = SliderTypes.PatronDetails, EntityId = patronId, SliderParams = sliderParams });
             })); }
         }
         private RelayCommand<PatronDTO> _openPatronDetailsSliderCommand;

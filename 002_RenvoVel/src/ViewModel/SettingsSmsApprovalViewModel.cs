@@ -262,7 +262,7 @@ namespace RenvoVel.ViewModel
             // This local metadata list is updated after each server call, so the model stays in
             // step without a full sync. A venue with no template yet has no section 3: its first
             // templates reach the model with the next sync.
-            var metadata = _model.Data.Metadata.MetadataList.Where(x => x.MetadataId == "3").Select(x => x.MetadataItems).FirstOrDefault() ?? new ObservableCollection<MetadataItemDTO>();
+            var metadata = _model.Data.Metadata.MetadataList.Where(x => x.MetadataId == MetadataSections.NotificationTemplates).Select(x => x.MetadataItems).FirstOrDefault() ?? new ObservableCollection<MetadataItemDTO>();
 
             foreach (var notification in newData)
             {
@@ -270,11 +270,11 @@ namespace RenvoVel.ViewModel
                 var jsonItem = notification.ToServerModel();
                 if (notification.IsDeleted == true)
                 {
-                    _model.DeleteMetadata("3", jsonItem);
+                    _model.DeleteMetadata(MetadataSections.NotificationTemplates, jsonItem);
                 }
                 else
                 {
-                    item = _model.PostMetadata("3",  jsonItem);
+                    item = _model.PostMetadata(MetadataSections.NotificationTemplates,  jsonItem);
                 }
 
                 // Matching is by item id. An unknown id is appended from the server's response. A
