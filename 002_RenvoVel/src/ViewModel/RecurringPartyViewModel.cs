@@ -286,7 +286,7 @@ namespace RenvoVel.ViewModel
 							{
 								// FirstOrDefault gives null when the metadata has no Deleted
 								// status. In that case the local status is set to null.
-								var deletedStatus = _model.Data.Metadata.PartyStatuses.FirstOrDefault(x => x.Id == (int)PartyStatuses.Deleted);
+								var deletedStatus = _model.Data.Metadata.PartyStatuses.FirstOrDefault(x => x.Id == PartyStatuses.Deleted);
 								foreach (var p in this.RecurringParties.Where(x => x.IsSelected == true))
 								{
 									// The local copy gets the same ticket and status as the PUT
@@ -299,7 +299,7 @@ namespace RenvoVel.ViewModel
 									var obj = JObject.FromObject(new
 									{
 										Ticket = default(string),
-										PartyStatusId = (int)PartyStatuses.Deleted
+										PartyStatusId = PartyStatuses.Deleted
 									});
 
 									_model.SyncParty(p.Id, obj, "PUT");

@@ -168,7 +168,7 @@ namespace RenvoVel.ViewModel
                 // The stored value is a number of hours. It is shown as a time of day in the
                 // resource format, so 1.5 becomes the text for 01:30. UpdateShiftCommand reads
                 // this text back with TimeSpan.Parse, so the format must stay parseable by it.
-                Value = obj.Value == null ? null : ((DateTime)DateTime.Today.Add(TimeSpan.FromHours((double)obj.Value))).ToString(ResourcesHelper.Get("Dict_Date_TimeSpan"));
+                Value = obj.Value == null ? null : DateTime.Today.Add(TimeSpan.FromHours((double)obj.Value)).ToString(ResourcesHelper.Get("Dict_Date_TimeSpan"));
             }
             public int? From { get; set; }
             public int? To { get; set; }

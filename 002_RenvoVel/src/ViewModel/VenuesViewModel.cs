@@ -253,8 +253,7 @@ namespace RenvoVel.ViewModel
                         ShowCreateVenue = !ShowCreateVenue;
                     }
                     else {
-                        string msg = ResourcesHelper.Get("Dict_Err_" + venueResult);
-                        DialogService.ShowMessage(msg);
+                        DialogService.ShowMessage(ResourcesHelper.Get("Dict_Err_" + venueResult));
                     }
                 }
                 catch (Exception e) {
