@@ -56,7 +56,7 @@ namespace RenvoVel.Tests
             var slider = new SliderAddMetaViewModel(model) { Metadata = sections };
             slider.SelectedMetadata = section;
             slider.ItemName = "Patio";
-            slider.ItemId = "first";
+            slider.ItemOrder = "first";
 
             slider.AddNewMetaCommand.Execute(null);
 

@@ -79,17 +79,17 @@ namespace RenvoVel.ViewModel
             }
         }
 
-        private string _itemId;
-        public string ItemId
+        private string _itemOrder;
+        public string ItemOrder
         {
             get
             {
-                return _itemId;
+                return _itemOrder;
             }
             set
             {
-                _itemId = value;
-                RaisePropertyChanged(() => ItemId);
+                _itemOrder = value;
+                RaisePropertyChanged(() => ItemOrder);
             }
         }
         private string _itemValue;
@@ -137,14 +137,14 @@ namespace RenvoVel.ViewModel
                         _model.AddToast(result.ToString(), ToastsTypes.FailToast);
                         return;
                     }
-                    // ItemId -1 and IsSystem false mark a user-added item. An empty ItemId gives
-                    // order 0; non-numeric text fails the ItemId rule validated above.
+                    // ItemId -1 and IsSystem false mark a user-added item. An empty ItemOrder gives
+                    // order 0; non-numeric text fails the ItemOrder rule validated above.
                     var item = new MetadataItemDTO()
                     {
                         IsSystem = false,
                         ItemId = -1,
                         ItemName = ItemName,
-                        ItemOrder = int.Parse(String.IsNullOrEmpty(ItemId) ? "0" : ItemId),
+                        ItemOrder = int.Parse(String.IsNullOrEmpty(ItemOrder) ? "0" : ItemOrder),
                         ItemValue = ItemValue
                     };
                     if (SelectedMetadata != null)
@@ -172,9 +172,9 @@ namespace RenvoVel.ViewModel
 
         private void ConfigureValidationRules()
         {
-            // The order box (ItemId) takes a whole number or nothing.
-            Validator.AddRule(() => ItemId,
-                () => RuleResult.Assert(String.IsNullOrEmpty(ItemId) || int.TryParse(ItemId, out _), ResourcesHelper.Get("Dict_Valid_InvalidInput")));
+            // The order box (ItemOrder) takes a whole number or nothing.
+            Validator.AddRule(() => ItemOrder,
+                () => RuleResult.Assert(String.IsNullOrEmpty(ItemOrder) || int.TryParse(ItemOrder, out _), ResourcesHelper.Get("Dict_Valid_InvalidInput")));
         }
     }
 }
