@@ -137,7 +137,7 @@ namespace RenvoVel.Tests
 
             Assert.NotNull(model.Data.System);
             Assert.Null(model.Data.System.PhoneNumber);
-            var fresh = SerializerHelper.Deserialize<SystemModel>(CryptoService.Decypt(Convert.FromBase64String(File.ReadAllText(systemFile))));
+            var fresh = SerializerHelper.Deserialize<SystemModel>(CryptoService.Decrypt(Convert.FromBase64String(File.ReadAllText(systemFile))));
             Assert.NotNull(fresh);
             Assert.Null(fresh.PhoneNumber);
         }

@@ -37,7 +37,7 @@ namespace RenvoVel.Helpers
         /// <summary>
         /// The plain bytes of a ciphertext that Encrypt made (after its Base64 is decoded).
         /// </summary>
-        internal static byte[] Decypt(byte[] data)
+        internal static byte[] Decrypt(byte[] data)
         {
             using (var aes = Aes.Create())
             {
@@ -64,9 +64,9 @@ namespace RenvoVel.Helpers
         /// <summary>
         /// The text of a Base64 string that Encrypt(string) made.
         /// </summary>
-        internal static string Decypt(string text)
+        internal static string Decrypt(string text)
         {
-            return Encoding.UTF8.GetString(Decypt(Convert.FromBase64String(text)));
+            return Encoding.UTF8.GetString(Decrypt(Convert.FromBase64String(text)));
         }
     }
 }

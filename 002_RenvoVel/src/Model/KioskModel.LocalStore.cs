@@ -364,7 +364,7 @@ namespace RenvoVel.Model
                     {
                         var encrypted = File.ReadAllText(path, System.Text.Encoding.UTF8);
                         var data = Convert.FromBase64String(encrypted);
-                        var decrypted = CryptoService.Decypt(data);
+                        var decrypted = CryptoService.Decrypt(data);
                         item = SerializerHelper.Deserialize<T>(decrypted);
                     }
                     catch (Exception e)
@@ -412,7 +412,7 @@ namespace RenvoVel.Model
                 return null;
             }
             string encrypted = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
-            return CryptoService.Decypt(encrypted);
+            return CryptoService.Decrypt(encrypted);
         }
         internal void DeleteLocalFolder(bool allVenues = true)
         {
@@ -529,7 +529,7 @@ namespace RenvoVel.Model
                     {
                         var content = string.Empty;
                         content = File.ReadAllText(path);
-                        var decrypted = CryptoService.Decypt(Convert.FromBase64String(content));
+                        var decrypted = CryptoService.Decrypt(Convert.FromBase64String(content));
                         localPatrons = SerializerHelper.Deserialize<List<PatronDTO>>(decrypted);
                     }
                     if (localPatrons == null)
@@ -572,7 +572,7 @@ namespace RenvoVel.Model
                     {
                         var content = string.Empty;
                         content = File.ReadAllText(path);
-                        var decrypted = CryptoService.Decypt(Convert.FromBase64String(content));
+                        var decrypted = CryptoService.Decrypt(Convert.FromBase64String(content));
                         localParties = SerializerHelper.Deserialize<List<PartyDTO>>(decrypted);
                     }
                     if (localParties == null)
