@@ -15,7 +15,7 @@ namespace RenvoVel.Helpers
             return Read("Win32_Processor", "ProcessorId");
         }
 
-        internal static string GetBIOSserNo()
+        internal static string GetBiosSerialNumber()
         {
             return Read("Win32_BIOS", "SerialNumber");
         }

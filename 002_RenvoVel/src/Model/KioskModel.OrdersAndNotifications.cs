@@ -66,7 +66,7 @@ namespace RenvoVel.Model
             var osInformation = string.Empty;
             try
             {
-                deviceId = HardwareInfo.GetProcessorId() + HardwareInfo.GetBIOSserNo() + HardwareInfo.GetBoardProductId();
+                deviceId = HardwareInfo.GetProcessorId() + HardwareInfo.GetBiosSerialNumber() + HardwareInfo.GetBoardProductId();
                 batteryInformation = HardwareInfo.GetBattery();
                 osInformation = HardwareInfo.GetOSInformation();
 
