@@ -62,8 +62,7 @@ namespace RenvoVel.Helpers
                                 // Scrolling to the last item first makes the later ScrollIntoView
                                 // move up, so the selected item lands at the top edge rather than
                                 // the bottom.
-                                var di = lb.Items[lb.Items.Count - 1];
-                                lb.ScrollIntoView(di);
+                                lb.ScrollIntoView(lb.Items[lb.Items.Count - 1]);
                                 lb.UpdateLayout();
                             }
                             lb.ScrollIntoView(selected);
@@ -156,7 +155,7 @@ namespace RenvoVel.Helpers
                 // A Tag of "first" limits the change to the first top-level item; otherwise every
                 // top-level item is set.
                 bool isFirst = (string)tv.Tag == "first";
-                bool expaned = (e.NewValue as bool?) == true;
+                bool expanded = (e.NewValue as bool?) == true;
 
                 if (isFirst)
                 {
@@ -165,7 +164,7 @@ namespace RenvoVel.Helpers
                         var tvItem = tv.ItemContainerGenerator.ContainerFromIndex(0) as TreeViewItem;
                         if (tvItem != null)
                         {
-                            tvItem.IsExpanded = expaned;
+                            tvItem.IsExpanded = expanded;
                         }
                     }
                 }
@@ -178,7 +177,7 @@ namespace RenvoVel.Helpers
                         var tvItem = tv.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
                         if (tvItem != null)
                         {
-                            tvItem.IsExpanded = expaned;
+                            tvItem.IsExpanded = expanded;
                         }
                     }
                 }
@@ -251,14 +250,14 @@ namespace RenvoVel.Helpers
         public static readonly DependencyProperty IsSetFocusProperty = DependencyProperty.RegisterAttached(
           "IsSetFocus", typeof(Boolean), typeof(TopBehaviors), new UIPropertyMetadata(false, OnIsSetFocusChanged));
 
-        public static bool GetIsSetFocus(UIElement lb)
+        public static bool GetIsSetFocus(UIElement element)
         {
-            return (bool)lb.GetValue(IsSetFocusProperty);
+            return (bool)element.GetValue(IsSetFocusProperty);
         }
 
-        public static void SetIsSetFocus(UIElement lb, bool value)
+        public static void SetIsSetFocus(UIElement element, bool value)
         {
-            lb.SetValue(IsSetFocusProperty, value);
+            element.SetValue(IsSetFocusProperty, value);
         }
 
         /// <summary>
@@ -267,19 +266,19 @@ namespace RenvoVel.Helpers
         /// </summary>
         private static void OnIsSetFocusChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            UIElement ele = depObj as UIElement;
+            UIElement element = depObj as UIElement;
 
             if ((bool)e.NewValue)
             {
-                ele.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                element.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                 {
-                    ele.IsEnabled = true;
-                    ele.Focus();
-                    Keyboard.Focus(ele);
+                    element.IsEnabled = true;
+                    element.Focus();
+                    Keyboard.Focus(element);
                 }));
             }
 
-            SetIsSetFocus(ele, false);
+            SetIsSetFocus(element, false);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace RenvoVel.Helpers.Controls
         private void scrollviewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {            
             var scrollviewer = sender as ScrollViewer;
-            int num = e.Delta > 0 ? 1 : -1;            
-            scrollviewer.ScrollToHorizontalOffset(scrollviewer.HorizontalOffset - 210 * num);
+            int direction = e.Delta > 0 ? 1 : -1;            
+            scrollviewer.ScrollToHorizontalOffset(scrollviewer.HorizontalOffset - 210 * direction);
             // Marking handled stops the default vertical scroll.
             e.Handled = true;
         }

@@ -18,20 +18,19 @@ namespace RenvoVel.Helpers.Controls
 
         private void ComboBox_Loaded(object sender, RoutedEventArgs e)
         {
-            ControlTemplate ct = this.cmbFilter.Template;
             // The template part is looked up after Loaded because the template is applied by then;
             // the cast yields null if the template has no part named "Popup".
-            Popup pp = ct.FindName("Popup", this.cmbFilter) as Popup;
+            Popup popup = this.cmbFilter.Template.FindName("Popup", this.cmbFilter) as Popup;
             // Opens the list beside the box, on the side matching reading direction.
-            if (pp.FlowDirection == FlowDirection.LeftToRight)
+            if (popup.FlowDirection == FlowDirection.LeftToRight)
             {
-                pp.Placement = PlacementMode.Right;
+                popup.Placement = PlacementMode.Right;
             }
             else
             {
-                pp.Placement = PlacementMode.Left;
+                popup.Placement = PlacementMode.Left;
             }
-            pp.Width = 150;
+            popup.Width = 150;
         }
     }
 }
