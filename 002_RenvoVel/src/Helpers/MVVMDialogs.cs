@@ -146,10 +146,10 @@ namespace RenvoVel.Helpers
             switch (buttonsType)
             {
                 case ButtonsTypes.OkCancel:
-                    Buttons = new JArray { AllButtons[1], AllButtons[0] };
+                    Buttons = new JArray { AllButtons[(int)DialogButtons.Ok], AllButtons[(int)DialogButtons.Cancel] };
                     break;
                 case ButtonsTypes.YesNo:
-                    Buttons = new JArray { AllButtons[2], AllButtons[3] };
+                    Buttons = new JArray { AllButtons[(int)DialogButtons.Yes], AllButtons[(int)DialogButtons.No] };
                     break;
             }
         }
@@ -157,7 +157,7 @@ namespace RenvoVel.Helpers
         public DialogDTO(string message)
         {
             Message = message;
-            Buttons = new JArray { AllButtons[1] };
+            Buttons = new JArray { AllButtons[(int)DialogButtons.Ok] };
         }
 
         public string Header { get; set; }

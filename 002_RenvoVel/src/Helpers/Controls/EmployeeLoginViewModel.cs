@@ -47,7 +47,7 @@ namespace RenvoVel.Helpers.Controls
             // The constructor argument is unboxed through dynamic, so it must be a bool, a
             // nullable bool or null.
             Force = (bool?)(dynamic)obj;
-            this.Employees = _model.GetEmployees(64)
+            this.Employees = _model.GetEmployees(EmployeeGrpMask.Managers)
                                    .Select(x => new EmployeeLoginDTO(x))
                                    .ToList();
 
@@ -57,7 +57,7 @@ namespace RenvoVel.Helpers.Controls
             try
             {
                 // A missing or unparsable setting falls back to false, so no PIN is asked.
-                string value = _model.GetMetadataValue("100", 11) ?? "False";
+                string value = _model.GetMetadataValue(MetadataSections.TopHostSettings, 11) ?? "False";
 
                 WithPasscode = bool.Parse(value ?? "False");
             }
@@ -261,13 +261,13 @@ namespace RenvoVel.Helpers.Controls
 
         public class EmployeeLoginDTO
         {
-            public EmployeeLoginDTO(EmployeeDTO d)
+            public EmployeeLoginDTO(EmployeeDTO employee)
             {
-                this.Id = d.Id;
-                this.Name = d.Name;
+                this.Id = employee.Id;
+                this.Name = employee.Name;
                 // The PIN is stored as a number, so it is written back as four digits: 123 is the
                 // keypad code "0123".
-                this.Code = d.PinCode?.ToString("D4") ?? "0";
+                this.Code = employee.PinCode?.ToString("D4") ?? "0";
             }
 
             public Guid Id { get; set; }

@@ -13,7 +13,7 @@ namespace RenvoVel.Helpers.Controls
 {
     internal class EventManagerViewModel : ValidatableViewModelBase
     {
-        #region view model proeprties
+        #region view model properties
 
         public JObject EventManagerResult;
 
@@ -190,24 +190,24 @@ namespace RenvoVel.Helpers.Controls
             Statistics = new List<StatisticRowDTO>();
             StatisticsBar = new List<StatisticBarDTO>();
 
-            IEnumerable<Guid?> _areas = null;
+            IEnumerable<Guid?> areaIds = null;
             // IsSelected != true treats both null and false as deselected.
             if (Areas.Any(x => x.IsSelected != true))
             {
-                _areas = Areas.Where(x => x.IsSelected == true).Select(x => (Guid?)x.Id);
+                areaIds = Areas.Where(x => x.IsSelected == true).Select(x => (Guid?)x.Id);
             }
-            IEnumerable<bool> _isReservation = null;
+            IEnumerable<bool> reservationFlags = null;
             if (PatronTypes.Any(x => x.IsSelected != true))
             {
                 // With two patron types, one deselected leaves the other's flag. If both are
                 // deselected, no flag is left, so no party is shown.
-                _isReservation = PatronTypes.Where(x => x.IsSelected == true).Select(x => x.IsReservation);
+                reservationFlags = PatronTypes.Where(x => x.IsSelected == true).Select(x => x.IsReservation);
             }
-            // A null _areas or _isReservation means every option is selected, so nothing is
+            // A null areaIds or reservationFlags means every option is selected, so nothing is
             // filtered. A party passes the area filter if any of its tables is in a selected area.
             // Parties with no tables pass only when no area filter is set.
-            var source = Parties.Where(x => (_areas == null || x.Tables.Select(pt => pt.TableAreaId).Any(t => _areas.Contains(t))) && 
-                                            (_isReservation == null || _isReservation.Contains(x.IsReservation == true)))
+            var source = Parties.Where(x => (areaIds == null || x.Tables.Select(pt => pt.TableAreaId).Any(t => areaIds.Contains(t))) && 
+                                            (reservationFlags == null || reservationFlags.Contains(x.IsReservation == true)))
                 .GroupBy(x => x.ExpectedDateTime).Select(x => new { Date = x.Key, Parties = x.Select(p => new { Status = p.PartyStatusId, Size = p.Size ?? 0 })});
 
             var shifts = Shifts.Where(x => x.IsSelected == true)
@@ -245,7 +245,7 @@ namespace RenvoVel.Helpers.Controls
             if (Statistics.Any())
             {
                 var s = 0;
-                var first = Statistics.ElementAt(s);
+                var shiftRow = Statistics.ElementAt(s);
                 var timeMask = ResourcesHelper.Get("Dict_Date_TimeSpan");
 
                 // Walks the event in quarter-hour slots, at most 24 hours (96 slots); the loop
@@ -278,7 +278,7 @@ namespace RenvoVel.Helpers.Controls
 
                     // Slots before the current shift's start keep the red background and add
                     // nothing to any row.
-                    if (timeOfDay < first.Start)
+                    if (timeOfDay < shiftRow.Start)
                     {
                         continue;
                     }
@@ -286,14 +286,14 @@ namespace RenvoVel.Helpers.Controls
                     // Shifts are walked in Order and only move forward, so they must not overlap
                     // and must be sorted by start time. Past the last shift, slots are left
                     // uncounted.
-                    if (timeOfDay >= first.End)
+                    if (timeOfDay >= shiftRow.End)
                     {
                         if (Statistics.Count > s+1)
                         {
                             s++;
-                            first = Statistics.ElementAt(s);
+                            shiftRow = Statistics.ElementAt(s);
 
-                            if (timeOfDay < first.Start)
+                            if (timeOfDay < shiftRow.Start)
                             {
                                 continue;
                             }
@@ -314,24 +314,24 @@ namespace RenvoVel.Helpers.Controls
                     {
                         // Status 1 and 2 are summed as occupied, and 4 and 5 as not occupied. The
                         // same status ids feed the row columns below.
-                        var grouped = parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == 1 || x.Key == 2).SelectMany(x => x.Select(p => p.Size));
+                        var grouped = parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == PartyStatuses.Invited || x.Key == PartyStatuses.Reserved).SelectMany(x => x.Select(p => p.Size));
 
                         var occupied = grouped.Sum();
 
-                        var grouped2 = parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == 4 || x.Key == 5).SelectMany(x => x.Select(p => p.Size));
+                        var grouped2 = parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == PartyStatuses.Seated || x.Key == PartyStatuses.Done).SelectMany(x => x.Select(p => p.Size));
 
                         var notOccupied = grouped2.Sum();
 
 
                         // C1 to C3 and C5, C6 add up across every slot of the shift. C4 and C7 are
                         // recomputed each time as the sums of their parts.
-                        first.C1 += occupied;
-                        first.C2 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == 4).SelectMany(x => x.Select(p => p.Size)).Sum();
-                        first.C3 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == 5).SelectMany(x => x.Select(p => p.Size)).Sum();
-                        first.C4 = first.C1 + first.C2 + first.C3;
-                        first.C5 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == 7).SelectMany(x => x.Select(p => p.Size)).Sum();
-                        first.C6 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == 6).SelectMany(x => x.Select(p => p.Size)).Sum();
-                        first.C7 = first.C5 + first.C6;
+                        shiftRow.C1 += occupied;
+                        shiftRow.C2 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == PartyStatuses.Seated).SelectMany(x => x.Select(p => p.Size)).Sum();
+                        shiftRow.C3 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == PartyStatuses.Done).SelectMany(x => x.Select(p => p.Size)).Sum();
+                        shiftRow.C4 = shiftRow.C1 + shiftRow.C2 + shiftRow.C3;
+                        shiftRow.C5 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == PartyStatuses.Canceled).SelectMany(x => x.Select(p => p.Size)).Sum();
+                        shiftRow.C6 += parties.Parties.GroupBy(x => x.Status).Where(x => x.Key == PartyStatuses.NoShow).SelectMany(x => x.Select(p => p.Size)).Sum();
+                        shiftRow.C7 = shiftRow.C5 + shiftRow.C6;
 
                         // Past slots show the not-occupied figures and future slots show the
                         // occupied ones, compared with venue time now.
@@ -345,7 +345,7 @@ namespace RenvoVel.Helpers.Controls
                             bar.Size = occupied;
                             bar.Count = grouped.Count();
                         }
-                        bar.Capacity = first.Capacity;
+                        bar.Capacity = shiftRow.Capacity;
                     }
                     if (time < now)
                         bar.BarBackground = "#DBBE70";
@@ -545,15 +545,15 @@ namespace RenvoVel.Helpers.Controls
         public ICommand ChangeDateCommand => _changeDateCommand ?? (_changeDateCommand =
                                                  new RelayCommand<string>(sign =>
                                                  {
-                                                     var sign1 = 1;
+                                                     var dayStep = 1;
                                                      if (sign == "-")
                                                      {
-                                                         sign1 = -1;
+                                                         dayStep = -1;
                                                      }
                                                      // Stepping a day reloads the event for the new date.
                                                      // The filters for areas and patron types keep their
                                                      // state.
-                                                     Init(EventDate.AddDays(sign1));
+                                                     Init(EventDate.AddDays(dayStep));
                                                      Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
                                                      {
                                                          SetStatistics();
@@ -563,8 +563,7 @@ namespace RenvoVel.Helpers.Controls
 
         private bool IsValid(bool showMsg = true)
         {
-            var result = Validator.ValidateAll();
-            return result.IsValid;
+            return Validator.ValidateAll().IsValid;
         }
 
         private void ConfigureValidationRules()

@@ -43,8 +43,8 @@ namespace RenvoVel.Helpers.Controls
             _party = obj.Party;
             InvitationChecklist = obj.InvitationChecklist;
 
-            var parseText = _model.GetMetadataValue("18", 2);
-            var contantPhoneNumber = _party.ContactPatron?.PhoneNumber;
+            var parseText = _model.GetMetadataValue(MetadataSections.InvitationSummary, 2);
+            var contactPhoneNumber = _party.ContactPatron?.PhoneNumber;
 
             // Splitting on "%" turns "Hi %Name% at %Time%" into 5 parts; odd gaps open "<b>%",
             // even gaps close "%</b>", giving "Hi <b>%Name%</b> at <b>%Time%</b>". The last part
@@ -79,11 +79,11 @@ namespace RenvoVel.Helpers.Controls
 
             _summaryText = sb.ToString();
 
-            SummaryText = _model.ToParsePartyMessage(_summaryText, null, _party.ExpectedDateTime, _party.ExpectedDurationDateTime, _party.Title, _party.Size, _party.TablesAreaStr, contantPhoneNumber);
+            SummaryText = _model.ToParsePartyMessage(_summaryText, null, _party.ExpectedDateTime, _party.ExpectedDurationDateTime, _party.Title, _party.Size, _party.TablesAreaStr, contactPhoneNumber);
 
             // A missing value counts as "false"; the comparison ignores case.
-            var isMarketingPermission = _model.GetMetadataValue("18", 3) ?? "false";
-            if (isMarketingPermission.ToLower() == "true" && contantPhoneNumber != null)
+            var isMarketingPermission = _model.GetMetadataValue(MetadataSections.InvitationSummary, 3) ?? "false";
+            if (isMarketingPermission.ToLower() == "true" && contactPhoneNumber != null)
             {
                 ShowSendSms = true;
             }

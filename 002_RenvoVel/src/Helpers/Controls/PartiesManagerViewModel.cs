@@ -122,7 +122,7 @@ namespace RenvoVel.Helpers.Controls
             }
             else
             {
-                foreach (var x in FilterStatuses.Where(x => x.Status.Id == 1 || x.Status.Id == 2 || x.Status.Id == 3))
+                foreach (var x in FilterStatuses.Where(x => x.Status.Id == PartyStatuses.Invited || x.Status.Id == PartyStatuses.Reserved || x.Status.Id == PartyStatuses.Arrived))
                 {
                     x.IsSelected = true;
                 }

@@ -329,7 +329,7 @@ namespace RenvoVel.Helpers.Controls
 
             // Only for approval messages sent to status 1: guests whose ApprovedStatusId is set
             // are unticked so they are not asked to approve again.
-            if (_selectedMessage?.Id == 1 && _selectedStatus?.Id == 1)
+            if (_selectedMessage?.Id == 1 && _selectedStatus?.Id == PartyStatuses.Invited)
             {
                 foreach (var recipient in Recipients.Where(x => x.SendSms == true && x.ApprovedStatusId.HasValue))
                 {
@@ -372,10 +372,10 @@ namespace RenvoVel.Helpers.Controls
                 if (TextMsg != null && TextMsg.Contains("%") && recipients.Count() == 1)
                 {
                     RecipientDTO recipient = recipients.FirstOrDefault();
-                    // The location passed to the party message is the metadata value looked up by
-                    // key "0" and 1.
-                    string location = _model.GetMetadataValue("0", 1);
-                    TextMsg = _model.ToParsePartyMessage(TextMsg, location, recipient.ExpectedDateTime, recipient.ExpectedDurationDateTime, recipient.Name, recipient.Size, recipient.TableArea, null);
+                    // The culture passed to the party message is the venue settings' culture
+                    // value.
+                    string culture = _model.GetMetadataValue(MetadataSections.VenueSettings, MetadataItemsId.Culture);
+                    TextMsg = _model.ToParsePartyMessage(TextMsg, culture, recipient.ExpectedDateTime, recipient.ExpectedDurationDateTime, recipient.Name, recipient.Size, recipient.TableArea, null);
                 }
             }
         }
