@@ -35,10 +35,8 @@ namespace RenvoVel.Helpers
 
             if (_ds.Tables[key] == null) return new List<DataRow>();
            
-            var result =  _ds.Tables[key].Rows.Cast<DataRow>()
+            return _ds.Tables[key].Rows.Cast<DataRow>()
                     .Where(row => row.ItemArray.Any(x => x != null && !string.IsNullOrWhiteSpace(x as String)));
-
-            return result;
         }
 
         internal void ReadExcel(String path)
@@ -92,7 +90,7 @@ namespace RenvoVel.Helpers
         {
             var rows = GetSheetData(ImportSheets.Employees);
 
-            var result = rows.Select(x =>
+            return rows.Select(x =>
                 new {
                     Code = CastToString(x[0]),
                     Phone = CastToPhoneNumber(x[1]),
@@ -103,8 +101,6 @@ namespace RenvoVel.Helpers
                             .Select(r => ((Nullable<Boolean>)r.Value)).FirstOrDefault()
                 }
             ).ToList();
-
-            return result;
         }
 
         internal void CloseExcel()

@@ -104,7 +104,7 @@ namespace RenvoVel.Helpers.Controls
                 {
                     // The queries stay lazy and are enumerated again by the binding on each change
                     // notification.
-                    Orders = ((IEnumerable<OrderDTO>)_model.Data.Orders).OrderByDescending(x => x.ModifiedDateTime);
+                    Orders = _model.Data.Orders.OrderByDescending(x => x.ModifiedDateTime);
                     RaisePropertyChanged(() => Orders);
                 }
             }
@@ -185,9 +185,7 @@ namespace RenvoVel.Helpers.Controls
 
         private bool IsValid(bool showMsg = true)
         {
-            ValidationResult vr = this.Validator.ValidateAll();
-
-            if (!vr.IsValid)
+            if (!this.Validator.ValidateAll().IsValid)
                 return false;
 
             return true;
