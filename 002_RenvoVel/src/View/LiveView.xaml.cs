@@ -240,12 +240,12 @@ namespace RenvoVel.View {
         private DrawingBrush GetDrawingBrush(int width, int height) {
             // Draws only the right and bottom edges of one cell, and tiling them builds the grid.
             // For 50 by 30, vertical lines fall every 50 pixels and horizontal ones every 30.
-            GeometryGroup group2 = new GeometryGroup();
-            group2.Children.Add(new LineGeometry(new Point(width, 0), new Point(width, height)));
-            group2.Children.Add(new LineGeometry(new Point(0, height), new Point(width, height)));
+            GeometryGroup cellEdges = new GeometryGroup();
+            cellEdges.Children.Add(new LineGeometry(new Point(width, 0), new Point(width, height)));
+            cellEdges.Children.Add(new LineGeometry(new Point(0, height), new Point(width, height)));
 
             GeometryDrawing gd = new GeometryDrawing {
-                Geometry = group2,
+                Geometry = cellEdges,
                 Pen = new Pen {
                     Thickness = 1,
                     Brush = Brushes.Gray
@@ -254,15 +254,13 @@ namespace RenvoVel.View {
 
             // An absolute Viewport sizes the tiles in pixels, and Stretch None keeps the 1 pixel
             // pen unscaled.
-            DrawingBrush brush = new DrawingBrush {
+            return new DrawingBrush {
                 Drawing = gd,
                 Stretch = Stretch.None,
                 TileMode = TileMode.Tile,
                 Viewport = new Rect(0, 0, width, height),
                 ViewportUnits = BrushMappingMode.Absolute
             };
-
-            return brush;
         }
 
         /// <summary>
