@@ -57,7 +57,7 @@ namespace RenvoVel.View
         {
             if (e.RightButton != MouseButtonState.Pressed || table == null) return;
             Point currentPosition = Mouse.GetPosition(this.canvas);
-            SettingsTablesViewModel con = (SettingsTablesViewModel)this.DataContext;
+            SettingsTablesViewModel vm = (SettingsTablesViewModel)this.DataContext;
             if (table.Extended.IsChecked == false) return;
             // Offsets are snapped down to multiples of 10, so a 37-pixel move becomes 30 and
             // tables move on a 10-unit grid.
@@ -66,9 +66,9 @@ namespace RenvoVel.View
             // The deltas are turned into offsets relative to the grabbed table's current Top and
             // Left, and the view model then applies the same shift to every table in the
             // selection, within the canvas size.
-            int i = dy - (int)table.Top;
-            int j = dx - (int)table.Left;
-            con.MultipleTablesTopLeftChanged(i, j, canvas.ActualHeight, canvas.ActualWidth);
+            int topOffset = dy - (int)table.Top;
+            int leftOffset = dx - (int)table.Left;
+            vm.MultipleTablesTopLeftChanged(topOffset, leftOffset, canvas.ActualHeight, canvas.ActualWidth);
         }
 
         private void btn_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
@@ -85,8 +85,8 @@ namespace RenvoVel.View
 
         private void cnvMap_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            UIElement bord = (UIElement)sender;
-            Mouse.Capture(bord);
+            UIElement cnvMap = (UIElement)sender;
+            Mouse.Capture(cnvMap);
 
             // The box is stored in content coordinates: the point inside the viewport plus the
             // current scroll offsets, so it stays anchored to the map when the view is scrolled.
@@ -127,7 +127,7 @@ namespace RenvoVel.View
         {
             if (rectangleStartPoint.X == -1) return;
 
-            SettingsTablesViewModel con = (SettingsTablesViewModel)this.DataContext;
+            SettingsTablesViewModel vm = (SettingsTablesViewModel)this.DataContext;
 
             //coordinates in canvas
             Point origPt = brdSelect.TransformToVisual(canvas).Transform(new Point(0, 0));
@@ -138,7 +138,7 @@ namespace RenvoVel.View
             // the slider at 2 of 5, r = 0.4, so a 100-pixel box becomes 250 canvas units.
             Rect rectangle = new Rect(origPt.X, origPt.Y, brdSelect.Width / r, brdSelect.Height / r);
 
-            con.SelectTablesInArea(rectangle.Top, rectangle.Left, rectangle.Height, rectangle.Width);
+            vm.SelectTablesInArea(rectangle.Top, rectangle.Left, rectangle.Height, rectangle.Width);
 
             brdSelect.Width = 0;
             brdSelect.Height = 0;

@@ -54,7 +54,7 @@ namespace RenvoVel.View
             {
                 return;
             }
-			Point newTopLeft = Mouse.GetPosition(canvas);
+			Point currentPosition = Mouse.GetPosition(canvas);
             if (table.Extended.IsChecked == false)
             {
                 return;
@@ -63,14 +63,14 @@ namespace RenvoVel.View
 			// where the table was grabbed. For example, a pointer at 137 with a grab offset of 12
 			// gives 125, which becomes 120. Small negative results truncate toward zero, so -7
 			// becomes 0.
-			int tableTop = (int)(newTopLeft.Y - SelectedTablePosition.Y)/10*10;
-			int tableLeft = (int)(newTopLeft.X - SelectedTablePosition.X) / 10 * 10;
+			int tableTop = (int)(currentPosition.Y - SelectedTablePosition.Y)/10*10;
+			int tableLeft = (int)(currentPosition.X - SelectedTablePosition.X) / 10 * 10;
 			// Only the change from the table's current position is passed on, so every selected
 			// table moves by the same amount. The canvas size goes along with it.
-			int tableTopVal = (int)tableTop - (int)table.Top;
-			int tableLeftVal = (int)tableLeft - (int)table.Left;
+			int topOffset = tableTop - (int)table.Top;
+			int leftOffset = tableLeft - (int)table.Left;
 			TablesLayoutViewModel vm = (TablesLayoutViewModel)DataContext;
-			vm.MultipleTablesTopLeftChanged(tableTopVal , tableLeftVal, canvas.ActualHeight, canvas.ActualWidth);
+			vm.MultipleTablesTopLeftChanged(topOffset , leftOffset, canvas.ActualHeight, canvas.ActualWidth);
 		}
 
         private void btn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -79,10 +79,10 @@ namespace RenvoVel.View
             {
                 return;
             }
-			Point newTopLeft = Mouse.GetPosition(sender as Button);
+			Point releasePosition = Mouse.GetPosition(sender as Button);
 			// A release at the exact press point inside the button counts as a click, not a drag,
 			// so it selects the table.
-			if (newTopLeft.X == SelectedTablePosition.X && newTopLeft.Y == SelectedTablePosition.Y)
+			if (releasePosition.X == SelectedTablePosition.X && releasePosition.Y == SelectedTablePosition.Y)
             {
 				TablesLayoutViewModel vm = (TablesLayoutViewModel)DataContext;
 				vm.SelectTable(table);
@@ -196,10 +196,10 @@ namespace RenvoVel.View
             var topLeft = brdSelect.TransformToVisual(canvas).Transform(new Point(0, 0));
             // The border is sized in screen pixels. Dividing by the zoom factors turns its size
             // into canvas units.
-            var scaleTop = sldZoom.Value * scaleTransform.ScaleX;
-            var scaleLeft = sldZoom.Value * scaleTransform.ScaleY;
+            var scaleX = sldZoom.Value * scaleTransform.ScaleX;
+            var scaleY = sldZoom.Value * scaleTransform.ScaleY;
             var area = new Rect(topLeft.X, topLeft.Y,
-                                                brdSelect.Width / scaleTop, brdSelect.Height / scaleLeft);
+                                                brdSelect.Width / scaleX, brdSelect.Height / scaleY);
             // Holding Ctrl adds to the current selection. Without it, the selection is replaced.
             bool ctrlDown = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
             if (!ctrlDown)
@@ -249,8 +249,7 @@ namespace RenvoVel.View
 			Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
 			saveFileDialog.Filter = "Image files (*.png) | *.png";
 
-			Nullable<bool> saveResult = saveFileDialog.ShowDialog();
-			if (saveResult == true)
+			if (saveFileDialog.ShowDialog() == true)
 			{
 				ExportToPNG(saveFileDialog.FileName, TabControlName);
 			}
