@@ -18,7 +18,7 @@ namespace RenvoVel.View
 
         private dynamic table = null;
         private Point SelectedTablePosition = new Point();
-        private ItemsControl tabControlEle = null;
+        private ItemsControl tablesControl = null;
         private Canvas canvas = null;
         private Point rectangleStartPoint = new Point(-1, -1);
         private Point scrollStartPoint = new Point(-1, -1);
@@ -32,7 +32,7 @@ namespace RenvoVel.View
         public SettingsTablesView()
         {
             InitializeComponent();
-            this.tabControlEle = this.FindName("TabControlName") as ItemsControl;
+            this.tablesControl = this.FindName("icTables") as ItemsControl;
         }
 
         #endregion
@@ -241,7 +241,7 @@ namespace RenvoVel.View
 
             if (dialog.ShowDialog() == true)
             {
-                ExportToPNG(dialog.FileName, TabControlName);
+                ExportToPNG(dialog.FileName, icTables);
             }
         }
         #endregion

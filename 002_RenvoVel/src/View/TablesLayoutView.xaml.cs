@@ -13,7 +13,7 @@ namespace RenvoVel.View
 	public partial class TablesLayoutView : UserControl
 	{
 		dynamic table;
-		ItemsControl tabControlEle;
+		ItemsControl tablesControl;
 		Canvas canvas;
 		bool scrollMove;
 		Point SelectedTablePosition = new Point();
@@ -24,7 +24,7 @@ namespace RenvoVel.View
 		public TablesLayoutView()
 		{
 			InitializeComponent();
-			tabControlEle = this.FindName("TabControlName") as ItemsControl;
+			tablesControl = this.FindName("icTables") as ItemsControl;
 		}
 
         private void btn_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -251,7 +251,7 @@ namespace RenvoVel.View
 
 			if (saveFileDialog.ShowDialog() == true)
 			{
-				ExportToPNG(saveFileDialog.FileName, TabControlName);
+				ExportToPNG(saveFileDialog.FileName, icTables);
 			}
 		}
 
