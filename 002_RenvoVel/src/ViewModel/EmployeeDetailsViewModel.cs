@@ -455,7 +455,7 @@ namespace RenvoVel.ViewModel
             if (employee.IsNew == true) return;
             var sliderParams = JObject.FromObject(new
             {
-                From = 5
+                From = SliderTypes.EmployeeDetails
             });
             App.Messenger.NotifyColleagues("Open Slider", new SliderDTO()
             {

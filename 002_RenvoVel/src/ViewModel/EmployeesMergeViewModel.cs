@@ -448,7 +448,7 @@ namespace RenvoVel.ViewModel
             bool isEdit = obj.IsEdit;
 
             // Blocks on the worker thread until the server call returns.
-            _model.Merge(fromId, intoId, entity, 5);
+            _model.Merge(fromId, intoId, entity, SliderTypes.EmployeeDetails);
 
             // Clearing MergeEmployee also resets validation through its setter.
             FromEmployee = null;

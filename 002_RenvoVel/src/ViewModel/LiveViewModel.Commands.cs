@@ -456,7 +456,7 @@ namespace RenvoVel.ViewModel
                             content["EventId"] = partyEvent.Id;
                         }
 
-                        content["InviteTypeId"] = InviteTypes.GuestList;
+                        content["InviteTypeId"] = 1;
                         response = _model.PostParty(content);
                     }
                     else

@@ -951,7 +951,7 @@ namespace RenvoVel.ViewModel
 
                     JObject sliderParams = JObject.FromObject(new
                     {
-                        From = 1,
+                        From = SliderTypes.PartyDetails,
                     });
 
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO

@@ -791,7 +791,7 @@ namespace RenvoVel.ViewModel
                     {
                         return;
                     }
-                    var sliderParams = JObject.FromObject(new { From = 2 });
+                    var sliderParams = JObject.FromObject(new { From = SliderTypes.PatronDetails });
                     App.Messenger.NotifyColleagues("Open Slider", new SliderDTO
                     {
                         Type = SliderTypes.AuditTrail,
