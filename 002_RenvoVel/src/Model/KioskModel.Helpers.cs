@@ -333,8 +333,8 @@ namespace RenvoVel.Model
                 if (_yesNoList == null)
                 {
                     _yesNoList = new JArray() {
-                        JObject.FromObject(new { value = 1, text = ResourcesHelper.Get("Dict_Yes"), isTicketOn=true }),
-                        JObject.FromObject(new { value = 2, text = ResourcesHelper.Get("Dict_No"), isTicketOn=false })
+                        JObject.FromObject(new { value = 1, text = ResourcesHelper.Get("Dict_Yes"), isYes=true }),
+                        JObject.FromObject(new { value = 2, text = ResourcesHelper.Get("Dict_No"), isYes=false })
                     };
                 }
                 return _yesNoList;
